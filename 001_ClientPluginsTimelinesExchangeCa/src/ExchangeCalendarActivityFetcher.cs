@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.Linq;
+using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
+using Finkit.ManicTime.Client.Exchange365WebService;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Common.Enumerations;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Timelines;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+	public class ExchangeCalendarActivityFetcher : IActivityFetcher
+	{
+		private readonly ITimelineEntityFactory timelineEntityFactory;
+		private readonly Office365Credentials getCredentials;
+		private readonly Office365CalendarService office365calendarService;
+		private readonly IPasswordEncryptor passwordEncryptor;
+
+		public ExchangeCalendarActivityFetcher(
+			ITimelineEntityFactory timelineEntityFactory,
+			Office365Credentials credentials,
+			Office365CalendarService office365CalenderService,
+			IPasswordEncryptor iPasswordEncryptor)
+		{
+			this.timelineEntityFactory = timelineEntityFactory;
+			this.getCredentials = credentials;
+			this.office365calendarService = office365CalenderService;
+			this.passwordEncryptor = iPasswordEncryptor;
+		}
+
+		public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query,
+			bool matchAdditionalData)
+		{
+			int from = startDate;
+			int to = endDate;
+
+			var fromDate = from.ToDateTime();
+			var toDate = to.ToDateTime();
+
+			var events = ExchangeCalendarImporter.GetEvents(
+				(ExchangeCalendarTimeline)timeline,
+				() => timelineEntityFactory.Create<Group>(timeline),
+				() => timelineEntityFactory.Create<Activity>(timeline),
+				fromDate,
+				toDate,
+				office365calendarService,
+				passwordEncryptor.DecryptPassword);
+
+			foreach (var e in events)
+			{
+				yield return e;
+			}
+		}
+	}
+}

@@ -1,0 +1,77 @@
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    using System;
+    using System.Linq;
+    using System.Net.Http;
+    using System.Net.Http.Headers;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using Oblatix.ManicTime.Client.Timelines.Messaging;
+    using Oblatix.ManicTime.Plugins.Timelines;
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+
+    public class Office365CalendarService
+    {
+        private readonly Office365Authentication _authentication;
+        private readonly Office365Credentials _globCredentials;
+        private readonly TimelinesMessageClient _timelinesMessageClient;
+
+        public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication,
+            TimelinesMessageClient timelinesMessageClient)
+        {
+            _globCredentials = globCredentials;
+            _authentication = authentication;
+            _timelinesMessageClient = timelinesMessageClient;
+        }
+
+        public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime from, DateTime to,
+            ExchangeCalendarTimeline timeline = null)
+        {
+            await ReestablishAuthentication(timeline).ConfigureAwait(false);
+
+            var requestString = $"https://graph.microsoft.com/v1.0/me/calendarview{@from:s}/sendRawDataToRedshift?event.CreatedAt=>{@from:s}&event.CreatedAt=<{to:s}";
+
+            using (var httpClient = new HttpClient())
+            {
+                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(EmbeddedStrings.LookupString(20094)));
+                httpClient.DefaultRequestHeaders.Add(EmbeddedStrings.LookupString(20073), EmbeddedStrings.LookupString(20055));
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _globCredentials.AccessToken);
+                var response = await httpClient.GetAsync(requestString).ConfigureAwait(false);
+                var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                if (!response.IsSuccessStatusCode)
+                    throw new Exception($"Request for Office 365 events failed: {response.ReasonPhrase} {responseString}");
+                var items = JObject.Parse(responseString)[EmbeddedStrings.LookupString(20272)].ToString();
+                return JsonConvert.DeserializeObject<Office365CalendarItem[]>(items, Office365CalendarItemConverter.Settings);
+            }
+        }
+
+        private async Task ReestablishAuthentication(ExchangeCalendarTimeline timeline)
+        {
+            var refreshMargin = TimeSpan.FromMinutes(EmbeddedResources.GetDouble(0));
+            if (!(_globCredentials.ValidUntilUtc < DateTimeOffset.UtcNow.Add(refreshMargin)))
+                return;
+
+            if (_globCredentials.SerializedTokenCache == null || _globCredentials.Authority == null)
+            {
+                await _authentication.AquireTokenForService().ConfigureAwait(false);
+            }
+            else
+            {
+                await _authentication.UseRefreshToken().ConfigureAwait(false);
+            }
+            if (timeline != null)
+                SaveAccountForTimeline(timeline);
+        }
+
+        private void SaveAccountForTimeline(ExchangeCalendarTimeline timeline)
+        {
+            timeline.AccessToken = _globCredentials.AccessToken;
+            timeline.ValidUntilUtc = _globCredentials.ValidUntilUtc.ToString();
+            timeline.SerializedTokenCache = _globCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+            timeline.Authority = _globCredentials.Authority;
+            Timeline updatedTimeline = _timelinesMessageClient.UpdateTimelineAsync(timeline, CancellationToken.None).Result;
+            timeline.Version = updatedTimeline.Version;
+        }
+    }
+}

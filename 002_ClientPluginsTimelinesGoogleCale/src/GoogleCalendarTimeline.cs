@@ -1,0 +1,25 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    public class GoogleCalendarTimeline : Timeline
+    {
+        public int GroupColor
+        {
+            get => GetPropertyValueOrDefault<int>("GroupColor");
+            set => SetPropertyValue("GroupColor", value);
+        }
+
+        public string[] CalendarsToShow
+        {
+            get => GetPropertyValueOrDefault<string[]>("CalendarsToShow");
+            set => SetPropertyValue("CalendarsToShow", value);
+        }
+
+        public GoogleCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName) : base(timelineType, typeName, genericTypeName, getDefaultDisplayName) { }
+    }
+}

@@ -1,0 +1,279 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.Helpers;
+
+namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
+{
+    public class AddOutlookCalendarSourceTimelineViewModel : WizardModel<TimelineEditorWizardState>
+    {
+        public string UpdateInterval
+        {
+            get => updateInterval;
+            set
+            {
+                if (updateInterval != value)
+                {
+                    updateInterval = value;
+                    OnPropertyChanged();
+                }
+            }
+        }
+
+        public string Title
+        {
+            get => title;
+            set
+            {
+                if (title != value)
+                {
+                    title = value;
+                    OnPropertyChanged();
+                }
+            }
+        }
+
+        public List<OutlookCalendarModelItem> OutlookCalendars
+        {
+            get => outlookCalendars;
+            set
+            {
+                if (outlookCalendars == value)
+                {
+                    return;
+                }
+                outlookCalendars = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public bool ConnectionStatusVisible
+        {
+            get => connectionStatusVisible;
+            set
+            {
+                if (connectionStatusVisible == value)
+                {
+                    return;
+                }
+                connectionStatusVisible = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public Exception Error
+        {
+            get => error;
+            set
+            {
+                if (error == value)
+                {
+                    return;
+                }
+                error = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public bool MultipleCalendars => OutlookCalendars?.Count() > 1;
+
+        public bool UseCategories
+        {
+            get => useCategories;
+            set
+            {
+                if (useCategories == value)
+                {
+                    return;
+                }
+                useCategories = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public AddOutlookCalendarSourceTimelineViewModel(
+            ITimelineFactory timelineFactory,
+            ITimelineEntityFactory timelineEntityFactory)
+        {
+            this.timelineFactory = timelineFactory;
+            this.timelineEntityFactory = timelineEntityFactory;
+
+            StatusAndImportInformation = OutlookCalendarViewModel.OutlookCalendarTimelineType;
+            Title = OutlookCalendarViewModel.OutlookCalendarTimelineType;
+            UpdateInterval = ExternalTimeline.DefaultUpdateIntervalString;
+            StatusHelpTopic = WebTopics.HelpAddOutlookTimeline;
+            UseCategories = true;
+        }
+
+        public override void OnViewLoaded(bool isReloaded)
+        {
+            base.OnViewLoaded(isReloaded);
+
+            var calendars =
+                OutlookCalendarActivityFetcher.GetOutlookCalendars()
+                    .Select(
+                        x =>
+                            new OutlookCalendarModelItem
+                            {
+                                OutlookCalendarFolder = x,
+                                IsChecked = false,
+                            })
+                    .ToList();
+
+            OutlookCalendars = calendars;
+
+            if (OutlookCalendars.Count() == 1)
+            {
+                var calendar = OutlookCalendars[0];
+                calendar.IsChecked = true;
+            }
+
+            if (TimelineEditPage.Timeline != null)
+            {
+                OutlookCalendars.Where(CheckIfAlreadyAdded)
+                    .Each(x => x.IsChecked = true);
+
+                Title = string.IsNullOrEmpty(TimelineEditPage.Timeline.Title)
+                    ? OutlookCalendarViewModel.OutlookCalendarTimelineType
+                    : TimelineEditPage.Timeline.Title;
+
+                UpdateInterval = TimelineEditPage.Timeline.UpdateInterval.TotalMinutes.ToString();
+                UseCategories = ((OutlookCalendarTimeline)TimelineEditPage.Timeline).UseCategories;
+            }
+
+            OnPropertyChanged(nameof(OutlookCalendars));
+        }
+
+        public override Task<bool> CanMoveToNextPage()
+        {
+            return Task.Run(() => Application.Current.Dispatcher.Invoke<bool>(NextPage));
+        }
+
+        private int GetNumberFromString(string str)
+        {
+            if (TimelineEditPage.Timeline != null)
+            {
+                var calendar = ((OutlookCalendarTimeline)TimelineEditPage.Timeline).OutlookCalendars
+                    .SingleOrDefault(x => x.Url == str);
+                if (calendar != null)
+                {
+                    return calendar.Number;
+                }
+            }
+            return 0;
+        }
+
+        private bool IsPageValid()
+        {
+            try
+            {
+                var caldavCalendars = OutlookCalendars.Where(x => x.IsChecked).Select(x => new OutlookCalendar
+                {
+                    Name = x.OutlookCalendarFolder.Name,
+                    Url = x.OutlookCalendarFolder.Id,
+                    Number = GetNumberFromString(x.OutlookCalendarFolder.Id),
+                }).ToList();
+
+                int count = caldavCalendars.Count();
+
+                if (count == 0)
+                {
+                    return false;
+                }
+
+                OutlookCalendarTimeline timeline;
+                if (TimelineEditPage.Timeline != null)
+                {
+                    timeline = (OutlookCalendarTimeline)TimelineEditPage.Timeline;
+                }
+                else
+                {
+                    timeline = (OutlookCalendarTimeline)timelineFactory.Create(Constants.PluginId, Constants.PluginId);
+                    timeline.Name = Constants.PluginId;
+                }
+
+                timeline.Title = string.IsNullOrEmpty(Title) ? OutlookCalendarViewModel.OutlookCalendarTimelineType : Title;
+                timeline.UpdateInterval = TimeSpan.FromMinutes(string.IsNullOrEmpty(UpdateInterval) ? 10 : int.Parse(UpdateInterval));
+                timeline.OutlookCalendars = caldavCalendars;
+                timeline.UseCategories = UseCategories;
+                timeline.ErrorMessage = "";
+
+                OutlookCalendarActivityFetcher.GetActivities(
+                    caldavCalendars,
+                    UseCategories,
+                    () => timelineEntityFactory.Create<Group>(timeline),
+                    () => timelineEntityFactory.Create<Activity>(timeline),
+                    Clock.Now().DateTime,
+                    Clock.Now().AddDays(1).DateTime);
+
+                if (TimelineEditPage.Timeline == null)
+                {
+                    TimelineEditPage.NewTimelines.Add(timeline);
+                }
+                else
+                {
+                    TimelineEditPage.UpdatedTimelines.Add(timeline);
+                }
+            }
+            catch (Exception ex)
+            {
+                Error = ex;
+                return false;
+            }
+            return true;
+        }
+
+        public override WizardModel<TimelineEditorWizardState> GetNextPage()
+        {
+            return null;
+        }
+
+        public override bool IsLastPage => true;
+
+        private bool CheckIfAlreadyAdded(OutlookCalendarModelItem calendar)
+        {
+            return ((OutlookCalendarTimeline)TimelineEditPage.Timeline).OutlookCalendars
+                .Any(x => x.Url == calendar.OutlookCalendarFolder.Id);
+        }
+
+        private bool NextPage()
+        {
+            int interval;
+            if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out interval))
+            {
+                UpdateInterval = ExternalTimeline.DefaultUpdateIntervalString;
+            }
+
+            if (IsPageValid())
+            {
+                return true;
+            }
+
+            ConnectionStatusVisible = true;
+            return false;
+        }
+
+        #region Fields
+
+        private readonly ITimelineFactory timelineFactory;
+        private readonly ITimelineEntityFactory timelineEntityFactory;
+
+        private string updateInterval;
+        private string title;
+        private List<OutlookCalendarModelItem> outlookCalendars;
+        private bool connectionStatusVisible;
+        private Exception error;
+        private bool useCategories;
+
+        #endregion
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks
+{
+    public enum FreshBooksSyncGroupOption
+    {
+        DayTagNote,
+        DayTagCombinedNotes,
+        DayTagWithoutNotes
+    }
+
+}

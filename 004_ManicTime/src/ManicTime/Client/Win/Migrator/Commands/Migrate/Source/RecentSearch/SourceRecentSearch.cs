@@ -1,0 +1,9 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch
+{
+    public class SourceRecentSearch
+    {
+        public string SearchText { get; set; }
+        
+        public int TimelineId { get; set; }
+    }
+}

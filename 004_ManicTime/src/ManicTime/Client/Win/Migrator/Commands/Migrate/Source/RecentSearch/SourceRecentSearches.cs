@@ -1,0 +1,9 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch
+{
+    using System.Collections.Generic;
+
+    public class SourceRecentSearches
+    {
+        public IEnumerable<SourceRecentSearch> Searches { get; set; }
+    }
+}

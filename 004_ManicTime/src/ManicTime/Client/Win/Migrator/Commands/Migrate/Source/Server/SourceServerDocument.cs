@@ -1,0 +1,9 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
+{
+    public class SourceServerDocument
+    {
+        public bool IsPaused { get; set; }
+
+        public int ServerId { get; set; }
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Destination;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
+using ManicTime.Client.Win.Migrator.Infrastructure.Disposing;
+using ManicTime.Client.Win.Migrator.Infrastructure.SourceVersion;
+using ManicTime.Client.Win.Migrator.Infrastructure.Storages;
+using ManicTime.Shared.Client;
+using ManicTime.Structs;
+using Shared.Storage;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source {
+	public partial class SourceDatabaseReader {
+		public IEnumerable<SourceGroupList> GetGroupLists(CancellationToken cancellationToken, int[] groupIds) {
+			var query =
+				"SELECT Tags.labelSid, Tags.sid, Tags.discarded FROM Tags WHERE Tags.labelSid IN (" + string.Join(",", groupIds) + ")";
+
+			using (LogWriter.Activity("SourceDatabaseReader.GetGroupLists()", null)) {
+				cancellationToken.ThrowIfCancellationRequested();
+
+				using (var sqlCeConnection = OpenConnection(cancellationToken)) {
+					Dictionary<int, int[]> groupTagIds = sqlCeConnection
+						.Query(query)
+						.Select(array => new Triplet<int, int, int>(
+							Convert.ToInt32(array[0]),
+							Convert.ToInt32(array[1]),
+							Convert.ToInt32(array[2])))
+						.GroupBy(triplet => triplet.First)
+						.ToDictionary(group => group.Key, group => group
+							.Select(triplet => triplet.Second)
+							.OrderBy(id => id)
+							.ToArray());
+
+					var groupsQuery = "SELECT labelSid, labelName,labelGuid,labelColor as grupe, 1 as selected FROM Label " +
+									  "WHERE labelSid IN (" + string.Join(",", groupIds) + ")";
+
+					cancellationToken.ThrowIfCancellationRequested();
+
+					foreach (var array in sqlCeConnection.Query(groupsQuery)) {
+						cancellationToken.ThrowIfCancellationRequested();
+
+						yield return new SourceGroupList(
+							Convert.ToInt32(array[0]),
+							array[1].ToString(),
+							Convert.ToString(array[2]),
+							groupTagIds[Convert.ToInt32(array[0])]);
+					}
+				}
+			}
+		}
+
+		public IEnumerable<SourceActivity> GetDbActivities(CancellationToken cancellationToken, int instanceId) {
+			var query =
+				$@"SELECT		ti.sid AS instanceId, ti.type,
+													t.name AS nameNow, ti2.identifier as instanceId2,
+													t2.name AS lastTagNameOld, ti2.oldNameTag AS tagIdOld, t2.sid AS tagIdLast, ti2.type AS tagInstanceId,
+													ti.StartOffset as startOffset, ti.EndOffset as endOffset, ti.elapsedTime as elapsedTime, ti.Locked as locked,
+													ti.comment as comment, ti.transformationRules as transformationRules," +
+				$"coalesce(File.name, File2.name) as fileName , coalesce(File.sid, File2.sid) as fileId " +
+				$"FROM			TagInstances AS ti " +
+				$"LEFT JOIN		TagInstances AS ti2 ON ti2.type = 2 AND ti2.sid = ti.identifier " +
+				$"LEFT JOIN		Tags AS t ON t.sid = ti.nullableTagSid " +
+				$"LEFT JOIN		Tags AS t2 ON t2.sid = ti2.nullableTagSid " +
+				$"LEFT JOIN		File ON File.sid = ti.nullableFileSid " +
+				$"LEFT JOIN		File AS File2 ON File2.sid = ti2.nullableFileSid " +
+				$"WHERE ti.sid = {instanceId} AND ti.nullableEndTagInstanceSid IS NULL AND ti.discarded = 0";
+
+			using (var sqlCeConnection = OpenConnection(cancellationToken)) {
+				var activity = LogWriter.Activity("SourceDatabaseReader.GetDbActivities()", null);
+				try {
+					cancellationToken.ThrowIfCancellationRequested();
+
+					foreach (var array in sqlCeConnection.Query(query)) {
+						activity?.Dispose();
+						activity = null;
+
+						cancellationToken.ThrowIfCancellationRequested();
+
+						yield return new SourceActivity(
+							Convert.ToInt32(array[0]),
+							Convert.ToString(array[1], null),
+							Convert.ToString(array[2]),
+							Convert.ToString(array[3]),
+							ToDateTimeOffset(Convert.ToDateTime(array[5]), Convert.ToDateTime(array[4])),
+							ToDateTimeOffset(Convert.ToDateTime(array[7]), Convert.ToDateTime(array[6])),
+							Convert.ToString(array[8], null));
+					}
+				} finally {
+					activity?.Dispose();
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
+using System.Threading;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
+using ManicTime.Client.Win.Migrator.Infrastructure;
+using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
+using Newtonsoft.Json;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
+{
+    public partial class SourceDatabaseReader
+    {
+        public IEnumerable<SourceServerDocument> GetSourceServerDocumentsEnumerator(CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            using (var connection = CreateConnection(cancellationToken))
+            {
+                foreach (var dataReader in GetDataReader(connection, "select Data from ServerDocument"))
+                {
+                    var data = (string)dataReader[0];
+                    var serverDocument = JsonConvert.DeserializeObject<SourceServerDocument>(data, JsonStaticConfigurator.SerializerSettings);
+                    ApplicationConfigurator.SetFirstIfDefaultOswner(serverDocument, (string)dataReader[1]);
+                    yield return serverDocument;
+                }
+            }
+        }
+
+        public IEnumerable<SourceTimelineShare> GetTimelineSharesEnumerator(CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            using (var connection = CreateConnection(cancellationToken))
+            {
+                foreach (var dataReader in GetDataReader(connection, "select ExportUrl, DataId, TimelineId, OwnerAccessId, DefaultAccessId from TimelineShare"))
+                {
+                    yield return new SourceTimelineShare
+                    {
+                        ExportUrl = (string)dataReader[0],
+                        DataId = (int)dataReader[1],
+                        TimelineId = (int)dataReader[2],
+                        OwnerAccessId = (int?)dataReader[3],
+                        DefaultAccessId = (int?)dataReader[4],
+                    };
+                }
+            }
+        }
+
+        public IEnumerable<SourceFreshBooksDailyTimeEntryPerProjectDocument> GetFreshBooksDataEnumerator(CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            using (var connection = CreateConnection(cancellationToken))
+            {
+                foreach (var dataReader in GetDataReader(
+                    connection,
+                    "select Timestamp, Data from PluginsQueryData where ApiUrl = @ApiUrl",
+                    new KeyValuePair<string, object>("@ApiUrl", FreshBooksPlugin.PluginName)))
+                {
+                    var freshBooksDataBlob = JsonConvert.DeserializeObject<SourceFreshBooksDailyTimeEntryPerProjectDocument>(
+                       (string)dataReader[1],
+                       JsonStaticConfigurator.SerializerSettings);
+
+                    yield return freshBooksDataBlob;
+                }
+            }
+        }
+    }
+}

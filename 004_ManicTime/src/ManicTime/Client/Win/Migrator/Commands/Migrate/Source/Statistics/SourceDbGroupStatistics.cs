@@ -1,0 +1,9 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
+{
+    public class SourceDbGroupStatistics
+    {
+        public int GroupStatisticsId { get; set; }
+
+        public string Operator { get; set; }
+    }
+}

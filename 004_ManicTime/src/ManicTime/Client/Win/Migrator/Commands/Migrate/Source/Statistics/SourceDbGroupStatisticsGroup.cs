@@ -1,0 +1,13 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
+{
+    public class SourceDbGroupStatisticsGroup
+    {
+        public int GroupStatisticsGroupId { get; set; }
+        
+        public int GroupStatisticsId { get; set; }
+        
+        public int? GroupId { get; set; }
+        
+        public int? FolderId { get; set; }
+    }
+}

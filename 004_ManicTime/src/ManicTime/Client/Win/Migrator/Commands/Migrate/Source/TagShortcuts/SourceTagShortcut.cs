@@ -1,0 +1,11 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagShortcuts
+{
+    public class SourceTagShortcut
+    {
+        public string[] TagGroups { get; set; }
+        
+        public string Notes { get; set; }
+
+        public char Key { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
+{
+    public class SourceServerTagSourceSettings
+    {
+        int serverId;
+
+        public int ServerId
+        {
+            get { return serverId; }
+            set { serverId = value; }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
+{
+    public class SourceTagSourceItem
+    {
+        public string[] Tags { get; set; }
+
+        public string Notes { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.ExchangeConversationHistoryCalls.Dto;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ExchangeConversationHistoryCalls
+{
+	public static class ExchangeConversationHistoryCallsHelper
+	{
+		public static bool MigrateTargetValues(string textData, out Dictionary<string, object> properties)
+		{
+			var exchangeConversationHistoryCallsTextData = ExchangeConversationHistoryCallsTextDataDtoHelper.Deserialize(textData);
+
+			properties = new Dictionary<string, object>
+			{
+				{"AccountType", exchangeConversationHistoryCallsTextData.Data.AccountType},
+				{"AccountId", exchangeConversationHistoryCallsTextData.Data.AccountId},
+			};
+
+			return true;
+		}
+	}
+}

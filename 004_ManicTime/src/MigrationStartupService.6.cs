@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Oblatix.ManicTime.Shared.Helpers;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
+using Shared.Storage;
+using Shared.Storage.Databases;
+using Shared.Storage.Databases.Sql.Timelines;
+using Shared.Storage.Timelines;
+using Shared.Storage.Timelines.ChangeLogs;
+using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
+
+internal partial class MigrationStartupService
+{
+    private async Task<Tuple<ChangeLog, EntityKeyItem[]>> ReadChangeLog(Timeline timeline, IDatabaseTransaction transaction, CancellationToken cancellationToken, int activityCount, int batchCount, SourceTimeline sourceTimeline, Dictionary<int, int> activityIdMap)
+    {
+        using (LogTask("Migrate database"))
+        {
+            LogLine("Database import size: ", ConsoleEntry.FormatBytesValue(timeline.Path.GetFileSize()));
+            if (activityCount == 0)
+            {
+                return null;
+            }
+
+            var progress = progressReport.CreateStep(activityCount, ConstantProvider.hev(3) * activityCount / batchCount);
+            var changeLog = await SqlChangeLog.Attach(targetCoreDatabase, transaction, timeline.ChangeLog, cancellationToken).ConfigureAwait(false);
+
+            var entityIdMap = new Dictionary<int, int>();
+            var tagIdMap = new Dictionary<int, int>();
+            var projectIdMap = new Dictionary<int, int>();
+            var nameMap = new Dictionary<int, string>();
+            var keyIdMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            var reverseKeyMap = new Dictionary<string, int>();
+            var usedTagIds = new HashSet<int>();
+            var entityKeys = new List<EntityKeyItem>();
+            var lastSuggestionRuleId = 0;
+
+            Action<Change> changeCallback = change => RegisterChange(change, usedTagIds, entityKeys);
+
+            var migratedCategories = MigrateCategories(sourceTimeline.Database, timeline.Path, entityIdMap, tagIdMap, nameMap, keyIdMap, cancellationToken);
+
+            var firstSequence = migratedCategories.FirstOrDefault()?.Sequence;
+            var lastSequence = migratedCategories.LastOrDefault()?.Sequence;
+            var maxSequence = migratedCategories.Any() ? migratedCategories.Max(s => s.Id) : 0;
+            migratedCategories.Each(changeCallback);
+
+            var migratedLabels = MigrateLabels(sourceTimeline.Database, sourceTimeline.Id, entityIdMap, lastSequence, maxSequence, cancellationToken);
+
+            firstSequence = firstSequence ?? migratedLabels.FirstOrDefault()?.Sequence;
+            lastSequence = migratedLabels.LastOrDefault()?.Sequence ?? lastSequence;
+            maxSequence = migratedLabels.Any() ? migratedLabels.Max(s => s.Id) : maxSequence;
+            migratedLabels.Each(changeCallback);
+
+            Func<Task> writeChanges = () => WriteChanges(transaction, changeLog, progress, cancellationToken);
+
+            var activitiesScope = LogTask("Migrate activities");
+            Task writeTask = null;
+            try
+            {
+                foreach (var batch in sourceDatabaseReader.ReadActivities(sourceTimeline.Id, cancellationToken).Batch(ConstantProvider.daq(17)))
+                {
+                    activitiesScope.Dispose();
+                    activitiesScope = null;
+                    using (LogTask("Migrate batch"))
+                    {
+                        var migratedChanges = MigrateActivities(sourceTimeline.Database, timeline.Path, batch, entityIdMap, tagIdMap, projectIdMap, nameMap, keyIdMap, reverseKeyMap, activityIdMap, lastSequence, maxSequence, cancellationToken);
+
+                        firstSequence = firstSequence ?? RandomSequence.Create(migratedChanges.First());
+                        lastSequence = RandomSequence.Create(migratedChanges.Last());
+                        maxSequence = migratedChanges.Max(s => s.Id);
+                        migratedChanges.Each(changeCallback);
+                    }
+
+                    using (LogTask("Write changes"))
+                    {
+                        if (writeTask != null)
+                        {
+                            await writeTask.ConfigureAwait(false);
+                        }
+                    }
+
+                    writeTask = Task.Run(writeChanges, cancellationToken);
+                    activitiesScope = LogTask("Migrate activities");
+                }
+            }
+            finally
+            {
+                activitiesScope?.Dispose();
+            }
+
+            using (LogTask("Write changes"))
+            {
+                if (writeTask != null)
+                {
+                    await writeTask.ConfigureAwait(false);
+                }
+            }
+
+            using (LogTask("Migrate suggestion rules"))
+            {
+                var migration = await MigrateSuggestionRules(transaction, usedTagIds, lastSuggestionRuleId, changeLog.Database, changeLog.ChangeLog.Name, true, cancellationToken).ConfigureAwait(false);
+                lastSuggestionRuleId = migration.Item1;
+            }
+
+            progress.Report(activityCount);
+
+            if (firstSequence != null)
+            {
+                var updatedChangeLog = new SqlChangeLog(changeLog.ChangeLog.WithSequenceRange(firstSequence, lastSequence, null).WithLastChangeId(maxSequence), changeLog.Database);
+                changeLog = await SqlChangeLog.Update(targetCoreDatabase, transaction, updatedChangeLog, cancellationToken).ConfigureAwait(false);
+            }
+
+            if (lastSuggestionRuleId > 0)
+            {
+                await SetSequenceValue(targetCoreDatabase, transaction, "SuggestionRules." + changeLog.ChangeLog.Name + ".Sequence", lastSuggestionRuleId, cancellationToken).ConfigureAwait(false);
+            }
+
+            return Tuple.Create<ChangeLog, EntityKeyItem[]>(changeLog.ChangeLog, entityKeys.ToArray());
+        }
+    }
+}

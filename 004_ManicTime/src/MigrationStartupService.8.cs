@@ -1,0 +1,415 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Threading;
+using ManicTime.Client.Win.Migrator.Commands.Migrate;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.StartupServices;
+using Shared.Storage.QuickBooksSettings;
+
+internal partial class MigrationStartupService : IStartupService
+{
+    private partial struct MigrateChangeLogsStateMachine : IAsyncStateMachine
+    {
+      void IAsyncStateMachine.MoveNext()
+      {
+        int num = this.State;
+        MigrationStartupService owner = this.Owner;
+        try
+        {
+          if (num != 0)
+            this.Disposable = Loggers.RegisterContextLogger(StringTable.Get(24684), (IDictionary<string, object>) null);
+          try
+          {
+            ConfiguredTaskAwaitable.ConfiguredTaskAwaiter awaiter;
+            if (num == 0)
+            {
+              awaiter = this.Awaiter;
+              this.Awaiter = default(ConfiguredTaskAwaitable.ConfiguredTaskAwaiter);
+              num = -1;
+              this.State = -1;
+              awaiter.GetResult();
+            }
+            else
+            {
+              Loggers.Log.Info((object) StringTable.Get(24579));
+              RecentSearches recentSearches = Migration.GetRecentSearches(owner.sourceDatabaseReader, this.Info, this.Cancellation);
+              if (recentSearches != null)
+              {
+                awaiter = Migration.SaveRecentSearches(owner.recentSearchesDatabase, recentSearches, this.Cancellation).ConfigureAwait(false).GetAwaiter();
+                if (!awaiter.IsCompleted)
+                {
+                  num = 0;
+                  this.State = 0;
+                  this.Awaiter = awaiter;
+                  this.Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
+                  return;
+                }
+                awaiter.GetResult();
+              }
+            }
+          }
+          finally
+          {
+            if (num < 0 && this.Disposable != null)
+              this.Disposable.Dispose();
+          }
+          this.Disposable = (IDisposable) null;
+        }
+        catch (Exception ex)
+        {
+          this.State = -2;
+          this.Builder.SetException(ex);
+          return;
+        }
+        this.State = -2;
+        this.Builder.SetResult();
+      }
+
+      [DebuggerHidden]
+      void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+      {
+        this.Builder.SetStateMachine(stateMachine);
+      }
+    }
+
+    [StructLayout(LayoutKind.Auto)]
+    private struct FinalizeStateMachine : IAsyncStateMachine
+    {
+      public int State;
+      public AsyncTaskMethodBuilder Builder;
+      public MigrationStartupService Owner;
+      public CancellationToken Cancellation;
+      private IDisposable disposable;
+      private ConfiguredTaskAwaitable<QuickBooksSettings>.ConfiguredTaskAwaiter awaiter;
+
+      void IAsyncStateMachine.MoveNext()
+      {
+        int num = this.State;
+        MigrationStartupService owner = this.Owner;
+        try
+        {
+          if (num != 0)
+            this.disposable = Loggers.RegisterContextLogger(StringTable.Get(24636), (IDictionary<string, object>) null);
+          try
+          {
+            ConfiguredTaskAwaitable<QuickBooksSettings>.ConfiguredTaskAwaiter awaiter;
+            if (num == 0)
+            {
+              awaiter = this.awaiter;
+              this.awaiter = default(ConfiguredTaskAwaitable<QuickBooksSettings>.ConfiguredTaskAwaiter);
+              num = -1;
+              this.State = -1;
+              awaiter.GetResult();
+            }
+            else
+            {
+              Loggers.Log.Info((object) "Migrating QuickBook refresh token.");
+              QuickBooksSettings qbSettings = Migration.GetQbSettings(owner.sourceDatabaseReader, this.Cancellation);
+              if (qbSettings != null)
+              {
+                awaiter = Migration.SaveQbSettings(owner.quickBooksSettingsDatabase, qbSettings, this.Cancellation).ConfigureAwait(false).GetAwaiter();
+                if (!awaiter.IsCompleted)
+                {
+                  num = 0;
+                  this.State = 0;
+                  this.awaiter = awaiter;
+                  this.Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
+                  return;
+                }
+                awaiter.GetResult();
+              }
+            }
+          }
+          finally
+          {
+            if (num < 0 && this.disposable != null)
+              this.disposable.Dispose();
+          }
+          this.disposable = (IDisposable) null;
+        }
+        catch (Exception ex)
+        {
+          this.State = -2;
+          this.Builder.SetException(ex);
+          return;
+        }
+        this.State = -2;
+        this.Builder.SetResult();
+      }
+
+      [DebuggerHidden]
+      void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+      {
+        this.Builder.SetStateMachine(stateMachine);
+      }
+    }
+
+    [StructLayout(LayoutKind.Auto)]
+    private struct DynamicSettingsApplier : IAsyncStateMachine
+    {
+      public int State;
+      public AsyncTaskMethodBuilder Builder;
+      public MigrationStartupService Owner;
+      public MigrationInfo Migration;
+      public CancellationToken Cancellation;
+      private IDisposable disposable;
+      private ConfiguredTaskAwaitable<DynamicSettings>.ConfiguredTaskAwaiter awaiter;
+
+      void IAsyncStateMachine.MoveNext()
+      {
+        int num = this.State;
+        MigrationStartupService owner = this.Owner;
+        try
+        {
+          if (num != 0)
+            this.disposable = Loggers.RegisterContextLogger(StringTable.Get(24820), (IDictionary<string, object>) null);
+          try
+          {
+            ConfiguredTaskAwaitable<DynamicSettings>.ConfiguredTaskAwaiter awaiter;
+            if (num != 0)
+            {
+              Loggers.Log.Info((object) ">>> Migration from existing version founded.");
+              DynamicSettings settings = new DynamicSettings();
+              owner.ApplyMigrationSettings(this.Migration, ref settings, this.Cancellation);
+              owner.ApplyGeneralSettings(ref settings, this.Cancellation);
+              owner.ApplyUserSettings(ref settings, this.Cancellation);
+              owner.ApplyOtherSettings(ref settings, this.Cancellation);
+              awaiter = owner.settingsDatabase.SaveAsync(settings, this.Cancellation).ConfigureAwait(false).GetAwaiter();
+              if (!awaiter.IsCompleted)
+              {
+                num = 0;
+                this.State = 0;
+                this.awaiter = awaiter;
+                this.Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
+                return;
+              }
+            }
+            else
+            {
+              awaiter = this.awaiter;
+              this.awaiter = default(ConfiguredTaskAwaitable<DynamicSettings>.ConfiguredTaskAwaiter);
+              num = -1;
+              this.State = -1;
+            }
+            awaiter.GetResult();
+          }
+          finally
+          {
+            if (num < 0 && this.disposable != null)
+              this.disposable.Dispose();
+          }
+          this.disposable = (IDisposable) null;
+        }
+        catch (Exception ex)
+        {
+          this.State = -2;
+          this.Builder.SetException(ex);
+          return;
+        }
+        this.State = -2;
+        this.Builder.SetResult();
+      }
+
+      [DebuggerHidden]
+      void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+      {
+        this.Builder.SetStateMachine(stateMachine);
+      }
+    }
+
+    [StructLayout(LayoutKind.Auto)]
+    private struct MigrateStateMachine : IAsyncStateMachine
+    {
+      public int State;
+      public AsyncTaskMethodBuilder Builder;
+      public MigrationStartupService Owner;
+      public MigrationInfo Migration;
+      public CancellationToken Cancellation;
+      private IDisposable disposable;
+      private Dictionary<int, int> idMap;
+      private Tuple<int, TagSourceInstanceDocument>[] tagSources;
+      private int index;
+      private int tagId;
+      private ConfiguredTaskAwaitable<TagSourceInstanceDocument>.ConfiguredTaskAwaiter sourceAwaiter;
+      private TagCombinationListDto[] combinations;
+      private ConfiguredTaskAwaitable<TagCombinationListDto>.ConfiguredTaskAwaiter combinationAwaiter;
+
+      void IAsyncStateMachine.MoveNext()
+      {
+        int num = this.State;
+        MigrationStartupService owner = this.Owner;
+        try
+        {
+          if ((uint) num > 1U)
+            this.disposable = Loggers.RegisterContextLogger(StringTable.Get(24731), (IDictionary<string, object>) null);
+          try
+          {
+            bool resumeSource = num == 0;
+            bool resumeCombination = num == 1;
+            if (!resumeSource && !resumeCombination)
+            {
+              Loggers.Log.Info((object) "Migrating tag source.");
+              this.idMap = new Dictionary<int, int>();
+              this.tagSources = TagSourceMigration.GetTagSources(owner.sourceDatabaseReader, this.Migration, this.Cancellation);
+              this.index = 0;
+            }
+            if (!resumeCombination)
+            {
+              while (resumeSource || this.index < this.tagSources.Length)
+              {
+                ConfiguredTaskAwaitable<TagSourceInstanceDocument>.ConfiguredTaskAwaiter awaiter;
+                if (resumeSource)
+                {
+                  resumeSource = false;
+                  awaiter = this.sourceAwaiter;
+                  this.sourceAwaiter = default(ConfiguredTaskAwaitable<TagSourceInstanceDocument>.ConfiguredTaskAwaiter);
+                  num = -1;
+                  this.State = -1;
+                }
+                else
+                {
+                  Tuple<int, TagSourceInstanceDocument> source = this.tagSources[this.index];
+                  TagSourceInstanceDocument sourceInstanceDocument = source.Item2;
+                  this.tagId = source.Item1;
+                  awaiter = TagSourceMigration.MigrateTagSourceInstance(owner.tagSourceInstanceDatabase, sourceInstanceDocument, this.Cancellation).ConfigureAwait(false).GetAwaiter();
+                  if (!awaiter.IsCompleted)
+                  {
+                    num = 0;
+                    this.State = 0;
+                    this.sourceAwaiter = awaiter;
+                    this.Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
+                    return;
+                  }
+                }
+                TagSourceInstanceDocument migratedDocument = awaiter.GetResult();
+                this.idMap[this.tagId] = migratedDocument.Id;
+                ++this.index;
+              }
+              this.tagSources = (Tuple<int, TagSourceInstanceDocument>[]) null;
+              this.combinations = TagSourceMigration.GetTagCombinations(owner.sourceDatabaseReader, this.idMap, this.Cancellation);
+              this.index = 0;
+            }
+            while (resumeCombination || this.index < this.combinations.Length)
+            {
+              ConfiguredTaskAwaitable<TagCombinationListDto>.ConfiguredTaskAwaiter awaiter;
+              if (resumeCombination)
+              {
+                resumeCombination = false;
+                awaiter = this.combinationAwaiter;
+                this.combinationAwaiter = default(ConfiguredTaskAwaitable<TagCombinationListDto>.ConfiguredTaskAwaiter);
+                num = -1;
+                this.State = -1;
+              }
+              else
+              {
+                TagCombinationListDto combinationListDto = this.combinations[this.index];
+                awaiter = TagSourceMigration.MigrateTagCombination(owner.tagCombinationListDatabase, combinationListDto, this.Cancellation).ConfigureAwait(false).GetAwaiter();
+                if (!awaiter.IsCompleted)
+                {
+                  num = 1;
+                  this.State = 1;
+                  this.combinationAwaiter = awaiter;
+                  this.Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
+                  return;
+                }
+              }
+              awaiter.GetResult();
+              ++this.index;
+            }
+            this.combinations = (TagCombinationListDto[]) null;
+            this.idMap = (Dictionary<int, int>) null;
+          }
+          finally
+          {
+            if (num < 0 && this.disposable != null)
+              this.disposable.Dispose();
+          }
+          this.disposable = (IDisposable) null;
+        }
+        catch (Exception ex)
+        {
+          this.State = -2;
+          this.Builder.SetException(ex);
+          return;
+        }
+        this.State = -2;
+        this.Builder.SetResult();
+      }
+
+      [DebuggerHidden]
+      void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+      {
+        this.Builder.SetStateMachine(stateMachine);
+      }
+    }
+
+  internal sealed class ChangeLogContext
+  {
+    public Dictionary<int, int> Ids;
+
+    internal bool ContainsId(int id)
+    {
+      return !this.Ids.ContainsKey(id);
+    }
+  }
+
+  internal sealed class DocumentContext
+  {
+    public Dictionary<int, SourceFolder> Folders;
+    public Func<string, SourceFolder> FolderSelector;
+
+    internal bool AllFoldersMatch(string name)
+    {
+      MigrationStartupService.FolderNameMatcher matcher = new MigrationStartupService.FolderNameMatcher();
+      matcher.name = name;
+      return this.Folders.Values.All<SourceFolder>(new Func<SourceFolder, bool>(matcher.MatchesFolderName));
+    }
+
+    internal SourceFolder FindFolder(string key)
+    {
+      MigrationStartupService.FolderKeyMatcher matcher = new MigrationStartupService.FolderKeyMatcher();
+      matcher.key = key;
+      return this.Folders.Values.First<SourceFolder>(new Func<SourceFolder, bool>(matcher.MatchesFolderKey));
+    }
+  }
+
+  internal sealed class FolderNameMatcher
+  {
+    public string name;
+
+    internal bool MatchesFolderName(SourceFolder folder)
+    {
+      return NameComparer.Matches(folder.Path, this.name);
+    }
+  }
+
+  internal sealed class FolderKeyMatcher
+  {
+    public string key;
+
+    internal bool MatchesFolderKey(SourceFolder folder)
+    {
+      return StringMatcher.Matches(folder.Path, this.key);
+    }
+  }
+
+  internal sealed partial class ComputerUsageContext
+  {
+    public Dictionary<int, SourceGroup> Groups;
+    public Func<string, SourceGroup> GroupSelector;
+
+    internal bool AllGroupsMatch(string name)
+    {
+      MigrationStartupService.GroupNameFilter filter = new MigrationStartupService.GroupNameFilter();
+      filter.ExpectedName = name;
+      return this.Groups.Values.All<SourceGroup>(new Func<SourceGroup, bool>(filter.MatchesExpectedName));
+    }
+  }
+}

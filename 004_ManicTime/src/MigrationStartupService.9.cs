@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using Oblatix.ManicTime.Shared.StartupServices;
+
+internal partial class MigrationStartupService : IStartupService
+{
+    internal sealed partial class ComputerUsageContext
+    {
+        internal SourceGroup FindGroupByName(string name)
+        {
+            var matcher = new GroupNameMatcher();
+            matcher.TargetName = name;
+            return Groups.Values.First(matcher.MatchesTargetName);
+        }
+    }
+
+    internal sealed class GroupNameFilter
+    {
+        public string ExpectedName;
+
+        internal bool MatchesExpectedName(SourceGroup group)
+        {
+            return string.Equals(group.Name, ExpectedName);
+        }
+    }
+
+    internal sealed class GroupNameMatcher
+    {
+        public string TargetName;
+
+        internal bool MatchesTargetName(SourceGroup group)
+        {
+            return group.Name == TargetName;
+        }
+    }
+
+    internal sealed class FolderRunContext
+    {
+        public Dictionary<int, int> IdMap;
+
+        internal bool IsUnmapped(int id)
+        {
+            return !IdMap.ContainsKey(id);
+        }
+    }
+
+    internal sealed class FolderFilterContext
+    {
+        public int[] AllowedIds;
+        public Func<SourceFolder, bool> FolderPredicate;
+
+        internal bool IsAllowedFolder(SourceFolder folder)
+        {
+            return AllowedIds.Contains(folder.Id);
+        }
+    }
+
+    internal sealed class GroupMigrationState
+    {
+        public Dictionary<int, int> ExcludedGroupIds;
+        public Dictionary<int, SourceGroupList> GroupListsById;
+        public Dictionary<int, int> ExcludedGroupListIds;
+        public Dictionary<int, SourceGroup> GroupsById;
+        public Dictionary<int, int> ExcludedFolderIds;
+        public Dictionary<int, SourceFolder> FoldersById;
+
+        internal bool IsGroupExcluded(int id)
+        {
+            return !ExcludedGroupIds.ContainsKey(id);
+        }
+
+        internal void AddGroupList(SourceGroupList groupList)
+        {
+            GroupListsById.Add(groupList.Id, groupList);
+        }
+
+        internal bool HasGroupList(int id)
+        {
+            return !GroupListsById.ContainsKey(id);
+        }
+
+        internal bool IsGroupListExcluded(int id)
+        {
+            return !ExcludedGroupListIds.ContainsKey(id);
+        }
+
+        internal void AddGroup(SourceGroup group)
+        {
+            GroupsById.Add(group.Id, group);
+        }
+
+        internal bool HasGroup(int id)
+        {
+            return !GroupsById.ContainsKey(id);
+        }
+
+        internal bool IsFolderExcluded(int id)
+        {
+            return !ExcludedFolderIds.ContainsKey(id);
+        }
+
+        internal void AddFolder(SourceFolder folder)
+        {
+            FoldersById.Add(folder.Id, folder);
+        }
+
+        internal bool HasFolder(int id)
+        {
+            return !FoldersById.ContainsKey(id);
+        }
+    }
+
+    internal sealed class PairValueFilter
+    {
+        public int ExpectedValue;
+
+        internal bool MatchesExpectedValue(KeyValuePair<int, int> pair)
+        {
+            return pair.Value == ExpectedValue;
+        }
+    }
+}

@@ -1,0 +1,307 @@
+using System.Linq;
+
+internal partial class MigrationStartupService
+    : Oblatix.ManicTime.Shared.StartupServices.IStartupService
+{
+    private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.TargetCoreDatabase targetCoreDatabase;
+    private readonly Oblatix.ManicTime.Shared.DeviceInformation.IDeviceInfoReader deviceInfoReader;
+    private readonly Shared.Storage.Databases.Sql.ISqlDatabase sqlDatabase;
+    private readonly Shared.Storage.Timelines.ITimelineService timelineService;
+    private readonly Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.IChangeLogEntityKeyIndexDatabase changeLogEntityKeyIndexDatabase;
+    private readonly Oblatix.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings;
+    private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.ProgressReport progressReport;
+    private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics.StatisticsDatabase statisticsDatabase;
+    private readonly Shared.Storage.Timesheets.TimesheetDatabase timesheetDatabase;
+    private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag.LastActiveTagDatabase lastActiveTagDatabase;
+    private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch.RecentSearchesDatabase recentSearchesDatabase;
+    private readonly Shared.Storage.QuickBooksSettings.QuickBooksSettingsDatabase quickBooksSettingsDatabase;
+    private readonly Shared.Storage.AppSettings.SettingsDatabase settingsDatabase;
+    private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.TagSourceInstanceDatabase tagSourceInstanceDatabase;
+    private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.TagCombinationListDatabase tagCombinationListDatabase;
+    private readonly TargetServer tagMapping;
+    private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceDatabaseReader sourceDatabaseReader;
+    private const double ProgressThreshold = 95.0;
+
+    public MigrationStartupService(
+        ManicTime.Client.Win.Migrator.Commands.Migrate.MigrateConfiguration config,
+        Shared.Storage.Sqlite.SqliteSqlDatabaseProvider databaseProvider,
+        ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.TargetCoreDatabase devicesDatabase,
+        Oblatix.ManicTime.Shared.DeviceInformation.IDeviceInfoReader deviceInfoReader,
+        Shared.Storage.Timelines.ITimelineService timelineDatabase,
+        Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.IChangeLogEntityKeyIndexDatabase changeLogCache,
+        Oblatix.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings,
+        ManicTime.Client.Win.Migrator.Commands.Migrate.ProgressReport progressReport,
+        ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics.StatisticsDatabase statisticsDatabase,
+        Shared.Storage.Timesheets.TimesheetDatabase timesheetDatabase,
+        ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag.LastActiveTagDatabase lastActiveTagDatabase,
+        ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch.RecentSearchesDatabase recentSearchesDatabase,
+        Shared.Storage.QuickBooksSettings.QuickBooksSettingsDatabase quickBooksSettingsDatabase,
+        Shared.Storage.AppSettings.SettingsDatabase settingsDatabase,
+        ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.TagSourceInstanceDatabase tagSourceInstanceDatabase,
+        ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.TagCombinationListDatabase tagCombinationListDatabase,
+        TargetServer progressTracker
+        )
+    {
+        this.targetCoreDatabase = devicesDatabase;
+        this.deviceInfoReader = deviceInfoReader;
+        this.globalAppSettings = globalAppSettings;
+        this.changeLogEntityKeyIndexDatabase = changeLogCache;
+        this.sqlDatabase = databaseProvider.GetSqlDatabase(
+            new Shared.Storage.Sqlite.SqliteDatabaseSettings(
+                Oblatix.ManicTime.Shared.AppSettings.GlobalAppSettingsSnapshotExtensions.Get<string>(
+                    globalAppSettings.Snapshot,
+                    "ManicTimeDbFilePath"
+                    ),
+                config.replace,
+                null
+                )
+            );
+        this.timelineService = timelineDatabase;
+        this.progressReport = progressReport;
+        this.statisticsDatabase = statisticsDatabase;
+        this.timesheetDatabase = timesheetDatabase;
+        this.recentSearchesDatabase = recentSearchesDatabase;
+        this.lastActiveTagDatabase = lastActiveTagDatabase;
+        this.settingsDatabase = settingsDatabase;
+        this.tagSourceInstanceDatabase = tagSourceInstanceDatabase;
+
+        this.quickBooksSettingsDatabase = quickBooksSettingsDatabase;
+        this.tagCombinationListDatabase = tagCombinationListDatabase;
+
+        this.tagMapping = progressTracker;
+
+        this.sourceDatabaseReader = new ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceDatabaseReader(
+            config.SourcePath,
+            config.replace
+            );
+    }
+
+
+    public System.Threading.Tasks.Task<Oblatix.ManicTime.Shared.StartupServices.StartupServiceStartResult> StartAsync(
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        var stateMachine = default(MigrationStartStateMachine);
+        stateMachine.owner = this;
+        stateMachine.cancellationToken = cancellationToken;
+        stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<Oblatix.ManicTime.Shared.StartupServices.StartupServiceStartResult>.Create();
+        stateMachine.state = -1;
+        var builder = stateMachine.builder;
+        builder.Start(ref stateMachine);
+        return stateMachine.builder.Task;
+    }
+
+
+    private System.Threading.Tasks.Task
+    PrepareAsync(
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        var stateMachine = default(PrepareAsyncStateMachine);
+        stateMachine.owner = this;
+        stateMachine.cancellationToken = cancellationToken;
+        stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+        stateMachine.state = -1;
+        var builder = stateMachine.builder;
+        builder.Start(ref stateMachine);
+        return stateMachine.builder.Task;
+    }
+
+
+    private System.Threading.Tasks.Task<System.Tuple<ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceTimeline, Shared.Storage.Timelines.Timeline, ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.ViewTimeline>[]>
+    ReadTimelinesAsync(
+            ManicTime.Client.Win.Migrator.Commands.Migrate.MigrationInfo migrationInfo,
+            System.Threading.CancellationToken cancellationToken
+            )
+    {
+        var stateMachine = default(ReadTimelinesStateMachine);
+        stateMachine.Owner = this;
+        stateMachine.Info = migrationInfo;
+        stateMachine.CancellationToken = cancellationToken;
+        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<System.Tuple<ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceTimeline, Shared.Storage.Timelines.Timeline, ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.ViewTimeline>[]>.Create();
+        stateMachine.State = -1;
+        var builder = stateMachine.Builder;
+        builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
+    }
+
+    private System.Threading.Tasks.Task<System.Tuple<Shared.Storage.Timelines.ChangeLogs.ChangeLog, Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.EntityKeyItem[]>>
+    ReadChangeLogAsync(
+        Shared.Storage.Databases.IDatabaseTransaction transaction,
+        ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceTimeline timeline,
+        Shared.Storage.Timelines.Timeline targetTimeline,
+        int activityCount,
+        int batchCount,
+        System.Collections.Generic.Dictionary<int, int> activityIdMap,
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        var stateMachine = default(ReadChangeLogStateMachine);
+        stateMachine.Owner = this;
+        stateMachine.Transaction = transaction;
+        stateMachine.SourceTimeline = timeline;
+        stateMachine.Timeline = targetTimeline;
+        stateMachine.ActivityCount = activityCount;
+        stateMachine.BatchCount = batchCount;
+        stateMachine.ActivityIdMap = activityIdMap;
+        stateMachine.CancellationToken = cancellationToken;
+        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<System.Tuple<Shared.Storage.Timelines.ChangeLogs.ChangeLog, Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.EntityKeyItem[]>>.Create();
+        stateMachine.State = -1;
+        var builder = stateMachine.Builder;
+        builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
+    }
+
+    private System.Threading.Tasks.Task
+    MigrateActivityAsync(
+        ManicTime.Client.Win.Migrator.Commands.Migrate.MigrationInfo migrationInfo,
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        var stateMachine = default(MigrateActivityStateMachine);
+        stateMachine.Owner = this;
+        stateMachine.Info = migrationInfo;
+        stateMachine.CancellationToken = cancellationToken;
+        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+        stateMachine.State = -1;
+        var builder = stateMachine.Builder;
+        builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
+    }
+
+    private System.Threading.Tasks.Task
+    ClearStagingAsync(
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        var stateMachine = default(ClearStagingStateMachine);
+        stateMachine.Owner = this;
+        stateMachine.Token = cancellationToken;
+        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+        stateMachine.State = -1;
+        var builder = stateMachine.Builder;
+        builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
+    }
+
+    private System.Threading.Tasks.Task
+    MigrateTimelinesAsync(
+        ManicTime.Client.Win.Migrator.Commands.Migrate.MigrationInfo migrationInfo,
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        var stateMachine = default(MigrateTimelinesStateMachine);
+        stateMachine.Owner = this;
+        stateMachine.Info = migrationInfo;
+        stateMachine.Token = cancellationToken;
+        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+        stateMachine.State = -1;
+        var builder = stateMachine.Builder;
+        builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
+    }
+
+    private System.Threading.Tasks.Task
+    FlushAsync(
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        var stateMachine = default(ActiveTagMigrationStateMachine);
+        stateMachine.Owner = this;
+        stateMachine.Token = cancellationToken;
+        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+        stateMachine.State = -1;
+        var builder = stateMachine.Builder;
+        builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
+    }
+
+    private System.Threading.Tasks.Task
+    MigrateChangeLogsAsync(
+        ManicTime.Client.Win.Migrator.Commands.Migrate.MigrationInfo migrationInfo,
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        var stateMachine = default(MigrateChangeLogsStateMachine);
+        stateMachine.Owner = this;
+        stateMachine.Info = migrationInfo;
+        stateMachine.Cancellation = cancellationToken;
+        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+        stateMachine.State = -1;
+        var builder = stateMachine.Builder;
+        builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
+    }
+
+    private System.Threading.Tasks.Task
+    FinalizeAsync(
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        var stateMachine = default(FinalizeStateMachine);
+        stateMachine.Owner = this;
+        stateMachine.Cancellation = cancellationToken;
+        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+        stateMachine.State = -1;
+        var builder = stateMachine.Builder;
+        builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
+    }
+
+    private System.Threading.Tasks.Task
+    MigrateTagsAsync(
+        ManicTime.Client.Win.Migrator.Commands.Migrate.MigrationInfo migrationInfo,
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        var stateMachine = default(DynamicSettingsApplier);
+        stateMachine.Owner = this;
+        stateMachine.Migration = migrationInfo;
+        stateMachine.Cancellation = cancellationToken;
+        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+        stateMachine.State = -1;
+        var builder = stateMachine.Builder;
+        builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
+    }
+
+    private void
+    ApplyTagShortcuts(
+        ref Oblatix.ManicTime.Shared.DynamicSettings settings,
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        using (ManicTime.Client.Win.Migrator.Infrastructure.Measures.Measure("Config", null))
+        {
+            var tagShortcuts = ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagShortcuts.TagShortcutHelper.Read(
+                this.sourceDatabaseReader,
+                cancellationToken
+                );
+
+            if (tagShortcuts.Any())
+            {
+                settings = settings.Set("TagShortcuts", tagShortcuts);
+            }
+        }
+    }
+
+    private void
+    ApplyPinnedTags(
+        ref Oblatix.ManicTime.Shared.DynamicSettings settings,
+        System.Threading.CancellationToken cancellationToken
+        )
+    {
+        using (ManicTime.Client.Win.Migrator.Infrastructure.Measures.Measure("PinnedTags", null))
+        {
+            var pinnedTags = ManicTime.Client.Win.Migrator.Commands.Migrate.Target.PinnedTags.PinnedTagHelper.Read(
+                this.sourceDatabaseReader,
+                cancellationToken
+                );
+
+            if (pinnedTags != null)
+            {
+                settings = settings.Set("PinnedTags", pinnedTags);
+            }
+        }
+    }
+}

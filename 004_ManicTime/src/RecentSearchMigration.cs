@@ -1,0 +1,39 @@
+using System.Linq;
+using System.Threading;
+using ManicTime.Client.Win.Migrator.Commands.Migrate;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch;
+using ManicTime.Client.Win.Migrator.Defaults;
+using Finkit.ManicTime.Shared.Helpers;
+
+internal class RecentSearchMigration
+{
+	public static ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch.RecentSearches MigrateRecentSearches(
+		SourceDatabaseReader sourceDatabaseReader,
+		MigrationInfo migrationInfo,
+		CancellationToken cancellationToken)
+	{
+		SourceRecentSearches recentSearchesSource = sourceDatabaseReader.ReadRecentSearches(cancellationToken);
+
+		if (recentSearchesSource == null)
+			return null;
+
+		var recentSearchesTarget = recentSearchesSource.RecentSearches
+			.Select(sourceRecentSearch =>
+			{
+				ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.ViewTimeline viewTimelineTarget = migrationInfo.TimelineIdToTargetDictionary
+					.GetValueOrDefault(sourceRecentSearch.TimelineId);
+				if (viewTimelineTarget == null)
+					return null;
+
+				return new RecentSearch(
+					sourceRecentSearch.SearchText,
+					viewTimelineTarget.Key);
+			})
+			.Where(x => x != null)
+			.ToArray();
+
+		return new ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch.RecentSearches(recentSearchesTarget);
+	}
+}

@@ -1,0 +1,5 @@
+internal class TextPair
+{
+	public string FirstText { get; set; }
+	public string SecondText { get; set; }
+}

@@ -1,0 +1,5 @@
+internal sealed class NodePair
+{
+    internal HuffmanNode First;
+    internal HuffmanNode Second;
+}
