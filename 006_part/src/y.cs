@@ -1,0 +1,11 @@
+using System;
+using System.IO;
+
+// The decompressor of the embedded string and value tables. Embedded strings and values are not decoded here.
+internal static class y
+{
+    internal static MemoryStream dz(Stream stream)
+    {
+        throw new NotSupportedException("Embedded strings and values are not decoded.");
+    }
+}
