@@ -54,6 +54,8 @@ namespace Plugins.CustomTitle
                 return this._Paterns;
             }
         }
+        public string FilePath => this.LocalRulesFilePath;
+
         public string GetCommonRulesFilePath()
         {
             return Path.Combine(this.commonRulesDir, Const.RulesFileName);
@@ -78,7 +80,7 @@ namespace Plugins.CustomTitle
             {
                 if (this.Paterns == null)
                     return (DocumentInfo) null;
-                DocumentInfo document1 = this.cache.Get(application);
+                DocumentInfo document1 = this.cache.GetOrClearFromCache(application);
                 if (document1 != null)
                     return document1;
                 foreach (CustomTitleRetreiver.RuleEntry patern1 in ((IEnumerable<CustomTitleRetreiver.RuleEntry>) this.Paterns).Where(p => string.Equals(application.ProcessName, p.Pattern, StringComparison.OrdinalIgnoreCase)))
@@ -88,13 +90,13 @@ namespace Plugins.CustomTitle
                     if (patern1.Category != null)
                     {
                         string name;
-                        if (!this.TryGetNamePatern(application.ExecutablePath, patern1.Replacement, patern1.Category, out name))
+                        if (!this.TryGetNamePatern(application.WindowTitle, patern1.Replacement, patern1.Category, out name))
                             continue;
                         documentPath = name;
                     }
                     else
                     {
-                        Match match1 = Regex.Match(application.ExecutablePath, patern1.Replacement);
+                        Match match1 = Regex.Match(application.WindowTitle, patern1.Replacement);
                         if (match1.Success && match1.Groups.Count >= 2)
                         {
                             for (int i = 1; i < match1.Groups.Count; i++)
@@ -110,13 +112,13 @@ namespace Plugins.CustomTitle
                         if (patern1.Note != null)
                         {
                             string result;
-                            if (!this.TryGetNamePatern(application.ExecutablePath, patern1.Label, patern1.Note, out result))
+                            if (!this.TryGetNamePatern(application.WindowTitle, patern1.Label, patern1.Note, out result))
                                 continue;
                             fileName = result;
                         }
                         else
                         {
-                            Match match2 = Regex.Match(application.ExecutablePath, patern1.Label);
+                            Match match2 = Regex.Match(application.WindowTitle, patern1.Label);
                             if (match2.Success && match2.Groups.Count >= 2)
                             {
                                 for (int i = 1; i < match2.Groups.Count; i++)
@@ -147,8 +149,8 @@ namespace Plugins.CustomTitle
                             docInfo.SetName(p);
                             docInfo.SetDocumentType(Finkit.ManicTime.Shared.DocumentTracking.DocumentTypes.File);
                             if (isFile)
-                                if (path != null || this.cache.fillDocPathFromExe)
-                                    this.cache.Add(application, docInfo);
+                                if (path != null || this.cache.CheckJumpListFileRetryExceeded())
+                                    this.cache.Cache(application, docInfo);
 
                             return docInfo;
                         }
@@ -158,7 +160,7 @@ namespace Plugins.CustomTitle
                             docInfo.SetExecutablePath(documentPath);
                             docInfo.SetName(fileName);
                             docInfo.SetDocumentType(Finkit.ManicTime.Shared.DocumentTracking.DocumentTypes.File);
-                            this.cache.Add(application, docInfo);
+                            this.cache.Cache(application, docInfo);
                             return docInfo;
                         }
                     }
@@ -191,8 +193,8 @@ namespace Plugins.CustomTitle
             try
             {
                 this.StopWatching();
-                this.fileWatcher = CustomTitleFileWatcher.AddWatcher(this.CommonRulesFilePath);
-                this.fileWatcher.FileSytstemChanged += new EventHandler(this.FileSystemWatcher_Changed);
+                this.fileWatcher = new CustomTitleFileWatcher(this.CommonRulesFilePath);
+                this.fileWatcher.Changed += new EventHandler(this.FileSystemWatcher_Changed);
                 this.fileWatcher.Start();
             }
             catch (Exception ex)
@@ -205,8 +207,8 @@ namespace Plugins.CustomTitle
         {
             if (this.fileWatcher != null)
             {
-                this.fileWatcher.FileSytstemChanged -= new EventHandler(this.FileSystemWatcher_Changed);
-                this.fileWatcher.Dispose();
+                this.fileWatcher.Changed -= new EventHandler(this.FileSystemWatcher_Changed);
+                this.fileWatcher.Stop();
                 this.fileWatcher = null;
             }
         }

@@ -1,16 +1,14 @@
 /*
  * Wires up the custom title plugin when the host constructs it. It builds a title retriever from
- * the title logic, a cache and a recent-file lookup, and registers it with the host as the
+ * the plug-in's data folder and a recent-file lookup, and registers it with the host as the
  * document retriever. It then moves the rules file from the path stored in the global settings to
  * the retriever's own path, and writes default text there if no file exists yet. Finally it
- * subscribes to settings so the recent-file lookup's Enabled flag follows the
+ * subscribes to settings so the recent-file lookup's IsEnabled flag follows the
  * UseJumpListRecentFile setting; Dispose ends that subscription and disposes the retriever.
  */
 using System;
 using System.Diagnostics;
 using System.IO;
-using Plugins.CustomTitle.Configuration;
-using Plugins.CustomTitle.CustomTitles;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
@@ -35,11 +33,11 @@ namespace Plugins.CustomTitle
       IServiceRegistry serviceRegistry,
       PluginContext pluginContext)
     {
-      var settings = appSettings.Current;
+      var settings = appSettings.Snapshot;
 
       _customTitleRetreiver = new CustomTitleRetreiver(
-        new CustomTitleLogic(pluginContext),
-        new CustomTitleCache(pluginContext),
+        pluginContext.DataDirectory,
+        pluginContext.DataDirectory,
         _jumpListRetreiver);
 
       serviceRegistry.RegisterInstance<IDocumentRetreiver>(_customTitleRetreiver);
@@ -54,7 +52,7 @@ namespace Plugins.CustomTitle
 
       _applicationSettingsSubscription = appSettings.SafeSubscribe(GlobalAppSettingsChanged);
 
-      // Applying the current snapshot directly sets Enabled at startup instead of waiting for a
+      // Applying the current snapshot directly sets IsEnabled at startup instead of waiting for a
       // settings change.
       GlobalAppSettingsChanged(settings);
     }
@@ -64,7 +62,7 @@ namespace Plugins.CustomTitle
       var useJumpListRecentFile = settings.Get<bool?>(AppSettingsKeyMap.Global.UseJumpListRecentFile);
 
       // A missing setting (null) leaves the recent-file lookup disabled.
-      _jumpListRetreiver.Enabled = useJumpListRecentFile.GetValueOrDefault();
+      _jumpListRetreiver.SetIsEnabled(useJumpListRecentFile.GetValueOrDefault());
     }
 
     private void MoveCustomTitleFile(string oldFile, string newFile)

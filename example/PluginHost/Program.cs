@@ -1,16 +1,20 @@
 // The example host: constructs a plug-in's [Plugin] class with the host stand-in, then uses what it registered.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
 namespace PluginHost
 {
     public static class Program
     {
-        private const string Usage = "usage: PluginHost socket [process name]";
+        private const string Usage = "usage: PluginHost socket [process name]\n"
+            + "       PluginHost customtitle <data folder> [--old-file <path>] [--jumplist] <process>=<window title>...";
 
         public static int Main(string[] args)
         {
@@ -25,6 +29,8 @@ namespace PluginHost
                 {
                     case "socket":
                         return Socket(args.Skip(1).FirstOrDefault() ?? "chrome", output);
+                    case "customtitle" when args.Length > 1:
+                        return CustomTitle(args.Skip(1).ToList(), output);
                     default:
                         output.WriteLine(Usage);
                         return 2;
@@ -44,7 +50,7 @@ namespace PluginHost
         private static int Socket(string processName, TextWriter output)
         {
             var registry = new ServiceRegistry();
-            var assembly = ConstructPlugin("Plugins.Socket", registry);
+            var assembly = ConstructPlugin("Plugins.Socket", registry).GetType().Assembly;
             foreach (var retriever in registry.GetInstances<IDocumentRetreiver>())
                 PrintDocument(output, retriever.GetDocument(new ApplicationInfo { ProcessName = processName }));
             foreach (var provider in Implementations<IApplicationStatusProvider>(assembly))
@@ -52,15 +58,42 @@ namespace PluginHost
             return 0;
         }
 
+        private static int CustomTitle(List<string> args, TextWriter output)
+        {
+            var settings = new Dictionary<string, object>();
+            var context = new PluginContext { Name = "CustomTitle", DataDirectory = Path.GetFullPath(args[0]) };
+            args.RemoveAt(0);
+            var oldFile = args.IndexOf("--old-file");
+            if (oldFile >= 0)
+            {
+                settings[AppSettingsKeyMap.Global.CustomTitleFile] = args[oldFile + 1];
+                args.RemoveRange(oldFile, 2);
+            }
+            if (args.Remove("--jumplist"))
+                settings[AppSettingsKeyMap.Global.UseJumpListRecentFile] = true;
+
+            var registry = new ServiceRegistry();
+            using (ConstructPlugin("Plugins.CustomTitle", new GlobalAppSettings(settings), registry, context) as IDisposable)
+            {
+                var retriever = registry.GetInstances<IDocumentRetreiver>().Single();
+                foreach (var application in args.Select(a => a.Split(new[] { '=' }, 2)))
+                {
+                    output.Write(application[0] + " \"" + application[1] + "\" -> ");
+                    PrintDocument(output, retriever.GetDocument(new ApplicationInfo { ProcessName = application[0], Name = application[0], WindowTitle = application[1] }));
+                }
+            }
+            return 0;
+        }
+
         private static void PrintDocument(TextWriter output, DocumentInfo document)
         {
             output.WriteLine(document == null
                 ? "document: none"
-                : "document: " + document.DocumentType + " | " + document.DocumentName + " | " + document.DocumentGroupName + " | " + document.Title);
+                : "document: " + document.DocumentType + " | " + document.DocumentName + " | " + (document.ExecutablePath ?? document.DocumentGroupName) + " | " + document.Title);
         }
 
         /// <summary>Loads the plug-in assembly and constructs its [Plugin] class from the host services that its constructor asks for.</summary>
-        private static Assembly ConstructPlugin(string assemblyName, params object[] hostServices)
+        private static object ConstructPlugin(string assemblyName, params object[] hostServices)
         {
             var assembly = Assembly.Load(assemblyName);
             var type = LoadableTypes(assembly).Single(t => t.GetCustomAttributes(typeof(PluginAttribute), false).Any());
@@ -68,8 +101,7 @@ namespace PluginHost
             var arguments = constructor.GetParameters()
                 .Select(p => hostServices.First(s => p.ParameterType.IsInstanceOfType(s)))
                 .ToArray();
-            constructor.Invoke(arguments);
-            return assembly;
+            return constructor.Invoke(arguments);
         }
 
         private static T[] Implementations<T>(Assembly assembly)

@@ -1,4 +1,4 @@
-// Stand-in for the host's plug-in API: the attribute it looks for and the service registry it hands in.
+// Stand-in for the host's plug-in API: the attribute it looks for, the service registry and the plug-in context it hands in.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,5 +29,16 @@ namespace Finkit.ManicTime.Shared.Plugins
         {
             return _instances.Where(i => i.Key == typeof(T)).Select(i => (T)i.Value);
         }
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
+{
+    /// <summary>What the host tells a plug-in about itself.</summary>
+    public class PluginContext
+    {
+        public string Name { get; set; }
+
+        public string DataDirectory { get; set; }
     }
 }
