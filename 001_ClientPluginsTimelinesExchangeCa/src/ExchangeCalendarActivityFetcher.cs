@@ -3,7 +3,6 @@ using System.Linq;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
 using Finkit.ManicTime.Client.Exchange365WebService;
 using Finkit.ManicTime.Client.Plugins;
-using Finkit.ManicTime.Common.Enumerations;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;

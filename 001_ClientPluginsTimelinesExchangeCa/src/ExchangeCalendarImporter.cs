@@ -24,12 +24,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			if (timeline.Properties.TryGetValue("EncryptedPassword", out encryptedPassword) &&
 				timeline.Properties.TryGetValue("UserName", out userName))
 			{
-				var calendarItems = ExcangeCalendarService.FindCalendarItems((string)userName, decryptPassword((string)encryptedPassword), from, to);
+				var calendarItems = ExcangeCalendarService.GetCalendarItems((string)userName, decryptPassword((string)encryptedPassword), from, to);
 				return GetActivities(getNewActivity, getNewGroup, calendarItems.ToArray(), from, to);
 			}
 			else if (timeline.Email != null)
 			{
-				var getCalendarItems = office365CalenderService.FetchCalendarItems(from, to, timeline).Result;
+				var getCalendarItems = office365CalenderService.GetCalendarItems(from, to, timeline).Result;
 				return GetActivities(getNewActivity, getNewGroup, getCalendarItems, from, to);
 			}
 			else

@@ -35,6 +35,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             set { SetPropertyValue("Authority", value); }
         }
 
+        public string Email
+        {
+            get { return GetPropertyValueOrDefault<string>("Email"); }
+            set { SetPropertyValue("Email", value); }
+        }
+
         public string ExchangeCalendarId
         {
             get { return GetPropertyValueOrDefault<string>("ExchangeCalendarId"); }

@@ -23,7 +23,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 platformParameters)
                 .ConfigureAwait(false);
 
-            globalCredentials.SetCredentials(authenticationContext, result);
+            globalCredentials.SetGlobalCredentials(authenticationContext, result);
         }
 
         public async Task RefreshTokenSilentlyAsync()
@@ -35,13 +35,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     await AuthenticateAsync().ConfigureAwait(false);
                 }
 
-                var tokenCache = globalCredentials.AuthenticationContext.TokenCache;
+                var tokenCache = new TokenCache(globalCredentials.SerializedTokenCache);
                 var authenticationContext = new AuthenticationContext(globalCredentials.Authority, tokenCache);
                 var result = await authenticationContext.AcquireTokenSilentAsync("https://outlook.office365.com",
                     "YOUR_CLIENT_ID")
                     .ConfigureAwait(false);
 
-                globalCredentials.SetCredentials(authenticationContext, result);
+                globalCredentials.SetGlobalCredentials(authenticationContext, result);
             }
             catch (AdalException e)
             {
@@ -50,7 +50,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     await AuthenticateAsync().ConfigureAwait(false);
                 }
 
-                ExceptionLogger.Log(e);
+                ExceptionLogger.LogException(e);
                 throw;
             }
         }

@@ -6,8 +6,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     using System.Net.Http.Headers;
     using System.Threading;
     using System.Threading.Tasks;
-    using Oblatix.ManicTime.Client.Timelines.Messaging;
-    using Oblatix.ManicTime.Plugins.Timelines;
+    using Finkit.ManicTime.Client.Timelines.Messaging;
+    using Finkit.ManicTime.Plugins.Timelines;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
 
@@ -34,31 +34,31 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             using (var httpClient = new HttpClient())
             {
-                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(EmbeddedStrings.LookupString(20094)));
-                httpClient.DefaultRequestHeaders.Add(EmbeddedStrings.LookupString(20073), EmbeddedStrings.LookupString(20055));
+                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(ResourceStrings.LookupString(20094)));
+                httpClient.DefaultRequestHeaders.Add(ResourceStrings.LookupString(20073), ResourceStrings.LookupString(20055));
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _globCredentials.AccessToken);
                 var response = await httpClient.GetAsync(requestString).ConfigureAwait(false);
                 var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
                     throw new Exception($"Request for Office 365 events failed: {response.ReasonPhrase} {responseString}");
-                var items = JObject.Parse(responseString)[EmbeddedStrings.LookupString(20272)].ToString();
+                var items = JObject.Parse(responseString)[ResourceStrings.LookupString(20272)].ToString();
                 return JsonConvert.DeserializeObject<Office365CalendarItem[]>(items, Office365CalendarItemConverter.Settings);
             }
         }
 
         private async Task ReestablishAuthentication(ExchangeCalendarTimeline timeline)
         {
-            var refreshMargin = TimeSpan.FromMinutes(EmbeddedResources.GetDouble(0));
+            var refreshMargin = TimeSpan.FromMinutes(ResourceValues.GetDouble(0));
             if (!(_globCredentials.ValidUntilUtc < DateTimeOffset.UtcNow.Add(refreshMargin)))
                 return;
 
             if (_globCredentials.SerializedTokenCache == null || _globCredentials.Authority == null)
             {
-                await _authentication.AquireTokenForService().ConfigureAwait(false);
+                await _authentication.AuthenticateAsync().ConfigureAwait(false);
             }
             else
             {
-                await _authentication.UseRefreshToken().ConfigureAwait(false);
+                await _authentication.RefreshTokenSilentlyAsync().ConfigureAwait(false);
             }
             if (timeline != null)
                 SaveAccountForTimeline(timeline);

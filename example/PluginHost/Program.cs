@@ -2,8 +2,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
@@ -14,7 +19,8 @@ namespace PluginHost
     public static class Program
     {
         private const string Usage = "usage: PluginHost socket [process name]\n"
-            + "       PluginHost customtitle <data folder> [--old-file <path>] [--jumplist] <process>=<window title>...";
+            + "       PluginHost customtitle <data folder> [--old-file <path>] [--jumplist] <process>=<window title>...\n"
+            + "       PluginHost exchange (<user> <password> | --email <address>) <from yyyy-MM-dd> <to yyyy-MM-dd>";
 
         public static int Main(string[] args)
         {
@@ -31,6 +37,8 @@ namespace PluginHost
                         return Socket(args.Skip(1).FirstOrDefault() ?? "chrome", output);
                     case "customtitle" when args.Length > 1:
                         return CustomTitle(args.Skip(1).ToList(), output);
+                    case "exchange" when args.Length == 5:
+                        return Exchange(args, output);
                     default:
                         output.WriteLine(Usage);
                         return 2;
@@ -38,9 +46,7 @@ namespace PluginHost
             }
             catch (Exception thrown)
             {
-                var exception = thrown;
-                while ((exception is TargetInvocationException || exception is TypeInitializationException) && exception.InnerException != null)
-                    exception = exception.InnerException;
+                var exception = Unwrap(thrown);
                 output.WriteLine("stopped: " + exception.GetType().FullName + ": " + exception.Message);
                 output.WriteLine(thrown);
                 return 1;
@@ -85,6 +91,43 @@ namespace PluginHost
             return 0;
         }
 
+        private static int Exchange(string[] args, TextWriter output)
+        {
+            TrustCertificate(Environment.GetEnvironmentVariable("TRUSTED_CERTIFICATE"));
+            var from = DateTime.Parse(args[3], CultureInfo.InvariantCulture);
+            var to = DateTime.Parse(args[4], CultureInfo.InvariantCulture);
+            var host = new CalendarHost();
+            host.Start("ClientPlugins.Timelines.ExchangeCalendar");
+            var timeline = host.Timelines.Create("ManicTime/ExchangeCalendar", null);
+            if (args[1] == "--email")
+                timeline.Properties["Email"] = args[2];
+            else
+            {
+                timeline.Properties["UserName"] = args[1];
+                timeline.Properties["EncryptedPassword"] = new PasswordEncryptor().EncryptPassword(args[2]);
+            }
+            return host.Load("ManicTime/ExchangeCalendar", timeline, from, to, output);
+        }
+
+        /// <summary>The exception that a reflection call, a type initializer or a task wraps.</summary>
+        public static Exception Unwrap(Exception exception)
+        {
+            while ((exception is TargetInvocationException || exception is TypeInitializationException || exception is AggregateException)
+                   && exception.InnerException != null)
+                exception = exception.InnerException;
+            return exception;
+        }
+
+        /// <summary>Trusts the certificate of a stand-in server, given as a PEM file, besides the machine's own.</summary>
+        public static void TrustCertificate(string path)
+        {
+            if (path == null)
+                return;
+            var trusted = new X509Certificate2(File.ReadAllBytes(path));
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                errors == SslPolicyErrors.None || certificate?.GetCertHashString() == trusted.GetCertHashString();
+        }
+
         private static void PrintDocument(TextWriter output, DocumentInfo document)
         {
             output.WriteLine(document == null
@@ -93,7 +136,7 @@ namespace PluginHost
         }
 
         /// <summary>Loads the plug-in assembly and constructs its [Plugin] class from the host services that its constructor asks for.</summary>
-        private static object ConstructPlugin(string assemblyName, params object[] hostServices)
+        internal static object ConstructPlugin(string assemblyName, params object[] hostServices)
         {
             var assembly = Assembly.Load(assemblyName);
             var type = LoadableTypes(assembly).Single(t => t.GetCustomAttributes(typeof(PluginAttribute), false).Any());

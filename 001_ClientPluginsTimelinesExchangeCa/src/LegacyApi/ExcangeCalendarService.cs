@@ -13,7 +13,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
         /// </summary>
         public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
         {
-            Uri remoteAddress = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+            Uri remoteAddress = new Uri(Environment.GetEnvironmentVariable("EXCHANGE_SERVICE_ADDRESS") ?? "https://outlook.office365.com/EWS/Exchange.asmx");
 
             BasicHttpBinding myBinding = new BasicHttpBinding();
             myBinding.Security.Mode = BasicHttpSecurityMode.Transport;

@@ -1,16 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using ClientPlugins.DataStorages.Office365.LegacyStorage.AuthUI;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 using Finkit.ManicTime.Client.Main.Views;
 using Finkit.ManicTime.Client.Views;
-using Finkit.ManicTime.Client.Views.Models;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Core;
-using Finkit.ManicTime.Common.Extensions;
 using Finkit.ManicTime.Common.Servers.Repositories;
-using Finkit.ManicTime.Common.WizardErrors;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
@@ -133,15 +129,15 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             this.passwordEncryptor = iPasswordEncryptor;
 
             UpdateInterval = ServerDefaults.TimelineUpdateInterval;
-            HelpLink = WebTopics.HelpAddExchangeTimeline;
-            DisplayName = Resources.ResourceManager.GetString("ExchangeCalendarTimelineTitle");
+            HelpUri = WebTopics.HelpAddExchangeTimeline;
+            Header = Resources.ResourceManager.GetString("ExchangeCalendarTimelineTitle");
             Title = Resources.ResourceManager.GetString("ExchangeCalendarTimelineTitle");
             IsAuthSuccess = false;
 
             TestConnectionCommand = new DelegateCommand(TestConnection) { IsEnabled = true };
 
             //It is needed only if we already have some password
-            if (credentials.Password != null)
+            if (credentials.AccessToken != null)
             {
                 TestConnection();
             }
@@ -164,8 +160,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             var exchangeCalendarTimeline = (ExchangeCalendarTimeline)State.Timeline;
             UpdateInterval = State.Timeline.UpdateInterval.TotalMinutes.ToString();
 
-            if (exchangeCalendarTimeline.Password != null)
-                credentials.LoadFrom(exchangeCalendarTimeline);
+            if (exchangeCalendarTimeline.AccessToken != null)
+                credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
         }
 
         /// <summary>
@@ -189,7 +185,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             catch (Exception ex)
             {
                 Error = ex;
-                ExceptionLogger.Log(ex);
+                ExceptionLogger.LogException(ex);
                 IsAuthSuccess = false;
                 ConnectionStatusVisible = true;
             }
