@@ -22,7 +22,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         {
             for (int date = endDate; date >= startDate; date--)
             {
-                foreach (var activity in _googleCalendarImporter.ImportActivitiesForTimeframe(((GoogleCalendarTimeline)timeline).QueryString(), () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)timeline).IncludeDaysBefore(), DateConverter.ToDateTime(date), DateConverter.ToDateTime(date + 1)))
+                foreach (var activity in _googleCalendarImporter.GetEvents(((GoogleCalendarTimeline)timeline).UserId, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)timeline).CalendarsToShow, DateConverter.ToDateTime(date), DateConverter.ToDateTime(date + 1)))
                 {
                     yield return activity;
                 }

@@ -32,7 +32,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     {
                         try
                         {
-                            onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => new DayViewLoadResult(_googleCalendarImporter.ImportActivitiesForTimeframe(((GoogleCalendarTimeline)t).QueryString(), () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)t).IncludeDaysBefore(), fromLocalTime, toLocalTime), new Folder[0], null)), null);
+                            onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => new DayViewLoadResult(_googleCalendarImporter.GetEvents(((GoogleCalendarTimeline)t).UserId, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)t).CalendarsToShow, fromLocalTime, toLocalTime), new Folder[0], null)), null);
                         }
                         catch (Exception exception)
                         {

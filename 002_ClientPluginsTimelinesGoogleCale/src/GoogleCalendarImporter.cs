@@ -1,8 +1,7 @@
 using System;
-using Oblatix.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Activities;
 using System.Linq;
-using Oblatix.ManicTime.Plugins.Groups;
-using Messages;
+using Finkit.ManicTime.Plugins.Groups;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
@@ -24,7 +23,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             DateTime to)
         {
             return googleCalendarService
-                .GetCalendarEvents(timelineKey, from, to, calendarIds)
+                .GetCalendarEvents(timelineKey, from, to, calendarIds).Result
                 .SelectMany(group =>
                 {
                     var activityGroup = createGroup();

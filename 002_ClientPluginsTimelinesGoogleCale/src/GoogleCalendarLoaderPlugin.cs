@@ -1,13 +1,13 @@
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
-using Oblatix.ManicTime.Client.ActivityTimelines;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.Ioc;
-using Oblatix.ManicTime.Shared.ObjectBuilding;
-using Oblatix.ManicTime.Shared.Plugins;
-using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Ioc;
+using Finkit.ManicTime.Shared.ObjectBuilding;
+using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
@@ -27,10 +27,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             PluginContext pluginContext,
             IServiceRegistry serviceRegistry)
         {
-            var googleCalendarDayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
-
             var timelineType = new TimelineType(
-                 pluginContext.GetAssemblyVersion(),
+                 pluginContext.PluginVersion,
                  SourceTypeName,
                  () => translator.Translate(name),
                  isSingleton: true);
@@ -43,7 +41,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             timelineTypeRegistry.RegisterTimelineFactory(
                 SourceTypeName,
-                () => new GoogleCalendarTimeline(timelineType, SourceTypeName, timeline => timeline.Title));
+                () => new GoogleCalendarTimeline(timelineType, SourceTypeName, null, timeline => timeline.Title));
 
             timelineTypeRegistry.RegisterTimelineEntityFactory(
                 SourceTypeName,
@@ -51,26 +49,27 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
 
-            sourceTypeRegistry.RegisterSourceType(
+            var googleCalendarDayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
+
+            sourceTypeRegistry.RegisterDayViewLoader(
                                             SourceTypeName,
                                             googleCalendarDayViewLoader);
 
-            sourceTypeRegistry.RegisterLoaderWizardModel(
+            sourceTypeRegistry.RegisterCustomSourceTimelineAddingWizardViewModel(
                 SourceTypeName,
                 serviceLocator.GetInstance<AddGoogleCalendarTimelineViewModel>);
 
-            sourceTypeRegistry.RegisterSourceTypeDescriptor(
-                new SimpleSourceTypeDescriptor(
+            sourceTypeRegistry.RegisterSourceType(
                     new SourceType(
                         SourceTypeName,
                         () => translator.Translate(name),
                         priority: 2
-                        ),
-                    loaderHelpTopicUrl: WebTopics.HelpAddGoogleTimeline,
-                    loaderHelpTitle: ".Google.Plugin.HelpTopic",
-                    newTimelineTitle: () => translator.Translate(name)));
+                        )
+                    .WithHelpTopic(WebTopics.HelpAddGoogleTimeline)
+                    .WithNewTimelinePromptLabel(".Google.Plugin.HelpTopic")
+                    .WithNewTimelineDialogTitle(() => translator.Translate(name)));
 
-            sourceTypeRegistry.RegisterDataDeletionHandler(
+            sourceTypeRegistry.RegisterDefaultActivityFetcher(
                 SourceTypeName, 
                 objectBuilder.Build<GoogleCalendarActivityFetcher>());
         }

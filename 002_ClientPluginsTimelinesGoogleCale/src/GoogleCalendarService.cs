@@ -67,7 +67,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var service = new  CalendarService(new BaseClientService.Initializer()
             {
                 HttpClientInitializer = credential,
-                ApplicationName = "Manictime Google Calendar plugin"
+                ApplicationName = "Manictime Google Calendar plugin",
+                BaseUri = Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_BASE_URI")
             });
 
             // Replaces the cached palette with the calendar part of the colour definitions only.
@@ -119,7 +120,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var service = new CalendarService(new BaseClientService.Initializer()
             {
                 HttpClientInitializer = credential,
-                ApplicationName = "Manictime Google Calendar plugin"
+                ApplicationName = "Manictime Google Calendar plugin",
+                BaseUri = Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_BASE_URI")
             });
 
             var calendarList = await service.CalendarList.List().ExecuteAsync();
@@ -137,10 +139,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 var events = await GetCalendarEvents(service, selectedCalendar.Id, from, to);
                 var groupForCalendar = new CalendarGroup
                 {
-                    GroupName = selectedCalendar.Id,
-                    GroupDescription = selectedCalendar.Description,
+                    Id = selectedCalendar.Id,
+                    Title = selectedCalendar.Description,
                     Color = ConvertColor(colors[selectedCalendar.ColorId].Background),
-                    Items = events.Items.Select(CalendarEvent.FromGoogleEvent).ToArray()
+                    CalendarEvents = events.Items.Select(CalendarEvent.FromGoogleEvent).ToArray()
                 };
 
                 groups.Add(groupForCalendar);
@@ -175,7 +177,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var service = new CalendarService(new BaseClientService.Initializer()
             {
                 HttpClientInitializer = credential,
-                ApplicationName = "Manictime Google Calendar plugin"
+                ApplicationName = "Manictime Google Calendar plugin",
+                BaseUri = Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_BASE_URI")
             });
 
             var list = await service.CalendarList.List().ExecuteAsync();
@@ -187,13 +190,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             return list.Items.Select(ConvertListItemForWizard).ToArray();
         }
 
-        private System.Windows.Media.Color ConvertColor(string googleColor)
+        private int ConvertColor(string googleColor)
         {
             // For "#ff0000", FromHtml gives A 255, R 255, G 0, B 0, which becomes the same opaque
-            // WPF colour.
+            // colour as an ARGB number.
             var systemDrawingColor = System.Drawing.ColorTranslator.FromHtml(googleColor);
-            return System.Windows.Media.Color.FromArgb(systemDrawingColor.A,
-                    systemDrawingColor.R, systemDrawingColor.G, systemDrawingColor.B);
+            return systemDrawingColor.ToArgb();
         }
 
         private GoogleCalendarListItem ConvertListItemForWizard(CalendarListEntry googleListItem)

@@ -9,6 +9,8 @@ using System.Net.Security;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using Finkit.ManicTime.Common.Servers.Repositories;
+using Google.Apis.Auth.OAuth2.Responses;
+using Google.Apis.Util.Store;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
@@ -20,7 +22,8 @@ namespace PluginHost
     {
         private const string Usage = "usage: PluginHost socket [process name]\n"
             + "       PluginHost customtitle <data folder> [--old-file <path>] [--jumplist] <process>=<window title>...\n"
-            + "       PluginHost exchange (<user> <password> | --email <address>) <from yyyy-MM-dd> <to yyyy-MM-dd>";
+            + "       PluginHost exchange (<user> <password> | --email <address>) <from yyyy-MM-dd> <to yyyy-MM-dd>\n"
+            + "       PluginHost google <user id> <from yyyy-MM-dd> <to yyyy-MM-dd> [<calendar id>,...]";
 
         public static int Main(string[] args)
         {
@@ -39,6 +42,8 @@ namespace PluginHost
                         return CustomTitle(args.Skip(1).ToList(), output);
                     case "exchange" when args.Length == 5:
                         return Exchange(args, output);
+                    case "google" when args.Length == 4 || args.Length == 5:
+                        return Google(args, output);
                     default:
                         output.WriteLine(Usage);
                         return 2;
@@ -107,6 +112,32 @@ namespace PluginHost
                 timeline.Properties["EncryptedPassword"] = new PasswordEncryptor().EncryptPassword(args[2]);
             }
             return host.Load("ManicTime/ExchangeCalendar", timeline, from, to, output);
+        }
+
+        private static int Google(string[] args, TextWriter output)
+        {
+            var host = new CalendarHost();
+            var accessToken = Environment.GetEnvironmentVariable("GOOGLE_ACCESS_TOKEN");
+            if (accessToken != null)
+                SignIn(host.Context.DataDirectory, args[1], accessToken);
+            host.Start("ClientPlugins.Timelines.GoogleCalendar");
+            var timeline = host.Timelines.Create("ManicTime/GoogleCalendar", null);
+            timeline.Properties["UserId"] = args[1];
+            timeline.Properties["CalendarsToShow"] = args.Length == 5 ? args[4].Split(',') : null;
+            return host.Load("ManicTime/GoogleCalendar", timeline,
+                DateTime.Parse(args[2], CultureInfo.InvariantCulture), DateTime.Parse(args[3], CultureInfo.InvariantCulture), output);
+        }
+
+        /// <summary>Keeps an access token for the user where the plug-in's authorization looks first, as an earlier sign-in would.</summary>
+        public static void SignIn(string dataDirectory, string userId, string accessToken)
+        {
+            new FileDataStore(dataDirectory, true).StoreAsync(userId, new TokenResponse
+            {
+                AccessToken = accessToken,
+                TokenType = "Bearer",
+                ExpiresInSeconds = 3600,
+                IssuedUtc = DateTime.UtcNow
+            }).Wait();
         }
 
         /// <summary>The exception that a reflection call, a type initializer or a task wraps.</summary>

@@ -5,12 +5,13 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Oblatix.ManicTime.Client.Main.Views;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Core;
+using Finkit.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
 using Google.Apis.Auth.OAuth2;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
+using ClientPlugins.Timelines.GoogleCalendar.Properties;
 
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 {
@@ -168,18 +169,18 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			var timeline = (GoogleCalendarTimeline) State.Timeline;
 			if (timeline == null)
 			{
-				var calendars = await _googleCalendarService.GetCalendarsAsync(_userId);
+				var calendars = await _googleCalendarService.GetCalendarList(_userId);
 				CalendarList = calendars;
 			}
 			else
 			{
-				var calendars = await _googleCalendarService.GetCalendarsAsync(timeline.UserId);
+				var calendars = await _googleCalendarService.GetCalendarList(timeline.UserId);
 				CalendarList = calendars;
-				if (timeline.CalendarIds != null)
+				if (timeline.CalendarsToShow != null)
 				{
 					CalendarList.Each(c =>
 					{
-						if (timeline.CalendarIds.Contains(c.Key))
+						if (timeline.CalendarsToShow.Contains(c.Name))
 							c.Selected = true;
 					});
 				}
@@ -190,7 +191,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 		private async Task<bool> TokenAsync(CancellationToken cancellationToken)
 		{
-			var result = await _googleCalendarService.CreateUserCredentialAsync(_userId, cancellationToken);
+			var result = await _googleCalendarService.GetCredentialsAsync(_userId, cancellationToken);
 			_userCredential = result;
 			return _userCredential != null;
 		}
@@ -216,7 +217,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			}
 
 			timeline.Name = string.IsNullOrWhiteSpace(Title) ? Resources.TimelineTitle_GoogleCalendar : Title;
-			timeline.Color = Color.FromArgb(GoogleCalendarTimeline.DefaultColorArgb);
+			timeline.GroupColor = GoogleCalendarTimeline.DefaultColorArgb;
 
 			var calendars = CalendarList.Where(c => c.Selected).ToArray();
 			if (calendars.Any() == false)
@@ -226,7 +227,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				return false;
 			}
 
-			timeline.CalendarIds = calendars.Select(c => c.Key).ToArray();
+			timeline.CalendarsToShow = calendars.Select(c => c.Name).ToArray();
 
 			if (State.Timeline == null)
 				State.NewTimelines.Add(timeline);

@@ -70,14 +70,14 @@ namespace Finkit.ManicTime.Plugins.Timelines
         public Timeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName)
         {
             TimelineType = timelineType;
-            TypeName = typeName;
+            TimelineTypeName = typeName;
             GenericTypeName = genericTypeName;
             _getDefaultDisplayName = getDefaultDisplayName;
         }
 
         public TimelineType TimelineType { get; }
 
-        public string TypeName { get; }
+        public string TimelineTypeName { get; set; }
 
         public string GenericTypeName { get; }
 
@@ -146,7 +146,7 @@ namespace Finkit.ManicTime.Plugins.Timelines
         {
             if (typeof(T) == typeof(Group))
                 return new Group() as T;
-            return _activityFactories[timeline.TypeName]() as T;
+            return _activityFactories[timeline.TimelineTypeName]() as T;
         }
     }
 }

@@ -4,11 +4,17 @@ using System.Collections.Generic;
 
 namespace Finkit.ManicTime.Shared.Helpers
 {
-    public static class DictionaryExtensions
+    public static class CollectionExtensions
     {
         public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
         {
             return dictionary.TryGetValue(key, out var value) ? value : default(TValue);
+        }
+
+        public static void Each<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+                action(item);
         }
     }
 
