@@ -22,9 +22,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             for (var day = endDate; day >= startDate; day--)
             {
                 var ocTimeline = (OutlookCalendarTimeline)timeline;
-                var activities = OutlookCalendarDB.EnumerateActivities(
-                    ocTimeline.FolderList,
-                    ocTimeline.IncludeSubfolders,
+                var activities = OutlookCalendarImporter.GetEvents(
+                    ocTimeline.OutlookCalendars,
+                    ocTimeline.UseCategories,
                     () => timelineEntityFactory.Create<Group>(ocTimeline),
                     () => timelineEntityFactory.Create<Activity>(ocTimeline),
                     DateTime.FromOADate(day),

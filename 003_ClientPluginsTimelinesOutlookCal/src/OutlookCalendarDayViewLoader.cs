@@ -35,9 +35,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         try
                         {
                             var ocTimeline = (OutlookCalendarTimeline)timeline;
-                            var activities = OutlookCalendarDB.EnumerateActivities(
-                                ocTimeline.FolderList,
-                                ocTimeline.IncludeSubfolders,
+                            var activities = OutlookCalendarImporter.GetEvents(
+                                ocTimeline.OutlookCalendars,
+                                ocTimeline.UseCategories,
                                 () => timelineEntityFactory.Create<Group>(ocTimeline),
                                 () => timelineEntityFactory.Create<Activity>(ocTimeline),
                                 fromLocalTime,

@@ -38,7 +38,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     outlookApp = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
                 }
 
-                var session = CallMethod(outlookApp, StringLookup.Lookup(19482), BindingFlags.GetProperty);
+                var session = CallMethod(outlookApp, ResourceStrings.LookupString(19482), BindingFlags.GetProperty);
 
                 List<Activity> activities = new List<Activity>();
 
@@ -47,15 +47,15 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 var namespace1 = CallMethod(outlookApp, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
                 try
                 {
-                    var collection = (IEnumerable)CallMethod(namespace1, StringLookup.Lookup(19456), BindingFlags.GetProperty);
+                    var collection = (IEnumerable)CallMethod(namespace1, ResourceStrings.LookupString(19456), BindingFlags.GetProperty);
                     foreach (var node in collection)
                     {
                         var singleGroup = getNewGroup();
                         singleGroup.SetDisplayName(CallMethod(node, "Name", BindingFlags.GetProperty).ToString());
                         singleGroup.SetLocalName(singleGroup.GetDisplayName());
-                        singleGroup.SetColor(OutlookColors.FromCategoryColor((int)CallMethod(node, "Color", BindingFlags.GetProperty)));
+                        singleGroup.SetColor(OutlookGroups.MapOutlookColorToColor((int)CallMethod(node, "Color", BindingFlags.GetProperty)));
                         singleGroup.SetSourceName(singleGroup.GetDisplayName());
-                        outlookGroups.AddGroup(singleGroup);
+                        outlookGroups.Add(singleGroup);
                     }
                     Marshal.ReleaseComObject(collection);
                 }
@@ -81,7 +81,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     group.SetSourceName(outlookCalendar.OutlookCalendarId);
                     outlookGroups.SetDefaultGroup(group);
 
-                    CallMethod(items, StringLookup.Lookup(19565), BindingFlags.InvokeMethod, StringLookup.Lookup(19558), false);
+                    CallMethod(items, ResourceStrings.LookupString(19565), BindingFlags.InvokeMethod, ResourceStrings.LookupString(19558), false);
                     CallMethod(items, "IncludeRecurrences", BindingFlags.SetProperty, true);
                     var restrictedItems = CallMethod(items, "Restrict", BindingFlags.InvokeMethod, filter);
 
@@ -89,8 +89,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     var groupsByTitle = new Dictionary<string, Group>();
                     while (item != null)
                     {
-                        DateTime start = (DateTime)CallMethod(item, StringLookup.Lookup(19891), BindingFlags.GetProperty);
-                        DateTime end = (DateTime)CallMethod(item, StringLookup.Lookup(19893), BindingFlags.GetProperty);
+                        DateTime start = (DateTime)CallMethod(item, ResourceStrings.LookupString(19891), BindingFlags.GetProperty);
+                        DateTime end = (DateTime)CallMethod(item, ResourceStrings.LookupString(19893), BindingFlags.GetProperty);
                         bool isAllDayEvent = (bool)CallMethod(item, "AllDayEvent", BindingFlags.GetProperty);
 
                         if (isAllDayEvent
@@ -108,7 +108,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                                                            (!string.IsNullOrEmpty(location)
                                                                ? " (" + location + ")"
                                                                : ""));
-                            var category = CallMethod(item, StringLookup.Lookup(19456), BindingFlags.GetProperty).ToString();
+                            var category = CallMethod(item, ResourceStrings.LookupString(19456), BindingFlags.GetProperty).ToString();
                             if (useCategories)
                             {
                                 outlookActivity.SetGroup(outlookGroups.GetGroup(category));
@@ -121,7 +121,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                                     var singleGroup = getNewGroup();
                                     singleGroup.SetDisplayName(name);
                                     singleGroup.SetLocalName(singleGroup.GetDisplayName());
-                                    singleGroup.SetColor(OutlookColors.FromText(name));
+                                    singleGroup.SetColor(OutlookGroups.FromText(name));
                                     singleGroup.SetSourceName(name);
                                     groupsByTitle.Add(name.GetHashId(), singleGroup);
                                 }
@@ -170,7 +170,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             {
                 outlookApp = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
 
-                var session = CallMethod(outlookApp, StringLookup.Lookup(19482), BindingFlags.GetProperty);
+                var session = CallMethod(outlookApp, ResourceStrings.LookupString(19482), BindingFlags.GetProperty);
                 var folders = CallMethod(session, "Folders", BindingFlags.GetProperty);
                 List<OutlookCalendarFolder> outlookCalendars = new List<OutlookCalendarFolder>();
                 GetEventsFromItems(outlookCalendars, "", folders, 0);
@@ -201,7 +201,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         outlookCalendars.Add(new OutlookCalendarFolder
                         {
                             Name = string.IsNullOrEmpty(path) ? name.ToString() : path + " \\ " + name,
-                            EntryId = entryId.ToString()
+                            Id = entryId.ToString()
                         });
                     }
 

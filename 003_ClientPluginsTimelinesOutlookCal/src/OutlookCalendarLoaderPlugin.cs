@@ -42,22 +42,22 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             timelineTypeRegistry.RegisterTimelineType(timelineType);
 
             timelineTypeRegistry.RegisterTimelineFactory<OutlookCalendarTimeline>(TimelineTypeName, () =>
-            new OutlookCalendarTimeline(timelineType, TimelineTypeName, StringLookup.Lookup(20175), timeline => timeline.Owner.DisplayName.ToString()));
+            new OutlookCalendarTimeline(timelineType, TimelineTypeName, ResourceStrings.LookupString(20175), timeline => timeline.Owner.DisplayName.ToString()));
 
             timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(TimelineTypeName, () => new SingleGroupActivity((Func<Activity, string>)null));
 
-            sourceTypeRegistry.RegisterLoader(TimelineTypeName, dayViewLoader);
+            sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, dayViewLoader);
             // Wizard model for adding source timeline in ManicTime.
-            sourceTypeRegistry.RegisterAddWizardModelFactory(TimelineTypeName, serviceLocator.GetInstance<AddOutlookCalendarSourceTimelineViewModel>);
+            sourceTypeRegistry.RegisterCustomSourceTimelineAddingWizardViewModel(TimelineTypeName, serviceLocator.GetInstance<AddOutlookCalendarSourceTimelineViewModel>);
             sourceTypeRegistry.RegisterSourceType(
                 new SourceType(TimelineTypeName, () => this.translator.Translate(NameTranslationKey), 4)
                 {
                     HelpWebTopic = WebTopics.HelpAddOutlookTimeline,
-                    HelpNotificationPropertyName = StringLookup.Lookup(19770),
-                    NoMergeRulePropertyName = () => translator.Translate(StringLookup.Lookup(20146))
+                    HelpNotificationPropertyName = ResourceStrings.LookupString(19770),
+                    NoMergeRulePropertyName = () => translator.Translate(ResourceStrings.LookupString(20146))
                 });
 
-            sourceTypeRegistry.RegisterAppSourceTypeImporter(TimelineTypeName, objectBuilder.Build<OutlookCalendarActivityFetcher>());
+            sourceTypeRegistry.RegisterDefaultActivityFetcher(TimelineTypeName, objectBuilder.Build<OutlookCalendarActivityFetcher>());
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins.Groups;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
@@ -104,6 +105,17 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     return MakeRgb(219, 127, 1);
             }
             throw new Exception("Unknown color");
+        }
+
+        private static int MakeRgb(int red, int green, int blue)
+        {
+            return (red << 16) | (green << 8) | blue;
+        }
+
+        /// <summary>One of the category colours, always the same for the same text.</summary>
+        public static int FromText(string text)
+        {
+            return MapOutlookColorToColor(1 + Convert.ToInt32(text.GetHashId().Substring(0, 6), 16) % 25);
         }
 
         public Group GetGroup(string categories)

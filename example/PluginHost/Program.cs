@@ -23,7 +23,8 @@ namespace PluginHost
         private const string Usage = "usage: PluginHost socket [process name]\n"
             + "       PluginHost customtitle <data folder> [--old-file <path>] [--jumplist] <process>=<window title>...\n"
             + "       PluginHost exchange (<user> <password> | --email <address>) <from yyyy-MM-dd> <to yyyy-MM-dd>\n"
-            + "       PluginHost google <user id> <from yyyy-MM-dd> <to yyyy-MM-dd> [<calendar id>,...]";
+            + "       PluginHost google <user id> <from yyyy-MM-dd> <to yyyy-MM-dd> [<calendar id>,...]\n"
+            + "       PluginHost outlook <from yyyy-MM-dd> <to yyyy-MM-dd>";
 
         public static int Main(string[] args)
         {
@@ -44,6 +45,8 @@ namespace PluginHost
                         return Exchange(args, output);
                     case "google" when args.Length == 4 || args.Length == 5:
                         return Google(args, output);
+                    case "outlook" when args.Length == 3:
+                        return Outlook(args, output);
                     default:
                         output.WriteLine(Usage);
                         return 2;
@@ -126,6 +129,14 @@ namespace PluginHost
             timeline.Properties["CalendarsToShow"] = args.Length == 5 ? args[4].Split(',') : null;
             return host.Load("ManicTime/GoogleCalendar", timeline,
                 DateTime.Parse(args[2], CultureInfo.InvariantCulture), DateTime.Parse(args[3], CultureInfo.InvariantCulture), output);
+        }
+
+        private static int Outlook(string[] args, TextWriter output)
+        {
+            var host = new CalendarHost();
+            host.Start("ClientPlugins.Timelines.OutlookCalendar");
+            return host.Load("ManicTime/OutlookCalendar", host.Timelines.Create("ManicTime/OutlookCalendar", null),
+                DateTime.Parse(args[1], CultureInfo.InvariantCulture), DateTime.Parse(args[2], CultureInfo.InvariantCulture), output);
         }
 
         /// <summary>Keeps an access token for the user where the plug-in's authorization looks first, as an earlier sign-in would.</summary>

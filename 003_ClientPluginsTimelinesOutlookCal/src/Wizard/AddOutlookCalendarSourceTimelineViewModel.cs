@@ -109,7 +109,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
             StatusAndImportInformation = OutlookCalendarViewModel.OutlookCalendarTimelineType;
             Title = OutlookCalendarViewModel.OutlookCalendarTimelineType;
-            UpdateInterval = ExternalTimeline.DefaultUpdateIntervalString;
+            UpdateInterval = ServerDefaults.TimelineUpdateInterval;
             StatusHelpTopic = WebTopics.HelpAddOutlookTimeline;
             UseCategories = true;
         }
@@ -119,7 +119,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             base.OnViewLoaded(isReloaded);
 
             var calendars =
-                OutlookCalendarActivityFetcher.GetOutlookCalendars()
+                OutlookCalendarImporter.GetAllCalendarFolders()
                     .Select(
                         x =>
                             new OutlookCalendarModelItem
@@ -137,17 +137,17 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 calendar.IsChecked = true;
             }
 
-            if (TimelineEditPage.Timeline != null)
+            if (State.Timeline != null)
             {
                 OutlookCalendars.Where(CheckIfAlreadyAdded)
                     .Each(x => x.IsChecked = true);
 
-                Title = string.IsNullOrEmpty(TimelineEditPage.Timeline.Title)
+                Title = string.IsNullOrEmpty(State.Timeline.Title)
                     ? OutlookCalendarViewModel.OutlookCalendarTimelineType
-                    : TimelineEditPage.Timeline.Title;
+                    : State.Timeline.Title;
 
-                UpdateInterval = TimelineEditPage.Timeline.UpdateInterval.TotalMinutes.ToString();
-                UseCategories = ((OutlookCalendarTimeline)TimelineEditPage.Timeline).UseCategories;
+                UpdateInterval = State.Timeline.UpdateInterval.TotalMinutes.ToString();
+                UseCategories = ((OutlookCalendarTimeline)State.Timeline).UseCategories;
             }
 
             OnPropertyChanged(nameof(OutlookCalendars));
@@ -160,13 +160,13 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
         private int GetNumberFromString(string str)
         {
-            if (TimelineEditPage.Timeline != null)
+            if (State.Timeline != null)
             {
-                var calendar = ((OutlookCalendarTimeline)TimelineEditPage.Timeline).OutlookCalendars
-                    .SingleOrDefault(x => x.Url == str);
+                var calendar = ((OutlookCalendarTimeline)State.Timeline).OutlookCalendars
+                    .SingleOrDefault(x => x.OutlookCalendarId == str);
                 if (calendar != null)
                 {
-                    return calendar.Number;
+                    return calendar.Color;
                 }
             }
             return 0;
@@ -179,8 +179,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 var caldavCalendars = OutlookCalendars.Where(x => x.IsChecked).Select(x => new OutlookCalendar
                 {
                     Name = x.OutlookCalendarFolder.Name,
-                    Url = x.OutlookCalendarFolder.Id,
-                    Number = GetNumberFromString(x.OutlookCalendarFolder.Id),
+                    OutlookCalendarId = x.OutlookCalendarFolder.Id,
+                    Color = GetNumberFromString(x.OutlookCalendarFolder.Id),
                 }).ToList();
 
                 int count = caldavCalendars.Count();
@@ -191,14 +191,14 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 }
 
                 OutlookCalendarTimeline timeline;
-                if (TimelineEditPage.Timeline != null)
+                if (State.Timeline != null)
                 {
-                    timeline = (OutlookCalendarTimeline)TimelineEditPage.Timeline;
+                    timeline = (OutlookCalendarTimeline)State.Timeline;
                 }
                 else
                 {
-                    timeline = (OutlookCalendarTimeline)timelineFactory.Create(Constants.PluginId, Constants.PluginId);
-                    timeline.Name = Constants.PluginId;
+                    timeline = (OutlookCalendarTimeline)timelineFactory.Create(OutlookCalendarLoaderPlugin.TimelineTypeName, OutlookCalendarLoaderPlugin.TimelineTypeName);
+                    timeline.Name = OutlookCalendarLoaderPlugin.TimelineTypeName;
                 }
 
                 timeline.Title = string.IsNullOrEmpty(Title) ? OutlookCalendarViewModel.OutlookCalendarTimelineType : Title;
@@ -207,21 +207,21 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 timeline.UseCategories = UseCategories;
                 timeline.ErrorMessage = "";
 
-                OutlookCalendarActivityFetcher.GetActivities(
+                OutlookCalendarImporter.GetEvents(
                     caldavCalendars,
                     UseCategories,
                     () => timelineEntityFactory.Create<Group>(timeline),
                     () => timelineEntityFactory.Create<Activity>(timeline),
-                    Clock.Now().DateTime,
-                    Clock.Now().AddDays(1).DateTime);
+                    Clock.Now.DateTime,
+                    Clock.Now.AddDays(1).DateTime);
 
-                if (TimelineEditPage.Timeline == null)
+                if (State.Timeline == null)
                 {
-                    TimelineEditPage.NewTimelines.Add(timeline);
+                    State.NewTimelines.Add(timeline);
                 }
                 else
                 {
-                    TimelineEditPage.UpdatedTimelines.Add(timeline);
+                    State.ChangedTimelines.Add(timeline);
                 }
             }
             catch (Exception ex)
@@ -241,8 +241,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
         private bool CheckIfAlreadyAdded(OutlookCalendarModelItem calendar)
         {
-            return ((OutlookCalendarTimeline)TimelineEditPage.Timeline).OutlookCalendars
-                .Any(x => x.Url == calendar.OutlookCalendarFolder.Id);
+            return ((OutlookCalendarTimeline)State.Timeline).OutlookCalendars
+                .Any(x => x.OutlookCalendarId == calendar.OutlookCalendarFolder.Id);
         }
 
         private bool NextPage()
@@ -250,7 +250,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             int interval;
             if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out interval))
             {
-                UpdateInterval = ExternalTimeline.DefaultUpdateIntervalString;
+                UpdateInterval = ServerDefaults.TimelineUpdateInterval;
             }
 
             if (IsPageValid())

@@ -120,3 +120,25 @@ namespace Finkit.ManicTime.Common
         public static DateTimeOffset Now => DateTimeOffset.Now;
     }
 }
+
+namespace Finkit.ManicTime.Common
+{
+    public static class StringHashExtensions
+    {
+        /// <summary>A stable id of a text: the hex digits of its MD5 hash.</summary>
+        public static string GetHashId(this string text)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text))).Replace("-", "");
+        }
+    }
+
+    /// <summary>Stand-in for the host's log: writes to the standard error stream.</summary>
+    public static class Log
+    {
+        public static void Info(Exception exception)
+        {
+            Console.Error.WriteLine("INFO " + exception.Message);
+        }
+    }
+}
