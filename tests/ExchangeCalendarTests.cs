@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using ClientPlugins.Timelines.ExchangeCalendar;
-using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -63,13 +61,7 @@ public class ExchangeCalendarTests : IClassFixture<ExchangeServerFixture>
         return timeline;
     }
 
-    private (Activity[], Exception) DayView(Timeline timeline, DateTime from, DateTime to)
-    {
-        var loaded = new TaskCompletionSource<(Activity[], Exception)>();
-        _host.SourceTypes.DayViewLoaders[TypeName].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, from, to,
-            (result, error) => loaded.TrySetResult((result[timeline]?.Activities, error)));
-        return loaded.Task.Result;
-    }
+    private (Activity[], Exception) DayView(Timeline timeline, DateTime from, DateTime to) => _host.LoadDayView(TypeName, timeline, from, to);
 
     private static string Show(Activity a) =>
         (a.IsTimeSpecified ? a.StartTime.ToString("dd HH:mm") + "-" + a.EndTime.ToString("dd HH:mm") : "untimed " + a.StartTime.ToString("dd")) + " " + a.Name + " | " + a.Description;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using ClientPlugins.Timelines.GoogleCalendar;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -63,13 +62,7 @@ public class GoogleCalendarTests : IClassFixture<GoogleServerFixture>, IDisposab
         return timeline;
     }
 
-    private (Activity[], Exception) DayView(Timeline timeline, DateTime from, DateTime to)
-    {
-        var loaded = new TaskCompletionSource<(Activity[], Exception)>();
-        _host.SourceTypes.DayViewLoaders[TypeName].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, from, to,
-            (result, error) => loaded.TrySetResult((result[timeline]?.Activities, error)));
-        return loaded.Task.Result;
-    }
+    private (Activity[], Exception) DayView(Timeline timeline, DateTime from, DateTime to) => _host.LoadDayView(TypeName, timeline, from, to);
 
     private static string Show(Activity a) =>
         (a.IsActive ? a.StartTime.ToString("dd HH:mm") + "-" + a.EndTime.ToString("dd HH:mm") : "untimed " + a.StartTime.ToString("dd")) + " " + a.DisplayName + " @" + a.Group.DisplayName;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Finkit.ManicTime.Client.ActivityTimelines;
 using Finkit.ManicTime.Client.Timelines.Messaging;
-using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
@@ -39,10 +38,7 @@ namespace PluginHost
         /// <summary>Loads the range through the day-view loader, then day by day through the activity fetcher, and prints both.</summary>
         public int Load(string sourceTypeName, Timeline timeline, DateTime from, DateTime to, TextWriter output)
         {
-            var loaded = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
-            SourceTypes.DayViewLoaders[sourceTypeName].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, from, to,
-                (result, error) => loaded.TrySetResult((result, error)));
-            var (results, exception) = loaded.Task.Result;
+            var (activities, exception) = LoadDayView(sourceTypeName, timeline, from, to);
             if (exception != null)
             {
                 exception = Program.Unwrap(exception);
@@ -50,10 +46,19 @@ namespace PluginHost
                 return 1;
             }
             output.WriteLine("day view " + from.ToString("yyyy-MM-dd HH:mm") + " to " + to.ToString("yyyy-MM-dd HH:mm") + ":");
-            Print(results[timeline].Activities, output);
+            Print(activities, output);
             output.WriteLine("activity fetcher, days " + from.ToString("yyyy-MM-dd") + " to " + to.ToString("yyyy-MM-dd") + ":");
             Print(SourceTypes.ActivityFetchers[sourceTypeName].Enumerate(timeline, (int)from.ToOADate(), (int)to.ToOADate(), null, false), output);
             return 0;
+        }
+
+        /// <summary>Runs the registered day-view loader for one timeline and waits for its callback.</summary>
+        public (Activity[] activities, Exception error) LoadDayView(string sourceTypeName, Timeline timeline, DateTime from, DateTime to)
+        {
+            var loaded = new TaskCompletionSource<(Activity[], Exception)>();
+            SourceTypes.DayViewLoaders[sourceTypeName].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, from, to,
+                (result, error) => loaded.TrySetResult((result[timeline]?.Activities, error)));
+            return loaded.Task.Result;
         }
 
         private static void Print(IEnumerable<Activity> activities, TextWriter output)
