@@ -1,7 +1,7 @@
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.StartupServices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,7 +25,7 @@ partial class MigrationStartupService : IStartupService
             if (timelineShareId == 0)
                 return;
 
-            clientSettings = clientSettings.Add("MainServerMigrationTimelineShareId", timelineShareId);
+            clientSettings = clientSettings.Set("MainServerMigrationTimelineShareId", timelineShareId);
         }
     }
 
@@ -48,9 +48,9 @@ partial class MigrationStartupService : IStartupService
 
             var timelineShareWithSameUsername = timelineSettings.First(e => e.Name == migrationInfo.Target.Username);
 
-            clientSettings = clientSettings.Add("MainServerTimelineShareId", timelineShareWithSameUsername);
+            clientSettings = clientSettings.Set("MainServerTimelineShareId", timelineShareWithSameUsername);
             timelineSettings = timelineSettings.Except(new[] {timelineShareWithSameUsername }).ToArray();
-            clientSettings = clientSettings.Add("MainServerOtherTimelineShares", timelineSettings);
+            clientSettings = clientSettings.Set("MainServerOtherTimelineShares", timelineSettings);
         }
     }
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
@@ -35,7 +35,7 @@ internal partial class MigrationStartupService : IStartupService
             .ConfigureAwait(false);
 
         Console.CursorVisible = true;
-        return StartupServiceStartResult.Ok;
+        return StartupServiceStartResult.Success;
     }
 
     public Task StopAsync(CancellationToken cancellationToken)
@@ -59,10 +59,10 @@ internal partial class MigrationStartupService : IStartupService
                     || (!sourceSettings.IsMultiUser.HasValue
                         && string.Equals(sourceSettings.UserName, WindowsIdentity.GetCurrent().Name))))
             {
-                using (var settingsUpdater = await globalAppSettings.StartUpdateAsync(cancellationToken)
+                using (var settingsUpdater = await globalAppSettings.GetUpdaterAsync(cancellationToken)
                     .ConfigureAwait(false))
                 {
-                    settingsUpdater.SetValue("UserNameSettingKey", sourceSettings.UserName);
+                    settingsUpdater.Set("UserNameSettingKey", sourceSettings.UserName);
                     await settingsUpdater.SaveAsync(cancellationToken)
                         .ConfigureAwait(false);
                 }

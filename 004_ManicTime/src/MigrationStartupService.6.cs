@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using Shared.Storage;

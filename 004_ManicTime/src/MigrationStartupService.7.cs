@@ -2,7 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
-using Oblatix.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Shared.StartupServices;
 
 internal partial class MigrationStartupService : IStartupService
 {

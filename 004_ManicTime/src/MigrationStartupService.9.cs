@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
-using Oblatix.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Shared.StartupServices;
 
 internal partial class MigrationStartupService : IStartupService
 {

@@ -1,14 +1,14 @@
 using System.Linq;
 
 internal partial class MigrationStartupService
-    : Oblatix.ManicTime.Shared.StartupServices.IStartupService
+    : Finkit.ManicTime.Shared.StartupServices.IStartupService
 {
     private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.TargetCoreDatabase targetCoreDatabase;
-    private readonly Oblatix.ManicTime.Shared.DeviceInformation.IDeviceInfoReader deviceInfoReader;
+    private readonly Finkit.ManicTime.Shared.DeviceInformation.IDeviceInfoReader deviceInfoReader;
     private readonly Shared.Storage.Databases.Sql.ISqlDatabase sqlDatabase;
     private readonly Shared.Storage.Timelines.ITimelineService timelineService;
     private readonly Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.IChangeLogEntityKeyIndexDatabase changeLogEntityKeyIndexDatabase;
-    private readonly Oblatix.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings;
+    private readonly Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings;
     private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.ProgressReport progressReport;
     private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics.StatisticsDatabase statisticsDatabase;
     private readonly Shared.Storage.Timesheets.TimesheetDatabase timesheetDatabase;
@@ -26,10 +26,10 @@ internal partial class MigrationStartupService
         ManicTime.Client.Win.Migrator.Commands.Migrate.MigrateConfiguration config,
         Shared.Storage.Sqlite.SqliteSqlDatabaseProvider databaseProvider,
         ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.TargetCoreDatabase devicesDatabase,
-        Oblatix.ManicTime.Shared.DeviceInformation.IDeviceInfoReader deviceInfoReader,
+        Finkit.ManicTime.Shared.DeviceInformation.IDeviceInfoReader deviceInfoReader,
         Shared.Storage.Timelines.ITimelineService timelineDatabase,
         Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.IChangeLogEntityKeyIndexDatabase changeLogCache,
-        Oblatix.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings,
+        Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings,
         ManicTime.Client.Win.Migrator.Commands.Migrate.ProgressReport progressReport,
         ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics.StatisticsDatabase statisticsDatabase,
         Shared.Storage.Timesheets.TimesheetDatabase timesheetDatabase,
@@ -48,7 +48,7 @@ internal partial class MigrationStartupService
         this.changeLogEntityKeyIndexDatabase = changeLogCache;
         this.sqlDatabase = databaseProvider.GetSqlDatabase(
             new Shared.Storage.Sqlite.SqliteDatabaseSettings(
-                Oblatix.ManicTime.Shared.AppSettings.GlobalAppSettingsSnapshotExtensions.Get<string>(
+                Finkit.ManicTime.Shared.AppSettings.GlobalAppSettingsSnapshotExtensions.Get<string>(
                     globalAppSettings.Snapshot,
                     "ManicTimeDbFilePath"
                     ),
@@ -77,14 +77,14 @@ internal partial class MigrationStartupService
     }
 
 
-    public System.Threading.Tasks.Task<Oblatix.ManicTime.Shared.StartupServices.StartupServiceStartResult> StartAsync(
+    public System.Threading.Tasks.Task<Finkit.ManicTime.Shared.StartupServices.StartupServiceStartResult> StartAsync(
         System.Threading.CancellationToken cancellationToken
         )
     {
         var stateMachine = default(MigrationStartStateMachine);
         stateMachine.owner = this;
         stateMachine.cancellationToken = cancellationToken;
-        stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<Oblatix.ManicTime.Shared.StartupServices.StartupServiceStartResult>.Create();
+        stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<Finkit.ManicTime.Shared.StartupServices.StartupServiceStartResult>.Create();
         stateMachine.state = -1;
         var builder = stateMachine.builder;
         builder.Start(ref stateMachine);
@@ -267,7 +267,7 @@ internal partial class MigrationStartupService
 
     private void
     ApplyTagShortcuts(
-        ref Oblatix.ManicTime.Shared.DynamicSettings settings,
+        ref Finkit.ManicTime.Shared.DynamicSettings settings,
         System.Threading.CancellationToken cancellationToken
         )
     {
@@ -287,7 +287,7 @@ internal partial class MigrationStartupService
 
     private void
     ApplyPinnedTags(
-        ref Oblatix.ManicTime.Shared.DynamicSettings settings,
+        ref Finkit.ManicTime.Shared.DynamicSettings settings,
         System.Threading.CancellationToken cancellationToken
         )
     {

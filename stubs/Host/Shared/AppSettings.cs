@@ -1,6 +1,8 @@
 // Stand-in for the host's global app settings: a plain key/value store with snapshots and change subscriptions.
 using System;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace Finkit.ManicTime.Shared.AppSettings
 {
@@ -41,6 +43,35 @@ namespace Finkit.ManicTime.Shared.AppSettings
             Changed?.Invoke(Snapshot);
         }
 
+        /// <summary>Collects changes; SaveAsync applies them all at once.</summary>
+        public Task<Updater> GetUpdaterAsync(CancellationToken cancellationToken)
+        {
+            return Task.FromResult(new Updater(this));
+        }
+
+        public sealed class Updater : IDisposable
+        {
+            private readonly GlobalAppSettings _settings;
+            private readonly Dictionary<string, object> _changes = new Dictionary<string, object>();
+
+            internal Updater(GlobalAppSettings settings) => _settings = settings;
+
+            public void Set(string key, object value) => _changes[key] = value;
+
+            public Task SaveAsync(CancellationToken cancellationToken)
+            {
+                foreach (var change in _changes)
+                    _settings._values[change.Key] = change.Value;
+                _changes.Clear();
+                _settings.Changed?.Invoke(_settings.Snapshot);
+                return Task.CompletedTask;
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+
         /// <summary>Calls the handler on each change; a handler that throws does not stop the others. Disposing ends it.</summary>
         public IDisposable SafeSubscribe(Action<IGlobalAppSettingsSnapshot> handler)
         {
@@ -65,6 +96,10 @@ namespace Finkit.ManicTime.Shared.AppSettings
 
     public static class GlobalAppSettingsSnapshotExtensions
     {
+        public static string GetDataDirectory(this IGlobalAppSettingsSnapshot snapshot) => (string)snapshot["DataDirectory"];
+
+        public static string GetTempDirectory(this IGlobalAppSettingsSnapshot snapshot) => (string)snapshot["TempDirectory"];
+
         public static T Get<T>(this IGlobalAppSettingsSnapshot snapshot, string key)
         {
             var value = snapshot[key];

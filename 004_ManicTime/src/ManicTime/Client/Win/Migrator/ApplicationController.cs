@@ -1,9 +1,9 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Client.Win.SchemaMigration;
-using Oblatix.ManicTime.Shared.Logging;
-using Oblatix.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Client.Win.SchemaMigration;
+using Finkit.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.CommandLineParsing;
 
 namespace ManicTime.Client.Win.Migrator

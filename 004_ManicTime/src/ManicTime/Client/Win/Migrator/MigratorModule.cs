@@ -1,5 +1,5 @@
 using Autofac;
-using Oblatix.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.AppSettings;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;

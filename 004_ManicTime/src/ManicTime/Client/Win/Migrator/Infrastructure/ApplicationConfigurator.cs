@@ -4,8 +4,8 @@ using System.Linq;
 using System.Reflection;
 using Autofac;
 using Autofac.Builder;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Ioc;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Ioc;
 using Shared.Storage;
 using Shared.Storage.Sqlite;
 
@@ -15,7 +15,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure
     {
         private readonly List<Assembly> assemblies = new Assembly[]
             {
-                typeof(IServiceLocator).Assembly, // Oblatix.ManicTime.Shared
+                typeof(IServiceLocator).Assembly, // Finkit.ManicTime.Shared
                 typeof(IPasswordStorage).Assembly, // Shared.Storage
                 typeof(SqliteDatabaseProvider).Assembly, // Shared.Storage.Sqlite
             }

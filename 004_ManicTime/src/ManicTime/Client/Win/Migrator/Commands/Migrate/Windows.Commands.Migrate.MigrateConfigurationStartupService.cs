@@ -40,7 +40,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 		}
 
 		public async Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) {
-			var globalSettings = appSettings.GetReadSnapshot();
+			var globalSettings = appSettings.Snapshot;
 
 			var settingValue = globalSettings["DatabasePath"];
 			var databaseFileName = settingValue != null ? settingValue.ToString() : null;
@@ -102,7 +102,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 		{
 			if (MigrationStartupService.MigrationSucceeded)
 			{
-				var globalSettings = appSettings.GetReadSnapshot();
+				var globalSettings = appSettings.Snapshot;
 				MigratorConsoleWriter.Write(new ConsoleEntry.Info("Copying migrated database"));
 				File.Copy(tempDestinationDatabasePath, destinationDatabasePath);
 				if (string.IsNullOrEmpty((string)globalSettings["DatabasePath"]))

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading;
-using Oblatix.ManicTime.Shared.Database;
+using Finkit.ManicTime.Shared.Database;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.PinnedTags;
 using Newtonsoft.Json;

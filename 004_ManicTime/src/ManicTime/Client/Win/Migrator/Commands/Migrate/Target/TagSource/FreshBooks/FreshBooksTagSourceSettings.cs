@@ -1,5 +1,5 @@
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
-using Oblatix.ManicTime.Shared.TimeSheet;
+using Finkit.ManicTime.Shared.TimeSheet;
 using System;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBooks

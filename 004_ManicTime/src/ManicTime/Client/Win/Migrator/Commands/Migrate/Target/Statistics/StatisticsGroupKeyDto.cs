@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics
 {
     public class StatisticsGroupKeyDto
     {

@@ -1,4 +1,4 @@
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks
 {
     public enum FreshBooksSyncGroupOption
     {

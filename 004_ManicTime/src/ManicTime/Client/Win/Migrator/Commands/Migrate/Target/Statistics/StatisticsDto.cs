@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics
 {
     public class StatisticsDto
     {

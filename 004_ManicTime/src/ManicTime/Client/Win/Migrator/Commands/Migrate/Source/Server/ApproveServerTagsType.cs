@@ -1,4 +1,4 @@
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
 {
     public enum ApproveServerTagsType { None, Warn, Strict };        
 }

@@ -1,18 +1,18 @@
-using Oblatix.CyveTor.Shared.Database;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server;
+using Finkit.ManicTime.Shared.Database;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlServerCe;
 using System.Threading;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.QuickBooksExport;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.QuickBooksExport;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
     public partial class SourceDatabaseReader
     {

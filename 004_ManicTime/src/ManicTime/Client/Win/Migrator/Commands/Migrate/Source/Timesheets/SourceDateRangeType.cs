@@ -1,4 +1,4 @@
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
 {
     public enum SourceDateRangeType
     {

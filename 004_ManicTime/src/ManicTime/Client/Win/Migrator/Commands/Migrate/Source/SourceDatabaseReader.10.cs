@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Threading;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
-using CyveTor.Client.Win.Migrator.Enums;
-using CyveTor.Shared.Extensions;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
+using ManicTime.Client.Win.Migrator.Enums;
+using ManicTime.Shared.Extensions;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
     public partial class SourceDatabaseReader
     {

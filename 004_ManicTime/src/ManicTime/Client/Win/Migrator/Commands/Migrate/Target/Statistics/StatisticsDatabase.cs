@@ -1,10 +1,10 @@
-using CyveTor.Client.Win.Migrator.Shared.Diagnostics;
+using ManicTime.Client.Win.Migrator.Shared.Diagnostics;
 using Shared.Storage.DocumentDb;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics
 {
     public class StatisticsDatabase
     {
