@@ -15,7 +15,6 @@ using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
 
 internal partial class MigrationStartupService : IStartupService {
-    [Serializable]
     internal sealed partial class DelegateCache {
         internal Pair<int, Change[]> CreateChangeSet(Change[] changes, int index) {
             return new Pair<int, Change[]>(index, changes);

@@ -77,37 +77,6 @@ internal partial class MigrationStartupService
     }
 
 
-    public System.Threading.Tasks.Task<Finkit.ManicTime.Shared.StartupServices.StartupServiceStartResult> StartAsync(
-        System.Threading.CancellationToken cancellationToken
-        )
-    {
-        var stateMachine = default(MigrationStartStateMachine);
-        stateMachine.owner = this;
-        stateMachine.cancellationToken = cancellationToken;
-        stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<Finkit.ManicTime.Shared.StartupServices.StartupServiceStartResult>.Create();
-        stateMachine.state = -1;
-        var builder = stateMachine.builder;
-        builder.Start(ref stateMachine);
-        return stateMachine.builder.Task;
-    }
-
-
-    private System.Threading.Tasks.Task
-    PrepareAsync(
-        System.Threading.CancellationToken cancellationToken
-        )
-    {
-        var stateMachine = default(PrepareAsyncStateMachine);
-        stateMachine.owner = this;
-        stateMachine.cancellationToken = cancellationToken;
-        stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
-        stateMachine.state = -1;
-        var builder = stateMachine.builder;
-        builder.Start(ref stateMachine);
-        return stateMachine.builder.Task;
-    }
-
-
     private System.Threading.Tasks.Task<System.Tuple<ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceTimeline, Shared.Storage.Timelines.Timeline, ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.ViewTimeline>[]>
     ReadTimelinesAsync(
             ManicTime.Client.Win.Migrator.Commands.Migrate.MigrationInfo migrationInfo,

@@ -15,6 +15,34 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             IEnumerable<SourceFreshBooksDailyTimeEntryPerProjectDocument>,
             IEnumerator<SourceFreshBooksDailyTimeEntryPerProjectDocument>
         {
+            private int state;
+            private SourceFreshBooksDailyTimeEntryPerProjectDocument current;
+            private readonly int initialThreadId;
+            private System.Threading.CancellationToken cancelToken;
+            public System.Threading.CancellationToken CancelToken;
+            public SourceDatabaseReader Owner;
+            private IDisposable disposable;
+            private System.Data.SqlServerCe.SqlCeConnection connection;
+            private IEnumerator<object[]> rows;
+
+            public ProjectDocumentEnumerator(int state)
+            {
+                this.state = state;
+                initialThreadId = Environment.CurrentManagedThreadId;
+            }
+
+            void IDisposable.Dispose()
+            {
+                if (state == -3 || state == -4 || state == -5 || state == 1)
+                {
+                    if (state == -5 || state == 1)
+                        ReleaseRows();
+                    if (state <= -4 || state == 1)
+                        ReleaseConnection();
+                    ReleaseDisposable();
+                }
+            }
+
             bool IEnumerator.MoveNext()
             {
                 bool completed = false;
