@@ -16,7 +16,7 @@ partial class MigrationStartupService : IStartupService
     private void ApplySourceVersion(ref DynamicSettings clientSettings,
                                     CancellationToken ct)
     {
-        using (ConsoleEntry.Output("Loading timeline share settings"))
+        using (ConsoleEntry.WriteStep("Loading timeline share settings", null))
         {
             var timelineShareId = sourceDatabaseReader.TryGetServerTimelineShareId(ct);
             if (timelineShareId == null)
@@ -33,9 +33,9 @@ partial class MigrationStartupService : IStartupService
                                  ref DynamicSettings clientSettings,
                                  CancellationToken ct)
     {
-        using (ConsoleEntry.Output("Updating timeline share references"))
+        using (ConsoleEntry.WriteStep("Updating timeline share references", null))
         {
-            var timelineShare = TargetCreateSettingForTimelineShare(sourceDatabaseReader,
+            var timelineShare = ServerSettingsMigration.MigrateServerSettings(sourceDatabaseReader,
                                                                     tagMapping,
                                                                     migrationInfo,
                                                                     ct);
@@ -44,9 +44,9 @@ partial class MigrationStartupService : IStartupService
             if (!timelineSettings.Any())
                 return;
 
-            migrationInfo.TimelineShareId = timelineShareId;
+            migrationInfo.SetPrimaryServer(timelineShareId);
 
-            var timelineShareWithSameUsername = timelineSettings.First(e => e.Name == migrationInfo.Target.Username);
+            var timelineShareWithSameUsername = timelineSettings.First(e => e.Username == migrationInfo.Target.Username);
 
             clientSettings = clientSettings.Set("MainServerTimelineShareId", timelineShareWithSameUsername);
             timelineSettings = timelineSettings.Except(new[] {timelineShareWithSameUsername }).ToArray();
@@ -62,7 +62,7 @@ partial class MigrationStartupService : IStartupService
                                     Dictionary<string, int> sourceDataProviderIdMap,
                                     CancellationToken ct)
     {
-        using (ConsoleEntry.Output("Generating change set for timeline"))
+        using (ConsoleEntry.WriteStep("Generating change set for timeline", null))
         {
             if (changeLogId == ChangeLogSchemas.Document.Id.ToString())
             {
@@ -122,8 +122,8 @@ partial class MigrationStartupService : IStartupService
                 var startingPosition = 0;
 
                 var sourceFolderIdsInGroups = sourceGroups.Values
-                                                          .Where(e => wantedGroups.Contains(ComputerUsageKeys.GetDisplayKeyFromKeyHash(e.GroupName)))
-                                                          .Select(e => e.FolderId)
+                                                          .Where(e => wantedGroups.Contains(ComputerUsageKeys.GetDisplayKeyFromKeyHash(e.GroupKey)))
+                                                          .Select(e => (int)e.FolderId)
                                                           .Distinct();
                 var sourceFoldersInGroups = sourceFolderIdsInGroups.Where(e => !providerIdMapToTarget.ContainsKey(e)).ToArray();
 
@@ -135,7 +135,7 @@ partial class MigrationStartupService : IStartupService
 
                 foreach (var group in wantedGroups.Select(e => sourceGroups[ComputerUsageKeys.GetKeyHashFromDisplayKey(e)]))
                 {
-                    AddChangeSetForGroups(changeLogId,
+                    TryMigrateSourceGroup(changeLogId,
                                           changeLogSchema,
                                           group.GroupId,
                                           providerIdMapToTarget,
@@ -163,7 +163,7 @@ partial class MigrationStartupService : IStartupService
                                        int startingPosition,
                                        CancellationToken ct)
     {
-        using (ConsoleEntry.Output("Generating change set for folders"))
+        using (ConsoleEntry.WriteStep("Generating change set for folders", null))
         {
             var sourceFolders = sourceDatabaseReader.GetFolders(dataSourceId, ct).ToArray();
             var allowedFolderIds = sourceFolders.Select(e => e.FolderId)

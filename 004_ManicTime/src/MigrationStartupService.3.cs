@@ -31,10 +31,10 @@ partial class MigrationStartupService : IStartupService
 
         if (groupListIds.Any())
         {
-            EnumerableHelper.Each(sourceDatabaseReader.GetSourceGroupLists(groupListIds, cancellationToken), state.AddGroupList);
+            CollectionExtensions.Each(sourceDatabaseReader.GetGroupLists(groupListIds, cancellationToken), state.AddGroupList);
             var nonexistingGroups = groupListIds.Where(state.HasGroupList).ToArray();
             if (nonexistingGroups.Any())
-                ErrorLogger.Write(ErrorFormatter.Format($"Activity with items \"{string.Join(", ", nonexistingGroups)}\" not found."));
+                Finkit.ManicTime.Shared.Logging.Log.Error($"Activity with items \"{string.Join(", ", nonexistingGroups)}\" not found.");
         }
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -49,10 +49,10 @@ partial class MigrationStartupService : IStartupService
 
         if (groupIds.Any())
         {
-            EnumerableHelper.Each(sourceDatabaseReader.GetSourceGroups(groupIds, cancellationToken), state.AddGroup);
+            CollectionExtensions.Each(sourceDatabaseReader.GetGroups(groupIds, cancellationToken), state.AddGroup);
             var nonexistingGroups = groupIds.Where(state.HasGroup).ToArray();
             if (nonexistingGroups.Any())
-                ErrorLogger.Write(ErrorFormatter.Format($"GroupList with groups \"{string.Join(", ", nonexistingGroups)}\" not found."));
+                Finkit.ManicTime.Shared.Logging.Log.Error($"GroupList with groups \"{string.Join(", ", nonexistingGroups)}\" not found.");
         }
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -66,10 +66,10 @@ partial class MigrationStartupService : IStartupService
 
         if (folders.Any())
         {
-            EnumerableHelper.Each(sourceDatabaseReader.GetSourceFolders(folders, cancellationToken), state.AddFolder);
+            CollectionExtensions.Each(sourceDatabaseReader.GetFolders(folders, cancellationToken), state.AddFolder);
             var nonexistingGroups = folders.Where(state.HasFolder).ToArray();
             if (nonexistingGroups.Any())
-                ErrorLogger.Write(ErrorFormatter.Format($"Folders with id \"{string.Join(", ", nonexistingGroups)}\" not found."));
+                Finkit.ManicTime.Shared.Logging.Log.Error($"Folders with id \"{string.Join(", ", nonexistingGroups)}\" not found.");
         }
 
         var changes = new List<Change>();
@@ -94,7 +94,7 @@ partial class MigrationStartupService : IStartupService
             if (!string.Equals(schema.Metadata.Name, ChangeLogSchemas.Application.Metadata.Name))
                 continue;
 
-            activityIdMap[sourceActivity.Id] = change.EntityId;
+            activityIdMap[sourceActivity.ActivityId] = change.EntityId;
         }
 
         return changes.ToArray();
@@ -112,12 +112,12 @@ partial class MigrationStartupService : IStartupService
         }
 
         var groupListValues = CreateGroupListValues(sourceGroupList, groupIdMap);
-        var groupListKey = string.Join(StringTable.Get(25089), groupListValues.GetValue<int[]>(schema.Entities[EntityTypes.GroupList].KeyName));
+        var groupListKey = string.Join(ResourceStrings.LookupString(25089), groupListValues.GetValue<int[]>(schema.Entities[EntityTypes.GroupList].KeyName));
         if (groupListIdsByKey.ContainsKey(groupListKey))
         {
             int existingGroupListId = groupListIdsByKey[groupListKey];
-            groupListIdMap[sourceGroupList.Id] = existingGroupListId;
-            groupLists.Remove(sourceGroupList.Id);
+            groupListIdMap[sourceGroupList.GroupListId] = existingGroupListId;
+            groupLists.Remove(sourceGroupList.GroupListId);
             return true;
         }
 
@@ -125,8 +125,8 @@ partial class MigrationStartupService : IStartupService
         var change = CreateChange(random, EntityTypes.GroupList, ++nextAvailableEntityId, groupListValues);
         changes.Add(change);
         groupListIdsByKey[groupListKey] = change.EntityId;
-        groupListIdMap[sourceGroupList.Id] = change.EntityId;
-        groupLists.Remove(sourceGroupList.Id);
+        groupListIdMap[sourceGroupList.GroupListId] = change.EntityId;
+        groupLists.Remove(sourceGroupList.GroupListId);
         return true;
     }
 
@@ -138,8 +138,8 @@ partial class MigrationStartupService : IStartupService
         random = random.Next();
         var change = CreateChange(random, EntityTypes.Folder, ++nextAvailableEntityId, FolderHandler.FromSourceFolder(schemaId, sourceFolder));
         changes.Add(change);
-        folderIdMap[sourceFolder.Id] = change.EntityId;
-        folders.Remove(sourceFolder.Id);
+        folderIdMap[sourceFolder.FolderId] = change.EntityId;
+        folders.Remove(sourceFolder.FolderId);
         return true;
     }
 

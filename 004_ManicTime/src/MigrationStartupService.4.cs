@@ -22,7 +22,7 @@ internal partial class MigrationStartupService : IStartupService
         await PrepareAsync(cancellationToken)
             .ConfigureAwait(false);
 
-        await ClearStagingAsync(migrationInfo, cancellationToken)
+        await ClearStagingAsync(cancellationToken)
             .ConfigureAwait(false);
 
         await ReadTimelinesAsync(migrationInfo, cancellationToken)
@@ -31,10 +31,11 @@ internal partial class MigrationStartupService : IStartupService
         await MigrateChangeLogsAsync(migrationInfo, cancellationToken)
             .ConfigureAwait(false);
 
-        await FinalizeAsync(migrationInfo, cancellationToken)
+        await FinalizeAsync(cancellationToken)
             .ConfigureAwait(false);
 
         Console.CursorVisible = true;
+        MigrationResult.Completed = true;
         return StartupServiceStartResult.Success;
     }
 
@@ -47,7 +48,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         using (ConsoleEntry.WriteStep("Reading data from a source database", null))
         {
-            var sourceSettings = sourceDatabaseReader.GetSettings(cancellationToken);
+            var sourceSettings = sourceDatabaseReader.GetDatabaseSettings(cancellationToken);
             if (sourceSettings == null)
             {
                 Console.WriteLine("Source database does not exist");
@@ -71,7 +72,7 @@ internal partial class MigrationStartupService : IStartupService
             using (var transaction = await sqlDatabase.BeginTransactionAsync(cancellationToken)
                 .ConfigureAwait(false))
             {
-                await targetCoreDatabase.PrepareAsync(transaction, sourceSettings.Schema, cancellationToken)
+                await targetCoreDatabase.CreateEnvironmentDocumentAsync(transaction, sourceSettings.Schema, cancellationToken)
                     .ConfigureAwait(false);
 
                 transaction.Commit();
@@ -134,7 +135,7 @@ internal partial class MigrationStartupService : IStartupService
 
         internal int GetViewTimelineKey(Tuple<SourceTimeline, Timeline, ViewTimeline> timelines)
         {
-            return timelines.Item3.Id;
+            return timelines.Item3.TimelineId;
         }
 
         internal int GetChangeOrder(Change change)
@@ -154,42 +155,42 @@ internal partial class MigrationStartupService : IStartupService
 
         internal bool IsSettingsMissing(SettingsServerDto settings)
         {
-            return settings.Value == null;
+            return settings.Url == null;
         }
 
         internal int GetFolderKey(SourceFolder folder)
         {
-            return folder.Id;
+            return folder.FolderId;
         }
 
         internal int GetGroupKey(SourceGroup group)
         {
-            return group.Id;
+            return group.GroupId;
         }
 
         internal bool HasGroupValue(SourceGroup group)
         {
-            return group.ParentId.HasValue;
+            return group.FolderId.HasValue;
         }
 
         internal int GetGroupNullableKey(SourceGroup group)
         {
-            return group.ParentId.Value;
+            return group.FolderId.Value;
         }
 
         internal int GetFolderSortKey(SourceFolder folder)
         {
-            return folder.Id;
+            return folder.FolderId;
         }
 
         internal int GetFolderPathKey(SourceFolder folder)
         {
-            return folder.Id;
+            return folder.FolderId;
         }
 
         internal int GetFolderDepthKey(SourceFolder folder)
         {
-            return folder.Id;
+            return folder.FolderId;
         }
     }
 }

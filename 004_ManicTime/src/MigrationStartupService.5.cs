@@ -41,11 +41,11 @@ internal partial class MigrationStartupService : IStartupService {
         }
 
         internal bool IsMappedActivityByKey(SourceActivity activity) {
-            return activity.Id.HasValue;
+            return activity.GroupListId.HasValue;
         }
 
         internal int GetMappedActivityKey(SourceActivity activity) {
-            return activity.Id.Value;
+            return activity.GroupListId.Value;
         }
 
         internal IEnumerable<int> GetGroupIds(SourceGroupList groupList) {
@@ -53,11 +53,11 @@ internal partial class MigrationStartupService : IStartupService {
         }
 
         internal bool IsMappedGroup(SourceGroup group) {
-            return group.Id.HasValue;
+            return group.FolderId.HasValue;
         }
 
         internal int GetMappedGroupId(SourceGroup group) {
-            return group.Id.Value;
+            return group.FolderId.Value;
         }
 
         internal int GetTimelineSkipCode(SourceTimeline timeline) {
@@ -68,7 +68,7 @@ internal partial class MigrationStartupService : IStartupService {
         }
 
         internal int GetChangeLogSkipCode(SourceTimeline timeline) {
-            if (!string.Equals(timeline.SchemaName, ChangeLogSchemas.Application.Name.ToString())) {
+            if (!string.Equals(timeline.TypeName, ChangeLogSchemas.Application.Name.ToString())) {
                 return 1;
             }
             return 0;
@@ -91,12 +91,12 @@ internal partial class MigrationStartupService : IStartupService {
         internal void QueueChange(Change change) {
             changeQueue.Enqueue(change);
             if (change.EntityType == EntityTypes.Activity) {
-                entityKeys.Add(EntityKeyItem.Create(change, timeline.Schema));
+                entityKeys.Add(CreateEntityKey(change, timeline.Schema));
             }
         }
 
         internal async Task ImportAsync() {
-            using (MigrationLog.BeginOperation("<unreadable>", null)) {
+            using (ManicTime.Client.Win.Migrator.OperationScope.Start("<unreadable>", null)) {
                 var result = await owner.BulkInsertChangesAsync(transaction, changeQueue, changeCount, sqlChangeLog.TableName, sqlChangeLog.Database.Name, false, cancellationToken).ConfigureAwait(false);
                 changeCount = result.Item1;
                 progressTotal += result.Item2;

@@ -17,15 +17,15 @@ internal partial class MigrationStartupService
 {
     private async Task<Tuple<ChangeLog, EntityKeyItem[]>> ReadChangeLog(Timeline timeline, IDatabaseTransaction transaction, CancellationToken cancellationToken, int activityCount, int batchCount, SourceTimeline sourceTimeline, Dictionary<int, int> activityIdMap)
     {
-        using (LogTask("Migrate database"))
+        using (ManicTime.Client.Win.Migrator.OperationScope.Start("Migrate database", null))
         {
-            LogLine("Database import size: ", ConsoleEntry.FormatBytesValue(timeline.Path.GetFileSize()));
+            Finkit.ManicTime.Shared.Logging.ApplicationLog.WriteInfo("Database import size: " + ConsoleEntry.FormatBytesValue(timeline.Path.GetFileSize()));
             if (activityCount == 0)
             {
                 return null;
             }
 
-            var progress = progressReport.CreateStep(activityCount, ConstantProvider.hev(3) * activityCount / batchCount);
+            var progress = progressReport.GetReporter(activityCount, ResourceValues.GetInt(3) * activityCount / batchCount);
             var changeLog = await SqlChangeLog.Attach(targetCoreDatabase, transaction, timeline.ChangeLog, cancellationToken).ConfigureAwait(false);
 
             var entityIdMap = new Dictionary<int, int>();
@@ -40,14 +40,14 @@ internal partial class MigrationStartupService
 
             Action<Change> changeCallback = change => RegisterChange(change, usedTagIds, entityKeys);
 
-            var migratedCategories = MigrateCategories(sourceTimeline.Database, timeline.Path, entityIdMap, tagIdMap, nameMap, keyIdMap, cancellationToken);
+            var migratedCategories = ReadChangeLogs(sourceTimeline.Database, timeline.Schema, entityIdMap, tagIdMap, nameMap, keyIdMap, cancellationToken);
 
             var firstSequence = migratedCategories.FirstOrDefault()?.Sequence;
             var lastSequence = migratedCategories.LastOrDefault()?.Sequence;
             var maxSequence = migratedCategories.Any() ? migratedCategories.Max(s => s.Id) : 0;
             migratedCategories.Each(changeCallback);
 
-            var migratedLabels = MigrateLabels(sourceTimeline.Database, sourceTimeline.Id, entityIdMap, lastSequence, maxSequence, cancellationToken);
+            var migratedLabels = ReadFolderChanges(sourceTimeline.Database, sourceTimeline.TimelineId, entityIdMap, lastSequence, maxSequence, cancellationToken);
 
             firstSequence = firstSequence ?? migratedLabels.FirstOrDefault()?.Sequence;
             lastSequence = migratedLabels.LastOrDefault()?.Sequence ?? lastSequence;
@@ -56,17 +56,17 @@ internal partial class MigrationStartupService
 
             Func<Task> writeChanges = () => WriteChanges(transaction, changeLog, progress, cancellationToken);
 
-            var activitiesScope = LogTask("Migrate activities");
+            var activitiesScope = ManicTime.Client.Win.Migrator.OperationScope.Start("Migrate activities", null);
             Task writeTask = null;
             try
             {
-                foreach (var batch in sourceDatabaseReader.ReadActivities(sourceTimeline.Id, cancellationToken).Batch(ConstantProvider.daq(17)))
+                foreach (var batch in sourceDatabaseReader.GetActivities(sourceTimeline.TimelineId, cancellationToken).Batch(ResourceValues.GetInt(17)))
                 {
                     activitiesScope.Dispose();
                     activitiesScope = null;
-                    using (LogTask("Migrate batch"))
+                    using (ManicTime.Client.Win.Migrator.OperationScope.Start("Migrate batch", null))
                     {
-                        var migratedChanges = MigrateActivities(sourceTimeline.Database, timeline.Path, batch, entityIdMap, tagIdMap, projectIdMap, nameMap, keyIdMap, reverseKeyMap, activityIdMap, lastSequence, maxSequence, cancellationToken);
+                        var migratedChanges = BuildChanges(sourceTimeline.Database, timeline.Schema, batch, entityIdMap, tagIdMap, projectIdMap, nameMap, keyIdMap, reverseKeyMap, activityIdMap, lastSequence, maxSequence, cancellationToken);
 
                         firstSequence = firstSequence ?? RandomSequence.Create(migratedChanges.First());
                         lastSequence = RandomSequence.Create(migratedChanges.Last());
@@ -74,7 +74,7 @@ internal partial class MigrationStartupService
                         migratedChanges.Each(changeCallback);
                     }
 
-                    using (LogTask("Write changes"))
+                    using (ManicTime.Client.Win.Migrator.OperationScope.Start("Write changes", null))
                     {
                         if (writeTask != null)
                         {
@@ -83,7 +83,7 @@ internal partial class MigrationStartupService
                     }
 
                     writeTask = Task.Run(writeChanges, cancellationToken);
-                    activitiesScope = LogTask("Migrate activities");
+                    activitiesScope = ManicTime.Client.Win.Migrator.OperationScope.Start("Migrate activities", null);
                 }
             }
             finally
@@ -91,7 +91,7 @@ internal partial class MigrationStartupService
                 activitiesScope?.Dispose();
             }
 
-            using (LogTask("Write changes"))
+            using (ManicTime.Client.Win.Migrator.OperationScope.Start("Write changes", null))
             {
                 if (writeTask != null)
                 {
@@ -99,13 +99,13 @@ internal partial class MigrationStartupService
                 }
             }
 
-            using (LogTask("Migrate suggestion rules"))
+            using (ManicTime.Client.Win.Migrator.OperationScope.Start("Migrate suggestion rules", null))
             {
                 var migration = await MigrateSuggestionRules(transaction, usedTagIds, lastSuggestionRuleId, changeLog.Database, changeLog.ChangeLog.Name, true, cancellationToken).ConfigureAwait(false);
                 lastSuggestionRuleId = migration.Item1;
             }
 
-            progress.Report(activityCount);
+            progress(activityCount);
 
             if (firstSequence != null)
             {
@@ -115,7 +115,7 @@ internal partial class MigrationStartupService
 
             if (lastSuggestionRuleId > 0)
             {
-                await SetSequenceValue(targetCoreDatabase, transaction, "SuggestionRules." + changeLog.ChangeLog.Name + ".Sequence", lastSuggestionRuleId, cancellationToken).ConfigureAwait(false);
+                await targetCoreDatabase.SetSequenceAsync(transaction, "SuggestionRules." + changeLog.ChangeLog.Name + ".Sequence", lastSuggestionRuleId, cancellationToken).ConfigureAwait(false);
             }
 
             return Tuple.Create<ChangeLog, EntityKeyItem[]>(changeLog.ChangeLog, entityKeys.ToArray());

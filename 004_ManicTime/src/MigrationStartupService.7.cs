@@ -8,32 +8,32 @@ internal partial class MigrationStartupService : IStartupService
 {
     private async Task MigrateActivity(MigrationInfo migrationInfo, CancellationToken stopping)
     {
-        await MigrateChangeLogs(migrationInfo, stopping).ConfigureAwait(false);
+        await MigrateChangeLogsAsync(migrationInfo, stopping).ConfigureAwait(false);
         await MigrateStatisticsGroups(stopping).ConfigureAwait(false);
         await MigrateActiveTag(stopping).ConfigureAwait(false);
         await MigrateTimelines(migrationInfo, stopping).ConfigureAwait(false);
-        await FinalizeMigration(stopping).ConfigureAwait(false);
+        await FinalizeAsync(stopping).ConfigureAwait(false);
     }
 
     private async Task MigrateStatisticsGroups(CancellationToken stopping)
     {
-        using (ConsoleEntry.BeginDefault("Migrating Statistics groups"))
+        using (ConsoleEntry.WriteStep("Migrating Statistics groups", null))
         {
-            ErrorLogger.Info(LogMessage.Create("Migrating statistics groups"));
-            var statisticsGroups = sourceDatabaseReader.StatisticsGroups(stopping);
+            Finkit.ManicTime.Shared.Logging.ApplicationLog.WriteInfo("Migrating statistics groups");
+            var statisticsGroups = sourceDatabaseReader.GetStatisticsGroups(stopping);
             foreach (var statisticsGroup in statisticsGroups)
             {
-                await statisticsDatabase.AddGroup(statisticsGroup, stopping).ConfigureAwait(false);
+                await statisticsDatabase.SaveAsync(statisticsGroup, stopping).ConfigureAwait(false);
             }
         }
     }
 
     private async Task MigrateTimelines(MigrationInfo migrationInfo, CancellationToken stopping)
     {
-        using (ConsoleEntry.BeginDefault("Migrating Timelines"))
+        using (ConsoleEntry.WriteStep("Migrating Timelines", null))
         {
-            ErrorLogger.Info(LogMessage.Create("Migrating timelines"));
-            var timelines = sourceDatabaseReader.Timelines(migrationInfo, stopping);
+            Finkit.ManicTime.Shared.Logging.ApplicationLog.WriteInfo("Migrating timelines");
+            var timelines = sourceDatabaseReader.GetTimesheets(stopping);
             foreach (var timeline in timelines)
             {
                 await timesheetDatabase.AddUserTimeline(timeline, stopping).ConfigureAwait(false);
@@ -43,29 +43,29 @@ internal partial class MigrationStartupService : IStartupService
 
     private async Task MigrateActiveTag(CancellationToken stopping)
     {
-        using (ConsoleEntry.BeginDefault("Migrating Last activity tag"))
+        using (ConsoleEntry.WriteStep("Migrating Last activity tag", null))
         {
-            ErrorLogger.Info(LogMessage.Create("Migrating last activity tag"));
+            Finkit.ManicTime.Shared.Logging.ApplicationLog.WriteInfo("Migrating last activity tag");
 
-            var lastActiveTagController = sourceDatabaseReader.ActiveTagController(stopping);
-            if (lastActiveTagController != null) await lastActiveTagDatabase.AddActiveTag(lastActiveTagController, stopping).ConfigureAwait(false);
+            var lastActiveTagController = sourceDatabaseReader.GetLastActiveTagController(stopping);
+            if (lastActiveTagController != null) await lastActiveTagDatabase.UpdateLastActiveTagControllerAsync(lastActiveTagController, stopping).ConfigureAwait(false);
 
-            var lastActiveTagStopwatch = sourceDatabaseReader.LastActiveTagStopwatch(stopping);
+            var lastActiveTagStopwatch = sourceDatabaseReader.GetLastStopwatchTag(stopping);
             if (lastActiveTagStopwatch != null)
             {
-                await lastActiveTagDatabase.AddStopwatch(lastActiveTagStopwatch, stopping).ConfigureAwait(false);
+                await lastActiveTagDatabase.UpdateLastStopwatchTagAsync(lastActiveTagStopwatch, stopping).ConfigureAwait(false);
             }
 
-            var lastTimerDurations = sourceDatabaseReader.LastTimerDurations(stopping);
+            var lastTimerDurations = sourceDatabaseReader.GetLastTimerDurations(stopping);
             if (lastTimerDurations != null)
             {
-                await lastActiveTagDatabase.AddLastTimerDurations(lastTimerDurations, stopping).ConfigureAwait(false);
+                await lastActiveTagDatabase.UpdateLastTimerDurationsAsync(lastTimerDurations, stopping).ConfigureAwait(false);
             }
 
-            var lastPomodoroTag = sourceDatabaseReader.ActivePomodoroTag(stopping);
+            var lastPomodoroTag = sourceDatabaseReader.GetLastPomodoroTag(stopping);
             if (lastPomodoroTag != null)
             {
-                await lastActiveTagDatabase.AddLastPomodoro(lastPomodoroTag, stopping).ConfigureAwait(false);
+                await lastActiveTagDatabase.UpdateLastPomodoroTagAsync(lastPomodoroTag, stopping).ConfigureAwait(false);
             }
         }
     }

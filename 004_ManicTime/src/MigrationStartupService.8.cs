@@ -24,7 +24,7 @@ internal partial class MigrationStartupService : IStartupService
         try
         {
           if (num != 0)
-            this.Disposable = Loggers.RegisterContextLogger(StringTable.Get(24684), (IDictionary<string, object>) null);
+            this.Disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24684), (IDictionary<string, object>) null);
           try
           {
             ConfiguredTaskAwaitable.ConfiguredTaskAwaiter awaiter;
@@ -38,11 +38,11 @@ internal partial class MigrationStartupService : IStartupService
             }
             else
             {
-              Loggers.Log.Info((object) StringTable.Get(24579));
-              RecentSearches recentSearches = Migration.GetRecentSearches(owner.sourceDatabaseReader, this.Info, this.Cancellation);
+              Finkit.ManicTime.Shared.Logging.ApplicationLog.WriteInfo(ResourceStrings.LookupString(24579));
+              RecentSearches recentSearches = RecentSearchMigration.MigrateRecentSearches(owner.sourceDatabaseReader, this.Info, this.Cancellation);
               if (recentSearches != null)
               {
-                awaiter = Migration.SaveRecentSearches(owner.recentSearchesDatabase, recentSearches, this.Cancellation).ConfigureAwait(false).GetAwaiter();
+                awaiter = owner.recentSearchesDatabase.SaveAsync(recentSearches, this.Cancellation).ConfigureAwait(false).GetAwaiter();
                 if (!awaiter.IsCompleted)
                 {
                   num = 0;
@@ -96,7 +96,7 @@ internal partial class MigrationStartupService : IStartupService
         try
         {
           if (num != 0)
-            this.disposable = Loggers.RegisterContextLogger(StringTable.Get(24636), (IDictionary<string, object>) null);
+            this.disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24636), (IDictionary<string, object>) null);
           try
           {
             ConfiguredTaskAwaitable<QuickBooksSettings>.ConfiguredTaskAwaiter awaiter;
@@ -110,11 +110,11 @@ internal partial class MigrationStartupService : IStartupService
             }
             else
             {
-              Loggers.Log.Info((object) "Migrating QuickBook refresh token.");
-              QuickBooksSettings qbSettings = Migration.GetQbSettings(owner.sourceDatabaseReader, this.Cancellation);
+              Finkit.ManicTime.Shared.Logging.ApplicationLog.WriteInfo("Migrating QuickBook refresh token.");
+              QuickBooksSettings qbSettings = QuickBooksSettingsMapper.BuildQuickBooksSettings(owner.sourceDatabaseReader, this.Cancellation);
               if (qbSettings != null)
               {
-                awaiter = Migration.SaveQbSettings(owner.quickBooksSettingsDatabase, qbSettings, this.Cancellation).ConfigureAwait(false).GetAwaiter();
+                awaiter = owner.quickBooksSettingsDatabase.SaveAsync(qbSettings, this.Cancellation).ConfigureAwait(false).GetAwaiter();
                 if (!awaiter.IsCompleted)
                 {
                   num = 0;
@@ -169,18 +169,18 @@ internal partial class MigrationStartupService : IStartupService
         try
         {
           if (num != 0)
-            this.disposable = Loggers.RegisterContextLogger(StringTable.Get(24820), (IDictionary<string, object>) null);
+            this.disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24820), (IDictionary<string, object>) null);
           try
           {
             ConfiguredTaskAwaitable<DynamicSettings>.ConfiguredTaskAwaiter awaiter;
             if (num != 0)
             {
-              Loggers.Log.Info((object) ">>> Migration from existing version founded.");
+              Finkit.ManicTime.Shared.Logging.ApplicationLog.WriteInfo(">>> Migration from existing version founded.");
               DynamicSettings settings = new DynamicSettings();
-              owner.ApplyMigrationSettings(this.Migration, ref settings, this.Cancellation);
-              owner.ApplyGeneralSettings(ref settings, this.Cancellation);
-              owner.ApplyUserSettings(ref settings, this.Cancellation);
-              owner.ApplyOtherSettings(ref settings, this.Cancellation);
+              owner.MigrateSettings(this.Migration, ref settings, this.Cancellation);
+              owner.ApplySourceVersion(ref settings, this.Cancellation);
+              owner.ApplyTagShortcuts(ref settings, this.Cancellation);
+              owner.ApplyPinnedTags(ref settings, this.Cancellation);
               awaiter = owner.settingsDatabase.SaveAsync(settings, this.Cancellation).ConfigureAwait(false).GetAwaiter();
               if (!awaiter.IsCompleted)
               {
@@ -248,16 +248,16 @@ internal partial class MigrationStartupService : IStartupService
         try
         {
           if ((uint) num > 1U)
-            this.disposable = Loggers.RegisterContextLogger(StringTable.Get(24731), (IDictionary<string, object>) null);
+            this.disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24731), (IDictionary<string, object>) null);
           try
           {
             bool resumeSource = num == 0;
             bool resumeCombination = num == 1;
             if (!resumeSource && !resumeCombination)
             {
-              Loggers.Log.Info((object) "Migrating tag source.");
+              Finkit.ManicTime.Shared.Logging.ApplicationLog.WriteInfo("Migrating tag source.");
               this.idMap = new Dictionary<int, int>();
-              this.tagSources = TagSourceMigration.GetTagSources(owner.sourceDatabaseReader, this.Migration, this.Cancellation);
+              this.tagSources = TagSourceHelper.CreateTagSourceInstanceDocuments(owner.sourceDatabaseReader, this.Migration, this.Cancellation);
               this.index = 0;
             }
             if (!resumeCombination)
@@ -278,7 +278,7 @@ internal partial class MigrationStartupService : IStartupService
                   Tuple<int, TagSourceInstanceDocument> source = this.tagSources[this.index];
                   TagSourceInstanceDocument sourceInstanceDocument = source.Item2;
                   this.tagId = source.Item1;
-                  awaiter = TagSourceMigration.MigrateTagSourceInstance(owner.tagSourceInstanceDatabase, sourceInstanceDocument, this.Cancellation).ConfigureAwait(false).GetAwaiter();
+                  awaiter = owner.tagSourceInstanceDatabase.SaveAsync(sourceInstanceDocument, this.Cancellation).ConfigureAwait(false).GetAwaiter();
                   if (!awaiter.IsCompleted)
                   {
                     num = 0;
@@ -289,11 +289,11 @@ internal partial class MigrationStartupService : IStartupService
                   }
                 }
                 TagSourceInstanceDocument migratedDocument = awaiter.GetResult();
-                this.idMap[this.tagId] = migratedDocument.Id;
+                this.idMap[this.tagId] = migratedDocument.TagSourceInstanceId;
                 ++this.index;
               }
               this.tagSources = (Tuple<int, TagSourceInstanceDocument>[]) null;
-              this.combinations = TagSourceMigration.GetTagCombinations(owner.sourceDatabaseReader, this.idMap, this.Cancellation);
+              this.combinations = TagSourceHelper.CreateTagSourceInstanceCacheDocuments(owner.sourceDatabaseReader, this.idMap, this.Cancellation);
               this.index = 0;
             }
             while (resumeCombination || this.index < this.combinations.Length)
@@ -310,7 +310,7 @@ internal partial class MigrationStartupService : IStartupService
               else
               {
                 TagCombinationListDto combinationListDto = this.combinations[this.index];
-                awaiter = TagSourceMigration.MigrateTagCombination(owner.tagCombinationListDatabase, combinationListDto, this.Cancellation).ConfigureAwait(false).GetAwaiter();
+                awaiter = owner.tagCombinationListDatabase.SaveTagCombinationListAsync(combinationListDto, this.Cancellation).ConfigureAwait(false).GetAwaiter();
                 if (!awaiter.IsCompleted)
                 {
                   num = 1;
@@ -386,7 +386,7 @@ internal partial class MigrationStartupService : IStartupService
 
     internal bool MatchesFolderName(SourceFolder folder)
     {
-      return NameComparer.Matches(folder.Path, this.name);
+      return string.Equals(folder.FolderPath, this.name, StringComparison.OrdinalIgnoreCase);
     }
   }
 
@@ -396,7 +396,7 @@ internal partial class MigrationStartupService : IStartupService
 
     internal bool MatchesFolderKey(SourceFolder folder)
     {
-      return StringMatcher.Matches(folder.Path, this.key);
+      return string.Equals(folder.FolderPath, this.key, StringComparison.Ordinal);
     }
   }
 

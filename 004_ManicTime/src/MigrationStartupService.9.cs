@@ -22,7 +22,7 @@ internal partial class MigrationStartupService : IStartupService
 
         internal bool MatchesExpectedName(SourceGroup group)
         {
-            return string.Equals(group.Name, ExpectedName);
+            return string.Equals(group.DisplayName, ExpectedName);
         }
     }
 
@@ -32,7 +32,7 @@ internal partial class MigrationStartupService : IStartupService
 
         internal bool MatchesTargetName(SourceGroup group)
         {
-            return group.Name == TargetName;
+            return group.DisplayName == TargetName;
         }
     }
 
@@ -53,7 +53,7 @@ internal partial class MigrationStartupService : IStartupService
 
         internal bool IsAllowedFolder(SourceFolder folder)
         {
-            return AllowedIds.Contains(folder.Id);
+            return AllowedIds.Contains(folder.FolderId);
         }
     }
 
@@ -73,7 +73,7 @@ internal partial class MigrationStartupService : IStartupService
 
         internal void AddGroupList(SourceGroupList groupList)
         {
-            GroupListsById.Add(groupList.Id, groupList);
+            GroupListsById.Add(groupList.GroupListId, groupList);
         }
 
         internal bool HasGroupList(int id)
@@ -88,7 +88,7 @@ internal partial class MigrationStartupService : IStartupService
 
         internal void AddGroup(SourceGroup group)
         {
-            GroupsById.Add(group.Id, group);
+            GroupsById.Add(group.GroupId, group);
         }
 
         internal bool HasGroup(int id)
@@ -103,7 +103,7 @@ internal partial class MigrationStartupService : IStartupService
 
         internal void AddFolder(SourceFolder folder)
         {
-            FoldersById.Add(folder.Id, folder);
+            FoldersById.Add(folder.FolderId, folder);
         }
 
         internal bool HasFolder(int id)

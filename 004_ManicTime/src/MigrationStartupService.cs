@@ -52,7 +52,7 @@ internal partial class MigrationStartupService
                     globalAppSettings.Snapshot,
                     "ManicTimeDbFilePath"
                     ),
-                config.replace,
+                config.DatabasePassword,
                 null
                 )
             );
@@ -71,27 +71,35 @@ internal partial class MigrationStartupService
         this.tagMapping = progressTracker;
 
         this.sourceDatabaseReader = new ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceDatabaseReader(
-            config.SourcePath,
-            config.replace
+            config.SourceDatabasePath,
+            config.DatabasePassword
             );
     }
 
 
-    private System.Threading.Tasks.Task<System.Tuple<ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceTimeline, Shared.Storage.Timelines.Timeline, ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.ViewTimeline>[]>
+    private async System.Threading.Tasks.Task<System.Tuple<ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceTimeline, Shared.Storage.Timelines.Timeline, ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.ViewTimeline>[]>
     ReadTimelinesAsync(
             ManicTime.Client.Win.Migrator.Commands.Migrate.MigrationInfo migrationInfo,
             System.Threading.CancellationToken cancellationToken
             )
     {
-        var stateMachine = default(ReadTimelinesStateMachine);
-        stateMachine.Owner = this;
-        stateMachine.Info = migrationInfo;
-        stateMachine.CancellationToken = cancellationToken;
-        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<System.Tuple<ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceTimeline, Shared.Storage.Timelines.Timeline, ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.ViewTimeline>[]>.Create();
-        stateMachine.State = -1;
-        var builder = stateMachine.Builder;
-        builder.Start(ref stateMachine);
-        return stateMachine.Builder.Task;
+        var timelines = new System.Collections.Generic.List<System.Tuple<ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceTimeline, Shared.Storage.Timelines.Timeline, ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.ViewTimeline>>();
+        using (var transaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
+        {
+            foreach (var sourceTimeline in SortTimelines(sourceDatabaseReader.GetTimelines(cancellationToken)))
+            {
+                var timelineKey = sourceTimeline.TimelineKey?.ToString() ?? sourceTimeline.TimelineId.ToString();
+                var viewTimeline = await targetCoreDatabase.CreateViewTimelineAsync(transaction, sourceTimeline, timelineKey, migrationInfo, cancellationToken)
+                    .ConfigureAwait(false);
+                if (viewTimeline == null)
+                    continue;
+                migrationInfo.SourceTimelineIdToTargetTimelineMap[sourceTimeline.TimelineId] = viewTimeline;
+                var timeline = new Shared.Storage.Timelines.Timeline { ChangeLog = new Shared.Storage.Timelines.ChangeLogs.ChangeLog(timelineKey) };
+                timelines.Add(System.Tuple.Create(sourceTimeline, timeline, viewTimeline));
+            }
+            transaction.Commit();
+        }
+        return timelines.ToArray();
     }
 
     private System.Threading.Tasks.Task<System.Tuple<Shared.Storage.Timelines.ChangeLogs.ChangeLog, Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.EntityKeyItem[]>>
@@ -105,20 +113,7 @@ internal partial class MigrationStartupService
         System.Threading.CancellationToken cancellationToken
         )
     {
-        var stateMachine = default(ReadChangeLogStateMachine);
-        stateMachine.Owner = this;
-        stateMachine.Transaction = transaction;
-        stateMachine.SourceTimeline = timeline;
-        stateMachine.Timeline = targetTimeline;
-        stateMachine.ActivityCount = activityCount;
-        stateMachine.BatchCount = batchCount;
-        stateMachine.ActivityIdMap = activityIdMap;
-        stateMachine.CancellationToken = cancellationToken;
-        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<System.Tuple<Shared.Storage.Timelines.ChangeLogs.ChangeLog, Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.EntityKeyItem[]>>.Create();
-        stateMachine.State = -1;
-        var builder = stateMachine.Builder;
-        builder.Start(ref stateMachine);
-        return stateMachine.Builder.Task;
+        return ReadChangeLog(targetTimeline, transaction, cancellationToken, activityCount, batchCount, timeline, activityIdMap);
     }
 
     private System.Threading.Tasks.Task
@@ -127,30 +122,20 @@ internal partial class MigrationStartupService
         System.Threading.CancellationToken cancellationToken
         )
     {
-        var stateMachine = default(MigrateActivityStateMachine);
-        stateMachine.Owner = this;
-        stateMachine.Info = migrationInfo;
-        stateMachine.CancellationToken = cancellationToken;
-        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
-        stateMachine.State = -1;
-        var builder = stateMachine.Builder;
-        builder.Start(ref stateMachine);
-        return stateMachine.Builder.Task;
+        return MigrateActivity(migrationInfo, cancellationToken);
     }
 
-    private System.Threading.Tasks.Task
+    private async System.Threading.Tasks.Task
     ClearStagingAsync(
         System.Threading.CancellationToken cancellationToken
         )
     {
-        var stateMachine = default(ClearStagingStateMachine);
-        stateMachine.Owner = this;
-        stateMachine.Token = cancellationToken;
-        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
-        stateMachine.State = -1;
-        var builder = stateMachine.Builder;
-        builder.Start(ref stateMachine);
-        return stateMachine.Builder.Task;
+        using (var transaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
+        {
+            await transaction.ExecuteNonQueryAsync("DELETE FROM Documents WHERE Type = @Type",
+                new[] { Shared.Storage.Databases.DbQueryParameter.Create("Type", nameof(ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.ViewTimeline)) }, cancellationToken).ConfigureAwait(false);
+            transaction.Commit();
+        }
     }
 
     private System.Threading.Tasks.Task
@@ -159,15 +144,7 @@ internal partial class MigrationStartupService
         System.Threading.CancellationToken cancellationToken
         )
     {
-        var stateMachine = default(MigrateTimelinesStateMachine);
-        stateMachine.Owner = this;
-        stateMachine.Info = migrationInfo;
-        stateMachine.Token = cancellationToken;
-        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
-        stateMachine.State = -1;
-        var builder = stateMachine.Builder;
-        builder.Start(ref stateMachine);
-        return stateMachine.Builder.Task;
+        return MigrateTimelines(migrationInfo, cancellationToken);
     }
 
     private System.Threading.Tasks.Task
@@ -175,14 +152,7 @@ internal partial class MigrationStartupService
         System.Threading.CancellationToken cancellationToken
         )
     {
-        var stateMachine = default(ActiveTagMigrationStateMachine);
-        stateMachine.Owner = this;
-        stateMachine.Token = cancellationToken;
-        stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
-        stateMachine.State = -1;
-        var builder = stateMachine.Builder;
-        builder.Start(ref stateMachine);
-        return stateMachine.Builder.Task;
+        return MigrateActiveTag(cancellationToken);
     }
 
     private System.Threading.Tasks.Task
@@ -240,7 +210,7 @@ internal partial class MigrationStartupService
         System.Threading.CancellationToken cancellationToken
         )
     {
-        using (ManicTime.Client.Win.Migrator.Infrastructure.Measures.Measure("Config", null))
+        using (ManicTime.Client.Win.Migrator.OperationScope.Start("Config", null))
         {
             var tagShortcuts = ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagShortcuts.TagShortcutHelper.Read(
                 this.sourceDatabaseReader,
@@ -260,7 +230,7 @@ internal partial class MigrationStartupService
         System.Threading.CancellationToken cancellationToken
         )
     {
-        using (ManicTime.Client.Win.Migrator.Infrastructure.Measures.Measure("PinnedTags", null))
+        using (ManicTime.Client.Win.Migrator.OperationScope.Start("PinnedTags", null))
         {
             var pinnedTags = ManicTime.Client.Win.Migrator.Commands.Migrate.Target.PinnedTags.PinnedTagHelper.Read(
                 this.sourceDatabaseReader,

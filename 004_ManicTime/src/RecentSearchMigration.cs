@@ -4,7 +4,6 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch;
-using ManicTime.Client.Win.Migrator.Defaults;
 using Finkit.ManicTime.Shared.Helpers;
 
 internal class RecentSearchMigration
@@ -14,22 +13,22 @@ internal class RecentSearchMigration
 		MigrationInfo migrationInfo,
 		CancellationToken cancellationToken)
 	{
-		SourceRecentSearches recentSearchesSource = sourceDatabaseReader.ReadRecentSearches(cancellationToken);
+		SourceRecentSearches recentSearchesSource = sourceDatabaseReader.GetRecentSearches(cancellationToken);
 
 		if (recentSearchesSource == null)
 			return null;
 
-		var recentSearchesTarget = recentSearchesSource.RecentSearches
+		var recentSearchesTarget = recentSearchesSource.Searches
 			.Select(sourceRecentSearch =>
 			{
-				ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.ViewTimeline viewTimelineTarget = migrationInfo.TimelineIdToTargetDictionary
+				ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.ViewTimeline viewTimelineTarget = migrationInfo.SourceTimelineIdToTargetTimelineMap
 					.GetValueOrDefault(sourceRecentSearch.TimelineId);
 				if (viewTimelineTarget == null)
 					return null;
 
 				return new RecentSearch(
 					sourceRecentSearch.SearchText,
-					viewTimelineTarget.Key);
+					viewTimelineTarget.TimelineKey);
 			})
 			.Where(x => x != null)
 			.ToArray();

@@ -6,10 +6,7 @@ using System.Threading;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Encryption;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Settings;
-using ManicTime.Client.Win.Migrator.Defaults;
 using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using MigrationInfo = ManicTime.Client.Win.Migrator.Commands.Migrate.MigrationInfo;
 
@@ -24,22 +21,22 @@ internal static partial class ServerSettingsMigration
 		CancellationToken cancellationToken)
 	{
 		SourceServer[] servers = sourceDatabaseReader
-			.Servers(cancellationToken)
+			.GetServers(cancellationToken)
 			.ToArray();
 
 		if (!servers.Any())
 			return Tuple.Create((int?)null, new SettingsServerDto[0]);
 
 		SourceServerDocument[] serverDocuments = sourceDatabaseReader
-			.ServerDocuments(cancellationToken)
+			.GetServerDocuments(cancellationToken)
 			.ToArray();
 
 		SourceTimelineShare[] timelineShares = sourceDatabaseReader
-			.TimelineShares(cancellationToken)
+			.GetTimelineShares(cancellationToken)
 			.ToArray();
 
 		IEnumerable<SourceTimeline> sourceTimelines = sourceDatabaseReader
-			.ViewTimelines(cancellationToken);
+			.GetTimelines(cancellationToken);
 
 		ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server.SourceServer activeServer = servers
 			.FirstOrDefault(x => x.IsActive == 1);
@@ -50,15 +47,15 @@ internal static partial class ServerSettingsMigration
 		}
 
 		Func<SourceTimelineShare, SourceTimeline> selectTimeline = t =>
-			sourceTimelines.Single(y => t.ViewTimelineId == y.Id);
+			sourceTimelines.Single(y => t.TimelineId == y.TimelineId);
 
 		SettingsServerDto BuildServer(SourceServer server)
 		{
 			SourceServerDocument serverDocument = serverDocuments
-				.FirstOrDefault(x => x.ServerId == server.Id);
+				.FirstOrDefault(x => x.ServerId == server.ServerId);
 
 			SourceTimeline[] serverTimelines = timelineShares
-				.Where(x => x.ServerId == server.Id)
+				.Where(x => x.ServerId == server.ServerId)
 				.Select(selectTimeline)
 				.ToArray();
 
@@ -69,12 +66,12 @@ internal static partial class ServerSettingsMigration
 				server == activeServer,
 				targetServer);
 
-			migrationInfo.ServerIdToTargetIdDictionary.Add(server.Id, dto.Id);
+			migrationInfo.SourceServerIdToTargetServerIdMap.Add(server.ServerId, dto.Id);
 
 			return dto;
 		}
 
-		return Tuple.Create((int?)activeServer.Id, servers
+		return Tuple.Create((int?)activeServer.ServerId, servers
 			.Select(BuildServer)
 			.ToArray());
 	}

@@ -5,6 +5,7 @@ using Finkit.ManicTime.Client.Win.SchemaMigration;
 using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.CommandLineParsing;
+using ManicTime.Client.Win.Migrator.Commands.Migrate;
 
 namespace ManicTime.Client.Win.Migrator
 {
@@ -27,7 +28,11 @@ namespace ManicTime.Client.Win.Migrator
         {
             if (commandLineParserResult.IsSchemaUpgradeOnly)
             {
-                startupServiceRegistry.Get<SchemaMigrationService>();
+                startupServiceRegistry.Add<SchemaMigrationService>();
+            }
+            else if (commandLineParserResult.IsMigrate)
+            {
+                startupServiceRegistry.AddMigrateCommandStartupServices();
             }
             else
             {
@@ -39,7 +44,7 @@ namespace ManicTime.Client.Win.Migrator
             {
                 StartupServiceStartResult result =
                     await startupServiceController.StartAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
-                return result == StartupServiceStartResult.Cancelled ? 0 : 1;
+                return result == StartupServiceStartResult.Success ? 0 : 1;
             }
             finally
             {

@@ -11,7 +11,7 @@ using Shared.Storage.Sqlite;
 
 namespace ManicTime.Client.Win.Migrator.Infrastructure
 {
-    public class ApplicationConfigurator
+    public partial class ApplicationConfigurator
     {
         private readonly List<Assembly> assemblies = new Assembly[]
             {

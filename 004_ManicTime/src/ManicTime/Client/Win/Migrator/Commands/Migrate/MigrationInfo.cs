@@ -3,7 +3,7 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 {
-    public class MigrationInfo
+    public partial class MigrationInfo
     {
         private readonly Dictionary<int, string> sourceServerIdToTargetServerIdMap;
         private int? primarySourceServerId;

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ManicTime.Client.Win.Migrator.Network;
-using ManicTime.Client.Win.Migrator.Resources;
-using ManicTime.Client.Win.Migrator.UI;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 {

@@ -1,4 +1,3 @@
-using Finkit.ManicTime.Shared.Guards;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 {

@@ -68,7 +68,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 			ValidateMigrationAbility(migrateConfiguration, cancellationToken);
 
 			using (OperationScope.Start("Migrating Data", null)) {
-				var onProgress = progressReport.CreateProgressHandler(new FileInfo(sourceDatabasePath).Length, 1);
+				var onProgress = progressReport.GetReporter(new FileInfo(sourceDatabasePath).Length, 1);
 				if (!Directory.Exists(globalSettings.GetTempDirectory())) {
 					Directory.CreateDirectory(globalSettings.GetTempDirectory());
 				}
@@ -100,7 +100,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 
 		public Task StopAsync(CancellationToken cancellationToken)
 		{
-			if (MigrationStartupService.MigrationSucceeded)
+			if (MigrationResult.Completed)
 			{
 				var globalSettings = appSettings.Snapshot;
 				MigratorConsoleWriter.Write(new ConsoleEntry.Info("Copying migrated database"));
@@ -113,7 +113,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 				MigratorConsoleWriter.Write(new ConsoleEntry.Info("Migration finished"));
 			}
 
-			progressReport.Complete();
+			progressReport.ReportCompleted();
 
 			return Task.FromResult(true);
 		}

@@ -7,6 +7,16 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting
 		private ConsoleEntry() {
 			
 		}
+
+		/// <summary>Tells the user that a step begins; the step is logged with its time when it ends.</summary>
+		public static IDisposable WriteStep(string message, System.Collections.Generic.IDictionary<string, object> properties) {
+			MigratorConsoleWriter.Write(new Info(message));
+			return OperationScope.Start(message, properties);
+		}
+
+		public static string FormatBytesValue(long bytes) {
+			return bytes < 1024 * 1024 ? $"{bytes / 1024.0:0.#} KB" : $"{bytes / (1024.0 * 1024):0.#} MB";
+		}
 		
 		public class Error : ConsoleEntry
 		{

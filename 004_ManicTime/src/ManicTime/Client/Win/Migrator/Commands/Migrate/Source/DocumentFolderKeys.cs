@@ -32,6 +32,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             return key.GetComputerUsageHash();
         }
 
+        /// <summary>The number under which the source database keys the entity of this display key.</summary>
+        public static int GetKeyHashFromDisplayKey(string displayKey)
+        {
+            return System.Convert.ToInt32(displayKey.GetComputerUsageHash().Substring(0, 7), 16);
+        }
+
         #region Static constructor
 
         static DocumentFolderKeys()

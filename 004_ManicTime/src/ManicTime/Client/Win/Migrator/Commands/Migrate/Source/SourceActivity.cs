@@ -61,7 +61,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
     #endregion
 
-    public class SourceDatabaseSettings
+    public partial class SourceDatabaseSettings
     {
         private readonly string databaseId;
         public string DatabaseId
@@ -93,12 +93,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         #endregion
     }
 
-    public class SourceActivity
+    public partial class SourceActivity
     {
-        private readonly int activityId;
+        private int activityId;
         public int ActivityId
         {
             get { return this.activityId; }
+            set { this.activityId = value; }
         }
 
         private readonly string displayName;
@@ -107,10 +108,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             get { return this.displayName; }
         }
 
-        private readonly int? groupId;
+        private int? groupId;
         public int? GroupId
         {
             get { return this.groupId; }
+            set { this.groupId = value; }
         }
 
         private readonly int? groupListId;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
-using ManicTime.Client.Win.Migrator.Enums;
-using ManicTime.Shared.Extensions;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -13,7 +11,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceDbGroupStatistics> LoadGroupStatistics(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (PerformanceScope.Start("LoadStatistics", null))
+            using (OperationScope.Start("LoadStatistics", null))
             using (var connection = OpenConnection(cancellationToken))
             {
                 foreach (var values in connection.ReadRows("GroupStatistics"))
@@ -31,7 +29,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceDbTopStatistics> LoadTopStatistics(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (PerformanceScope.Start("LoadStatistics", null))
+            using (OperationScope.Start("LoadStatistics", null))
             using (var connection = OpenConnection(cancellationToken))
             {
                 foreach (var values in connection.ReadRows("TopStatistics"))
@@ -53,7 +51,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         private IEnumerable<SourceDbGroupStatisticsGroup> GetGroupStatisticsGroups(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (PerformanceScope.Start("GetGroupStatisticsGroups", null))
+            using (OperationScope.Start("GetGroupStatisticsGroups", null))
             using (var connection = OpenConnection(cancellationToken))
             {
                 foreach (var values in connection.ReadRows("GroupStatisticsGroups"))

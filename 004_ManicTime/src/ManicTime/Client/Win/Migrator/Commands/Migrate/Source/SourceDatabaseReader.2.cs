@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.Infrastructure;
-using ManicTime.Client.Win.Migrator.Infrastructure.SqlServerCe;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -22,11 +21,11 @@ WHERE Type IN ({0})";
                 .ToArray();
             var commandText = string.Format(query, string.Join(",", commandParameters.Select(parameter => parameter.Key)));
 
-            using (TimeMeasure.Start("Read folders"))
+            using (OperationScope.Start("Read folders", null))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                using (var connection = CreateConnection(cancellationToken))
-                foreach (var row in ExecuteReader(connection, commandText, commandParameters))
+                using (var connection = OpenConnection(cancellationToken))
+                foreach (var row in connection.Query(commandText, commandParameters))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     yield return new SourceFolder(
@@ -51,11 +50,11 @@ WHERE GroupTypeID IN ({0})";
             var groupIdValues = string.Join(",", groupIds);
             var commandText = string.Format(query, groupIdValues);
 
-            using (TimeMeasure.Start("Read groups"))
+            using (OperationScope.Start("Read groups", null))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                using (var connection = CreateConnection(cancellationToken))
-                foreach (var row in ExecuteReader(connection, commandText))
+                using (var connection = OpenConnection(cancellationToken))
+                foreach (var row in connection.Query(commandText))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     yield return new SourceGroup(
@@ -88,11 +87,11 @@ WHERE Data.Name IN ({0})";
                 .ToArray();
             var commandText = string.Format(query, string.Join(",", commandParameters.Select(parameter => parameter.Key)));
 
-            using (TimeMeasure.Start("Read groups"))
+            using (OperationScope.Start("Read groups", null))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                using (var connection = CreateConnection(cancellationToken))
-                foreach (var row in ExecuteReader(connection, commandText, commandParameters))
+                using (var connection = OpenConnection(cancellationToken))
+                foreach (var row in connection.Query(commandText, commandParameters))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     yield return new SourceGroup(

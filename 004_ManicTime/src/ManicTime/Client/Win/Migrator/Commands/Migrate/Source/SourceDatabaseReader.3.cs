@@ -4,13 +4,7 @@ using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Destination;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
-using ManicTime.Client.Win.Migrator.Infrastructure.Disposing;
-using ManicTime.Client.Win.Migrator.Infrastructure.SourceVersion;
-using ManicTime.Client.Win.Migrator.Infrastructure.Storages;
-using ManicTime.Shared.Client;
-using ManicTime.Structs;
 using Shared.Storage;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source {
@@ -19,13 +13,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source {
 			var query =
 				"SELECT Tags.labelSid, Tags.sid, Tags.discarded FROM Tags WHERE Tags.labelSid IN (" + string.Join(",", groupIds) + ")";
 
-			using (LogWriter.Activity("SourceDatabaseReader.GetGroupLists()", null)) {
+			using (OperationScope.Start("SourceDatabaseReader.GetGroupLists()", null)) {
 				cancellationToken.ThrowIfCancellationRequested();
 
 				using (var sqlCeConnection = OpenConnection(cancellationToken)) {
 					Dictionary<int, int[]> groupTagIds = sqlCeConnection
 						.Query(query)
-						.Select(array => new Triplet<int, int, int>(
+						.Select(array => new global::Shared.Storage.Timelines.Triple<int, int, int>(
 							Convert.ToInt32(array[0]),
 							Convert.ToInt32(array[1]),
 							Convert.ToInt32(array[2])))
@@ -70,7 +64,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source {
 				$"WHERE ti.sid = {instanceId} AND ti.nullableEndTagInstanceSid IS NULL AND ti.discarded = 0";
 
 			using (var sqlCeConnection = OpenConnection(cancellationToken)) {
-				var activity = LogWriter.Activity("SourceDatabaseReader.GetDbActivities()", null);
+				var activity = OperationScope.Start("SourceDatabaseReader.GetDbActivities()", null);
 				try {
 					cancellationToken.ThrowIfCancellationRequested();
 

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Threading;
-using Finkit.ManicTime.Shared.Timelines;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Data;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Settings;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Post;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets;
@@ -18,7 +14,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            using (var connection = GetConnection(cancellationToken))
+            using (var connection = OpenConnection(cancellationToken))
             {
                 string selectCommand =
                     @"SELECT 
@@ -62,7 +58,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            using (var connection = GetConnection(cancellationToken))
+            using (var connection = OpenConnection(cancellationToken))
             {
                 string selectCommand =
                     

@@ -1,18 +1,10 @@
 using System.Collections.Generic;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Calendar;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Categories;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Configuration;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagShortcuts;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Tags;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timelines;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timelines.GpsLocation;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timelines.Notes;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.WorkTimeTargetGoals;
 using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using Newtonsoft.Json;
 
@@ -23,12 +15,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceTimeSheet> ReadTimeSheets(CancellationToken ct)
         {
             ct.ThrowIfCancellationRequested();
-            using (OperationScope.Begin("<timesheet scope>", null))
+            using (OperationScope.Start("<timesheet scope>", null))
             {
                 using (var connection = OpenConnection(ct))
                 {
                     var sql = "<timesheet query>";
-                    var rows = ExecuteQuery(connection, sql);
+                    var rows = connection.Query(sql);
 
                     foreach (var row in rows)
                     {
@@ -36,7 +28,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                             (SourceTimeSheet)JsonConvert.DeserializeObject(
                                 (string)row[0],
                                 typeof(SourceTimeSheet),
-                                HistoricJsonUtilities.CreateDefaultSettings());
+                                Json.Settings);
 
                         yield return doc;
                     }
@@ -46,14 +38,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public IEnumerable<SourceTagSourceInstanceDocument> ReadTagSourceInstances(CancellationToken ct)
         {
-            using (OperationScope.Begin("<tag source scope>", null))
+            using (OperationScope.Start("<tag source scope>", null))
             {
                 using (var connection = OpenConnection(ct))
                 {
                     var sql = @"
                     SELECT data from tag_source_registration
                 ";
-                    var rows = ExecuteQuery(connection, sql);
+                    var rows = connection.Query(sql);
 
                     foreach (var row in rows)
                     {
@@ -61,7 +53,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                             (SourceTagSourceInstanceDocument)JsonConvert.DeserializeObject(
                                 (string)row[0],
                                 typeof(SourceTagSourceInstanceDocument),
-                                HistoricJsonUtilities.CreateDefaultSettings());
+                                Json.Settings);
 
                         yield return doc;
                     }
@@ -72,14 +64,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceTagShortcut> ReadTagShortcuts(CancellationToken ct)
         {
             ct.ThrowIfCancellationRequested();
-            using (OperationScope.Begin("<tag shortcut scope>", null))
+            using (OperationScope.Start("<tag shortcut scope>", null))
             {
                 using (var connection = OpenConnection(ct))
                 {
                     var sql = @"
                     SELECT data from tag_shortcut_registration
                 ";
-                    var rows = ExecuteQuery(connection, sql);
+                    var rows = connection.Query(sql);
 
                     foreach (var row in rows)
                     {
@@ -87,7 +79,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                             (SourceTagShortcut)JsonConvert.DeserializeObject(
                                 (string)row[0],
                                 typeof(SourceTagShortcut),
-                                HistoricJsonUtilities.CreateDefaultSettings());
+                                Json.Settings);
 
                         yield return doc;
                     }

@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag.ActiveTimeLineTag;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Active_Tag.ActiveTagTranslator;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource.Document;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource.Stopwatch;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timeline;
 using ManicTime.Client.Win.Migrator.Infrastructure;
 using Newtonsoft.Json;
 
@@ -27,7 +22,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     var sourceStopwatchTagDocument =
                         JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(
-                            Convert.ToString(row[0], null), JsonSettings.Default);
+                            Convert.ToString(row[0], null), Json.Settings);
                     sourceStopwatchTagDocument.SourceInstanceId = Convert.ToInt32(row[1]);
                     yield return sourceStopwatchTagDocument;
                 }
@@ -42,7 +37,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     var sourceTimelineInstancesCacheDocument =
                         JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>(
-                            Convert.ToString(row[0]), JsonSettings.Default);
+                            Convert.ToString(row[0]), Json.Settings);
                     sourceTimelineInstancesCacheDocument.SourceInstanceId = Convert.ToInt32(row[1]);
                     yield return sourceTimelineInstancesCacheDocument;
                 }

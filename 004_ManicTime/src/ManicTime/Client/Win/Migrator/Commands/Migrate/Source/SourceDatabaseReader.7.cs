@@ -14,12 +14,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceServerDocument> GetSourceServerDocumentsEnumerator(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (var connection = CreateConnection(cancellationToken))
+            using (var connection = OpenConnection(cancellationToken))
             {
-                foreach (var dataReader in GetDataReader(connection, "select Data from ServerDocument"))
+                foreach (var dataReader in connection.Query("select Data from ServerDocument"))
                 {
                     var data = (string)dataReader[0];
-                    var serverDocument = JsonConvert.DeserializeObject<SourceServerDocument>(data, JsonStaticConfigurator.SerializerSettings);
+                    var serverDocument = JsonConvert.DeserializeObject<SourceServerDocument>(data, Json.Settings);
                     ApplicationConfigurator.SetFirstIfDefaultOswner(serverDocument, (string)dataReader[1]);
                     yield return serverDocument;
                 }
@@ -29,9 +29,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceTimelineShare> GetTimelineSharesEnumerator(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (var connection = CreateConnection(cancellationToken))
+            using (var connection = OpenConnection(cancellationToken))
             {
-                foreach (var dataReader in GetDataReader(connection, "select ExportUrl, DataId, TimelineId, OwnerAccessId, DefaultAccessId from TimelineShare"))
+                foreach (var dataReader in connection.Query("select ExportUrl, DataId, TimelineId, OwnerAccessId, DefaultAccessId from TimelineShare"))
                 {
                     yield return new SourceTimelineShare
                     {
@@ -48,16 +48,15 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceFreshBooksDailyTimeEntryPerProjectDocument> GetFreshBooksDataEnumerator(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (var connection = CreateConnection(cancellationToken))
+            using (var connection = OpenConnection(cancellationToken))
             {
-                foreach (var dataReader in GetDataReader(
-                    connection,
+                foreach (var dataReader in connection.Query(
                     "select Timestamp, Data from PluginsQueryData where ApiUrl = @ApiUrl",
                     new KeyValuePair<string, object>("@ApiUrl", FreshBooksPlugin.PluginName)))
                 {
                     var freshBooksDataBlob = JsonConvert.DeserializeObject<SourceFreshBooksDailyTimeEntryPerProjectDocument>(
                        (string)dataReader[1],
-                       JsonStaticConfigurator.SerializerSettings);
+                       Json.Settings);
 
                     yield return freshBooksDataBlob;
                 }

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
 using ManicTime.Client.Win.Migrator.Infrastructure;
 using Newtonsoft.Json;
-using Shared.Storage.Raw.SqlCe;
-using Shared.Storage.Raw.SqlCe.Helpers;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -53,12 +51,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         case 0:
                             state = -1;
                             cancelToken.ThrowIfCancellationRequested();
-                            disposable = OperationTimer.Start(StringTable.dan(32145), null);
+                            disposable = OperationScope.Start(ResourceStrings.LookupString(32145), null);
                             state = -3;
                             connection = Owner.OpenConnection(cancelToken);
                             state = -4;
                             string sql = "select ObjectString from FreshBooksDailyTimeEntryPerProject";
-                            rows = connection.ExecuteQuery(sql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
+                            rows = connection.Query(sql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
                             state = -5;
                             break;
                         case 1:
@@ -73,7 +71,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     {
                         object[] row = rows.Current;
                         var document = JsonConvert.DeserializeObject<SourceFreshBooksDailyTimeEntryPerProjectDocument>(
-                            Convert.ToString(row[0]), JsonSettings.Create());
+                            Convert.ToString(row[0]), Json.Settings);
                         document.Date = Convert.ToString(row[1]);
                         document.ProjectId = Convert.ToString(row[2]);
                         current = document;

@@ -1,4 +1,3 @@
-using Finkit.ManicTime.Shared.Database;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
@@ -18,7 +17,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
     {
         public SourceLastPomodoroTag GetLastPomodoroTag(CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo("Reading 'last pomodoro tag' from source"))
+            using (OperationScope.Start("Reading 'last pomodoro tag' from source", null))
             {
                 string serialized;
                 using (var connection = OpenConnection(cancellationToken))
@@ -30,13 +29,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     serialized = connection.ExecuteScalar<string>(sqlGetVersion);
                 }
                 return serialized == null ? null :
-                    JsonConvert.DeserializeObject<SourceLastPomodoroTag>(serialized, MigrateConsts.JSON_SERIALIZER_SETTINGS);
+                    JsonConvert.DeserializeObject<SourceLastPomodoroTag>(serialized, Json.Settings);
             }
         }
 
         public SourceRecentSearches GetRecentSearches(CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo("Reading 'recent searches' from source"))
+            using (OperationScope.Start("Reading 'recent searches' from source", null))
             {
                 string serialized;
                 using (var connection = OpenConnection(cancellationToken))
@@ -48,13 +47,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     serialized = connection.ExecuteScalar<string>(sqlGetVersion);
                 }
                 return serialized == null ? null :
-                    JsonConvert.DeserializeObject<SourceRecentSearches>(serialized, MigrateConsts.JSON_SERIALIZER_SETTINGS);
+                    JsonConvert.DeserializeObject<SourceRecentSearches>(serialized, Json.Settings);
             }
         }
 
         public SourceQuickBooksExportSettings GetQuickBooksExportSettings(CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo("Reading 'QuickBooks export settings' from source"))
+            using (OperationScope.Start("Reading 'QuickBooks export settings' from source", null))
             {
                 string serialized;
                 using (var connection = OpenConnection(cancellationToken))
@@ -66,13 +65,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     serialized = connection.ExecuteScalar<string>(sqlGetVersion);
                 }
                 return serialized == null ? null :
-                    JsonConvert.DeserializeObject<SourceQuickBooksExportSettings>(serialized, MigrateConsts.JSON_SERIALIZER_SETTINGS);
+                    JsonConvert.DeserializeObject<SourceQuickBooksExportSettings>(serialized, Json.Settings);
             }
         }
 
         public IEnumerable<SourceTagSourceInstanceDocument> GetTagSourceInstanceDocuments(CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo("Reading 'tag source instance documents' from source"))
+            using (OperationScope.Start("Reading 'tag source instance documents' from source", null))
             {
                 using (var connection = OpenConnection(cancellationToken))
                 {
@@ -97,7 +96,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public IEnumerable<SourceTagSourceInstanceCacheDocument> GetTagSourceInstanceCacheDocuments(CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo("Reading 'tag source instance cache documents' from source"))
+            using (OperationScope.Start("Reading 'tag source instance cache documents' from source", null))
             {
                 using (var connection = OpenConnection(cancellationToken))
                 {
@@ -122,7 +121,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public IEnumerable<SourceServer> GetServers(CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo("Reading 'servers' from source"))
+            using (OperationScope.Start("Reading 'servers' from source", null))
             {
                 using (var connection = OpenConnection(cancellationToken))
                 {
@@ -146,7 +145,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public IEnumerable<SourceServerDocument> GetServerDocuments(CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo("Reading 'server documents' from source"))
+            using (OperationScope.Start("Reading 'server documents' from source", null))
             {
                 using (var connection = OpenConnection(cancellationToken))
                 {
@@ -171,7 +170,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public IEnumerable<SourceTimelineShare> GetTimelineShares(CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo("Reading 'timeline shares' from source"))
+            using (OperationScope.Start("Reading 'timeline shares' from source", null))
             {
                 using (var connection = OpenConnection(cancellationToken))
                 {
@@ -201,7 +200,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public IEnumerable<SourceFreshBooksDailyTimeEntryPerProjectDocument> GetFreshBooksDailyTimeEntryPerProjectDocuments(CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo("Reading 'FreshBooks daily time entry per project documents' from source"))
+            using (OperationScope.Start("Reading 'FreshBooks daily time entry per project documents' from source", null))
             {
                 using (var connection = OpenConnection(cancellationToken))
                 {
@@ -223,38 +222,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             }
         }
 
-        public IEnumerable<SourceTimeline> GetTimelines(CancellationToken cancellationToken)
-        {
-            using (LogService.LogInfo("Reading 'timelines' from source..."))
-            {
-                const string sql = @"SELECT [TimelineId], [EarliestDataGenerationVersion], [HasDataOnServer], [DefaultDisplayName], [DefaultDescription], [DefaultUri], [LastImportantUpdateUtc], [SynchronizationGuid], [PeriodToKeepAllChanges]
-FROM[Timelines]";
-                using (var connection = OpenConnection(cancellationToken))
-                {
-                    cancellationToken.ThrowIfCancellationRequested();
-                    foreach( var row in connection.ExecuteDataTable(sql).Select())
-                    {
-                        cancellationToken.ThrowIfCancellationRequested();
-                        yield return new SourceTimeline(
-                            (string)row[0],
-                            (int?)row[1],
-                            (bool)row[2],
-                            (string)row[3],
-                            (string)row[4],
-                            (string)row[5],
-                            (DateTime?)row[6],
-                            (Guid?)row[7],
-                            (long?)row[8]
-                        )
-                        ;
-                    }
-                }
-            }
-        }
-
         public IEnumerable<SourceFolder> GetFolders(CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo("Reading 'folders' from source"))
+            using (OperationScope.Start("Reading 'folders' from source", null))
             {
                 using (var connection = OpenConnection(cancellationToken))
                 {
@@ -287,7 +257,7 @@ FROM[Timelines]";
 
         public int? GetSequenceValue(string sequenceName, CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo($"Reading '{sequenceName}' sequence value from source"))
+            using (OperationScope.Start($"Reading '{sequenceName}' sequence value from source", null))
             {
                 using (var connection = OpenConnection(cancellationToken))
                 {
@@ -301,10 +271,10 @@ FROM[Timelines]";
         
         private SqlCeConnection OpenConnection(CancellationToken cancellationToken)
         {
-            using (LogService.LogInfo("Connecting to the source database"))
+            using (OperationScope.Start("Connecting to the source database", null))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                var connection = DbConnectionFactory.Create(connectionString);
+                var connection = new SqlCeConnection(connectionString);
                 connection.Open();
                 return connection;
             }

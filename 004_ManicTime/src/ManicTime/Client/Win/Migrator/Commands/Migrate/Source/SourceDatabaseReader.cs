@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading;
-using Finkit.ManicTime.Shared.Database;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.PinnedTags;
 using Newtonsoft.Json;
@@ -27,9 +26,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public SourceDatabaseSettings GetDatabaseSettings(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetDatabaseSettings"))
+            using (OperationScope.Start("GetDatabaseSettings", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -62,9 +61,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             var sourceFolders = this.GetFolders(folderKeys, cancellationToken);
             var folderLastMutationLookup = sourceFolders.ToDictionary(x => x.FolderKey, x => x.LastMutationId);
 
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetTimelines"))
+            using (OperationScope.Start("GetTimelines", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -166,9 +165,9 @@ FROM [Timeline] T";
 
         public IEnumerable<SourceFolder> GetFolders(int timelineId, CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetFoldersForTimeline"))
+            using (OperationScope.Start("GetFoldersForTimeline", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -241,9 +240,9 @@ WHERE F.TimelineId = @TimelineId";
             if (folderIds == null || folderIds.Length == 0)
                 yield break;
 
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetFoldersByFolderIds"))
+            using (OperationScope.Start("GetFoldersByFolderIds", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -312,9 +311,9 @@ WHERE F.FolderId IN ({string.Join(",", folderIds)})";
                yield break;
             var foldersIsImported = new Dictionary<string, bool>();
 
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetFoldersByFolderKeys"))
+            using (OperationScope.Start("GetFoldersByFolderKeys", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -403,9 +402,9 @@ WHERE F.FolderKey IN ({string.Join(",", parameterNames)})";
             if (groupIds == null || groupIds.Length == 0)
                 yield break;
 
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetGroupsByGroupIds"))
+            using (OperationScope.Start("GetGroupsByGroupIds", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -470,9 +469,9 @@ WHERE G.GroupId IN ({string.Join(",", groupIds)})";
                 yield break;
             var groupsIsImported = new Dictionary<string, bool>();
 
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetGroupsByGroupKeys"))
+            using (OperationScope.Start("GetGroupsByGroupKeys", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -553,9 +552,9 @@ WHERE G.GroupKey IN ({string.Join(",", parameterNames)})";
             if (groupListIds == null || groupListIds.Length == 0)
                 yield break;
 
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetGroupListsByGroupListIds"))
+            using (OperationScope.Start("GetGroupListsByGroupListIds", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -603,9 +602,9 @@ WHERE I.GroupListId IN ({string.Join(",", groupListIds)})";
 
         public int CountActivities(int timelineId, CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("CountActivities"))
+            using (OperationScope.Start("CountActivities", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -618,9 +617,9 @@ WHERE I.GroupListId IN ({string.Join(",", groupListIds)})";
 
         public IEnumerable<SourceActivity> GetActivities(int timelineId, CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetActivities"))
+            using (OperationScope.Start("GetActivities", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -674,15 +673,15 @@ WHERE A.TimelineId = @TimelineId";
 
         public void AssertPassword(CancellationToken cancellationToken)
         {
-            using (var connection = GetConnection(cancellationToken))
+            using (var connection = OpenConnection(cancellationToken))
                 cancellationToken.ThrowIfCancellationRequested();
         }
 
         public IEnumerable<SourceDbGroupStatistics> GetGroupStatistics(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetGroupStatistics"))
+            using (OperationScope.Start("GetGroupStatistics", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -724,9 +723,9 @@ FROM [GroupTimeStatistics] GTS";
 
         public IEnumerable<SourceDbTopStatistics> GetTopStatistics(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetTopStatistics"))
+            using (OperationScope.Start("GetTopStatistics", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -765,9 +764,9 @@ FROM [TagTimeStatistics] TS";
 
         public IEnumerable<SourceDbGroupStatisticsGroup> GetGroupStatisticsGroup(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetGroupStatisticsGroup"))
+            using (OperationScope.Start("GetGroupStatisticsGroup", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -812,9 +811,9 @@ FROM [GroupTimeStatistics] GTS";
 
         public IEnumerable<SourceDbStatistics> GetStatistics(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetStatistics"))
+            using (OperationScope.Start("GetStatistics", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -856,9 +855,9 @@ FROM [TagTimeStatistics] TS";
 
         public IEnumerable<SourceDbStatisticsGroup> GetStatisticsGroups(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetStatisticsGroups"))
+            using (OperationScope.Start("GetStatisticsGroups", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -902,9 +901,9 @@ FROM [TagTimeStatistics] TS";
 
         public IEnumerable<SourceTimeSheet> GetTimesheets(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetTimesheets"))
+            using (OperationScope.Start("GetTimesheets", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -938,9 +937,9 @@ FROM [TimeSheet] TS";
 
         public IEnumerable<SourceTagShortcut> GetTagShortcuts(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetTagShortcuts"))
+            using (OperationScope.Start("GetTagShortcuts", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -996,9 +995,9 @@ FROM [TagShortcut] TS";
 
         public SourcePinnedTag[] GetPinnedTags(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetPinnedTags"))
+            using (OperationScope.Start("GetPinnedTags", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -1015,9 +1014,9 @@ FROM [TagShortcut] TS";
 
         public SourceLastActiveTagController GetLastActiveTagController(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetLastActiveTagController"))
+            using (OperationScope.Start("GetLastActiveTagController", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -1034,9 +1033,9 @@ FROM [TagShortcut] TS";
 
         public SourceLastStopwatchTag GetLastStopwatchTag(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetLastStopwatchTag"))
+            using (OperationScope.Start("GetLastStopwatchTag", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -1053,9 +1052,9 @@ FROM [TagShortcut] TS";
 
         public SourceLastTimerDurations GetLastTimerDurations(CancellationToken cancellationToken)
         {
-            using (DatabaseTransactionLogger.LogDatabaseTransaction("GetLastTimerDurations"))
+            using (OperationScope.Start("GetLastTimerDurations", null))
             {
-                using (var connection = GetConnection(cancellationToken))
+                using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 

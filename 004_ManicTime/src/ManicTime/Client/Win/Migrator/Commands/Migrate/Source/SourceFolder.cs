@@ -1,8 +1,8 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
-    public class SourceFolder
+    public partial class SourceFolder
     {
-        public int FolderId { get; }
+        public int FolderId { get; set; }
         public string DisplayName { get; }
         public int Color { get; }
         public string Key { get; }

@@ -1,8 +1,8 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
-    public class SourceGroup
+    public partial class SourceGroup
     {
-        public int GroupId { get; }
+        public int GroupId { get; set; }
         public string DisplayName { get; }
         public int Color { get; }
         public byte[] Icon16 { get; }

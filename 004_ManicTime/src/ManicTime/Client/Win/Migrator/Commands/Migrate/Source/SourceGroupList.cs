@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
-    public class SourceGroupList
+    public partial class SourceGroupList
     {
         public int GroupListId { get; }
         public bool DeleteWhenNotUsed { get; }

@@ -1,8 +1,8 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
-    public class SourceTimeline
+    public partial class SourceTimeline
     {
-        public int TimelineId { get; }
+        public int TimelineId { get; set; }
         public string TypeName { get; }
         public string DisplayName { get; }
         public int DisplayOrder { get; }

@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.QuickBooksExport
 {
-    public class SourceQuickBooksExportSettings
+    public partial class SourceQuickBooksExportSettings
     {
         public string JobItem { get; set; }
         

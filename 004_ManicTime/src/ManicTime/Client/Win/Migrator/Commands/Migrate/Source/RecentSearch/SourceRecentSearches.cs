@@ -2,7 +2,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch
 {
     using System.Collections.Generic;
 
-    public class SourceRecentSearches
+    public partial class SourceRecentSearches
     {
         public IEnumerable<SourceRecentSearch> Searches { get; set; }
     }

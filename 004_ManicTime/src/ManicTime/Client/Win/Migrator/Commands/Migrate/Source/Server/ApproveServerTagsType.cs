@@ -1,4 +1,4 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
 {
-    public enum ApproveServerTagsType { None, Warn, Strict };        
+    public enum ApproveServerTagsType { None, Warn, Strict, Tagged, CommentsWithTagsAndClient, CommentsWithTagsOrClient };        
 }

@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
 {
-    public class SourceServer
+    public partial class SourceServer
     {
         public int ServerId { get; set; }
         

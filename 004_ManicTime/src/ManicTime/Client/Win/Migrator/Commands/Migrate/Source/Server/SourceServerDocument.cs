@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
 {
-    public class SourceServerDocument
+    public partial class SourceServerDocument
     {
         public bool IsPaused { get; set; }
 

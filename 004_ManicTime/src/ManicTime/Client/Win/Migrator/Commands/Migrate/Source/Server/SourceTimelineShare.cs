@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
 {
-    public class SourceTimelineShare
+    public partial class SourceTimelineShare
     {
         public int TimelineShareId { get; set; }
 

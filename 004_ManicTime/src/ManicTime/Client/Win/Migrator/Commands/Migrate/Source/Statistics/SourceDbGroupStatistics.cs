@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 {
-    public class SourceDbGroupStatistics
+    public partial class SourceDbGroupStatistics
     {
         public int GroupStatisticsId { get; set; }
 

@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 {
-    public class SourceDbGroupStatisticsGroup
+    public partial class SourceDbGroupStatisticsGroup
     {
         public int GroupStatisticsGroupId { get; set; }
         

@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 {
-    public class SourceDbStatistics
+    public partial class SourceDbStatistics
     {
         public int StatisticsId { get; set; }
         

@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 {
-    public class SourceDbStatisticsGroup
+    public partial class SourceDbStatisticsGroup
     {
         public int StatisticsGroupId { get; set; }
 

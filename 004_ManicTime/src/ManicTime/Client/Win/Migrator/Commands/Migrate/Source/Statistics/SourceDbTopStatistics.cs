@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 {
-    public class SourceDbTopStatistics
+    public partial class SourceDbTopStatistics
     {
         public int TopStatisticsId { get; set; }
         

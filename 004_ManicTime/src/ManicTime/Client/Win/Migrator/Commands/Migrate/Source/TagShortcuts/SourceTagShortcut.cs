@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagShortcuts
 {
-    public class SourceTagShortcut
+    public partial class SourceTagShortcut
     {
         public string[] TagGroups { get; set; }
         

@@ -2,7 +2,7 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
 {
-    public class SourceServerTagSourceSettings
+    public partial class SourceServerTagSourceSettings
     {
         int serverId;
 

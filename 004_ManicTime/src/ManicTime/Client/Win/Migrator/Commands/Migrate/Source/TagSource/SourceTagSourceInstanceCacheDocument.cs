@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
 {
-    public class SourceTagSourceInstanceCacheDocument
+    public partial class SourceTagSourceInstanceCacheDocument
     {
         public SourceTagSourceItem[] Tags { get; set; }
         

@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
 {
-    public class SourceTagSourceInstanceDocument
+    public partial class SourceTagSourceInstanceDocument
     {
         public string ServiceProviderId { get; set; }
         

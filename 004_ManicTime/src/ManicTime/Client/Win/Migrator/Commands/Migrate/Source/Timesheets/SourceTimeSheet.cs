@@ -2,7 +2,7 @@ using Finkit.ManicTime.Shared.TimeSheet;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
 {
-    public class SourceTimeSheet
+    public partial class SourceTimeSheet
     {
         SourceDateRangeViewSave dateRangeViewSave;
 

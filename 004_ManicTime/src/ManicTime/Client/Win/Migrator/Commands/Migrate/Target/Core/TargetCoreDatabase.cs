@@ -15,6 +15,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
         private readonly SqlDocumentDatabase documentDatabase;
         private readonly ISqlTimelineDatabaseProvider databaseProvider;
 
+        public TargetCoreDatabase(SqlDocumentDatabase documentDatabase, ISqlTimelineDatabaseProvider databaseProvider)
+        {
+            this.documentDatabase = documentDatabase;
+            this.databaseProvider = databaseProvider;
+        }
+
         public async Task<SqlChangeLog> GetChangeLogAsync(IDatabaseTransaction transaction, string changeLogKey, CancellationToken cancellationToken)
         {
             using (new SqlConnectionScope())
@@ -40,7 +46,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
         {
             using (new SqlConnectionScope())
             {
-                return documentDatabase.CreateAsync(transaction, new TextPair { Key = environmentId }, cancellationToken);
+                return documentDatabase.CreateAsync(transaction, new TextPair { FirstText = environmentId }, cancellationToken);
             }
         }
 
@@ -51,7 +57,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
             string timelineBackupId;
             string parentTimelineId;
             Dictionary<string, object> customData;
-            var isValid = GetTimelineInfo(sourceTimeline, timelineKey, migrationInfo, out shareId,
+            var isValid = Plugins.TimelinePluginsHelper.MigrateTargetValues(sourceTimeline, timelineKey, migrationInfo, out shareId,
                 out parentTimelineId, out timelineBackupId, out customData);
             if (!isValid)
             {
@@ -61,11 +67,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
             {
                 var sqlTimeline = new ViewTimeline
                 {
-                    Etag = sourceTimeline.id,
+                    Etag = sourceTimeline.TimelineId,
                     Name = shareId,
                     BackupTimelineName = timelineBackupId,
-                    IsArchived = sourceTimeline.isDeleted,
-                    Description = string.IsNullOrEmpty(sourceTimeline.description) ? null : sourceTimeline.description,
+                    IsArchived = sourceTimeline.IsDeleted,
+                    Description = string.IsNullOrEmpty(sourceTimeline.TimelineDescription) ? null : sourceTimeline.TimelineDescription,
                     IsAlwaysOffline = sourceTimeline.privacySettings.IsModelServerPrivate,
                     Security = sourceTimeline.privacySettings.IsServerPrivate,
                     ParentTimelineName = parentTimelineId,

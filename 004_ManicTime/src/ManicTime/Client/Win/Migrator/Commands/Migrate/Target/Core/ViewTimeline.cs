@@ -17,5 +17,15 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
 		public string Timestamp { get; set; }
 		public DateTime UpdatedUtcTime { get; set; }
 		public Dictionary<string, object> Properties { get; set; }
+		public int Etag { get; set; }
+		public string Name { get; set; }
+		public string BackupTimelineName { get; set; }
+		public bool? IsArchived { get; set; }
+		public string Description { get; set; }
+		public bool? IsAlwaysOffline { get; set; }
+		public bool? Security { get; set; }
+		public string ParentTimelineName { get; set; }
+		public Dictionary<string, object> CustomData { get; set; }
+		public Dictionary<string, object> MigrationInfo { get; set; }
 	}
 }

@@ -8,28 +8,28 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins
 		public static bool MigrateTargetValues(Source.SourceTimeline sourceTimeline, string timelineKey, MigrationInfo migrationInfo, out string viewTimelineKey, out string sourceAddress, out string schemaName, out Dictionary<string, object> properties)
 		{
 			viewTimelineKey = timelineKey;
-			schemaName = sourceTimeline.SchemaName;
+			schemaName = sourceTimeline.TypeName;
 			sourceAddress = sourceTimeline.SourceAddress;
 			properties = null;
 
-			switch (sourceTimeline.SourceType)
+			switch (sourceTimeline.SourceTypeName)
 			{
 				case "ManicTime/OutlookCalendar-v3":
-					return OutlookCalendar.OutlookCalendarHelper.MigrateTargetValues(sourceTimeline.SourceData, out properties);
+					return OutlookCalendar.OutlookCalendarHelper.MigrateTargetValues(sourceTimeline.TextData, out properties);
 				case "ManicTime/Moves-v2":
-					return Moves.MovesHelper.MigrateTargetValues(sourceTimeline.SourceData, out properties);
+					return Moves.MovesHelper.MigrateTargetValues(sourceTimeline.TextData, out properties);
 				case "ManicTime/GoogleCalendarData":
-					return GoogleCalendar.GoogleCalendarHelper.MigrateTargetValues(sourceTimeline.SourceData, out viewTimelineKey, out properties);
+					return GoogleCalendar.GoogleCalendarHelper.MigrateTargetValues(sourceTimeline.TextData, out viewTimelineKey, out properties);
 				case "ManicTime/SkypeCalls":
 					return SkypeCalls.SkypeCallsHelper.MigrateTargetValues(out schemaName);
 				case "ManicTime/ExchangeCalendar":
-					return ExchangeCalendar.ExchangeCalendarHelper.MigrateTargetValues(sourceTimeline.SourceData, out properties);
+					return ExchangeCalendar.ExchangeCalendarHelper.MigrateTargetValues(sourceTimeline.TextData, out properties);
 				case "ManicTime/ServerTimeline":
 					return ServerTimeline.ServerTimelineHelper.MigrateTargetValues(sourceTimeline, out viewTimelineKey, out sourceAddress, migrationInfo);
 				case "ManicTime/ExchangeConversationHistoryCalls":
-					return ExchangeConversationHistoryCalls.ExchangeConversationHistoryCallsHelper.MigrateTargetValues(sourceTimeline.SourceData, out properties);
+					return ExchangeConversationHistoryCalls.ExchangeConversationHistoryCallsHelper.MigrateTargetValues(sourceTimeline.TextData, out properties);
 				case "ManicTime/AutoTagTimeline":
-					return AutoTagTimeline.AutoTagTimelineHelper.MigrateTargetValues(sourceTimeline.SourceData, out properties);
+					return AutoTagTimeline.AutoTagTimelineHelper.MigrateTargetValues(sourceTimeline.TextData, out properties);
 			}
 
 			return true;

@@ -1,4 +1,3 @@
-using ManicTime.Client.Win.Migrator.Shared.Diagnostics;
 using Shared.Storage.DocumentDb;
 using System;
 using System.Threading;

@@ -5,7 +5,7 @@ using Shared.Storage.DocumentDb;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 {
-    public class TagCombinationListDto
+    public partial class TagCombinationListDto
     {
         private int _tagCombinationListId;
         private string _timestamp;

@@ -18,7 +18,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         public static Tuple<int, TagSourceInstanceDocument>[] CreateTagSourceInstanceDocuments(SourceDatabaseReader sourceDatabaseReader, MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
             IEnumerable<SourceTagSourceInstanceDocument> sourceTagSourceInstanceDocuments = sourceDatabaseReader
-                .GetSourceInstanceDocuments(cancellationToken)
+                .GetTagSourceInstanceDocuments(cancellationToken)
                 .GetValidSourceTagSourceInstanceDocuments(sourceDatabaseReader, migrationInfo, cancellationToken);
 
             return sourceTagSourceInstanceDocuments.Select(i => new Tuple<int, TagSourceInstanceDocument>(i.SourceId, CreateTagSourceInstanceDocument(i))).ToArray();
@@ -30,7 +30,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 	        CancellationToken cancellationToken)
         {
 			SourceTagSourceInstanceCacheDocument[] cacheDocuments = sourceDatabaseReader
-                .GetSourceInstanceCacheDocuments(cancellationToken)
+                .GetTagSourceInstanceCacheDocuments(cancellationToken)
                 .ToArray();
 
 	        return migratedTagSourceInstanceIdMap
@@ -54,11 +54,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                 {
                     if (tagSourceDocumentType.Equals(ManicTimeTagSource.ClientId))
                     {
-                        processedInstanceDocument = sourceInstanceDocument.TryAddParentSourceIdToManicTimeTagSourceDocument(migrationInfo);
+                        processedInstanceDocument = ServerTags.ServerTagsHelper.MigrateDocument(sourceInstanceDocument, migrationInfo);
                     }
                     else if (tagSourceDocumentType.Equals(SimpleFolderTagSource.SourceType))
                     {
-                        processedInstanceDocument = sourceInstanceDocument.AddCachedTagsToSimpleFolderTagSource(sourceDatabaseReader, cancellationToken);
+                        processedInstanceDocument = FreshBooks.FreshBooksHelper.MigrateDocument(sourceInstanceDocument, sourceDatabaseReader, cancellationToken);
                     }
                 }
 
@@ -92,7 +92,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             {
                 TagSourceInstanceId = mappedId,
                 CachedTagCombinations = sourceTagSourceInstanceCacheDocument.CachedTagCombinations
-                    .Select(o => new TagCombinationDto(o.Tags, o.Description))
+                    .Select(o => new TagCombinationDto(o.Tags, o.Notes))
                     .ToArray(),
                 IsServerSource = sourceTagSourceInstanceCacheDocument.IsServerSource,
             };

@@ -3,7 +3,7 @@ using System.Dynamic;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 {
-    public class TagSourceInstanceDocument
+    public partial class TagSourceInstanceDocument
     {
         private readonly int tagSourceInstanceId;
         private string serviceProviderId;

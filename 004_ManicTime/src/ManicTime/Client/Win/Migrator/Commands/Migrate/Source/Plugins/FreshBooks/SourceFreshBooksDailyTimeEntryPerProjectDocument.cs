@@ -1,6 +1,6 @@
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks
 {
-    public class SourceFreshBooksDailyTimeEntryPerProjectDocument
+    public partial class SourceFreshBooksDailyTimeEntryPerProjectDocument
     {
         public string[] PluginOwnedTimeEntryIds { get; set; }
         

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.ExchangeCalendar.Dto;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ExchangeCalendar
 {
@@ -7,7 +6,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.Exchange
 	{
 		public static bool MigrateTargetValues(string textData, out Dictionary<string, object> properties)
 		{
-			var exchangeCalendarTextData = ExchangeCalendarTextDataDtoHelper.Deserialize(textData);
+			var exchangeCalendarTextData = Source.Plugins.PluginTextData.Deserialize(textData);
 
 			properties = new Dictionary<string, object>
 			{

@@ -7,7 +7,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.GoogleCa
 	{
 		public static bool MigrateTargetValues(string textData, out string viewTimelineKey, out Dictionary<string, object> properties)
 		{
-			var data = GoogleCalendarDtoHelper.Deserialize(textData);
+			var data = Source.Plugins.PluginTextData.Deserialize(textData);
 
 			viewTimelineKey = data.TimelineKey;
 

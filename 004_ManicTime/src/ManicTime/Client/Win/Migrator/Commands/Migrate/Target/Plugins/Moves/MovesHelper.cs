@@ -7,7 +7,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.Moves
 	{
 		public static bool MigrateTargetValues(string textData, out Dictionary<string, object> properties)
 		{
-			var data = MovesDtoHelper.Deserialize(textData);
+			var data = Source.Plugins.PluginTextData.Deserialize(textData);
 
 			properties = new Dictionary<string, object>
 			{

@@ -24,7 +24,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTi
 			var viewTimelineKey = sourceData[1];
 			timelineKey = viewTimelineKey;
 
-			if (migrationInfo.ViewTimelines.Any(x => x.TimelineKey == viewTimelineKey))
+			if (migrationInfo.SourceTimelineIdToTargetTimelineMap.Values.Any(x => x.TimelineKey == viewTimelineKey))
 				return false;
 
 			sourceAddress = $"{toSchemaId};{timelineKey}";

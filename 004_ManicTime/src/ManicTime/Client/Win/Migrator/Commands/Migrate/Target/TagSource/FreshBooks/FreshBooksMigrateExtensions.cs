@@ -52,7 +52,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshB
                  JsonConvert.SerializeObject(document.Settings),
                  typeof(SourceFreshBooksTagSourceSettings));
 
-            var timeEntriesPerProjectAndDay = sourceDatabaseReader.GetFreshBooksTimeEntries(cancellationToken);
+            var timeEntriesPerProjectAndDay = sourceDatabaseReader.GetFreshBooksDailyTimeEntryPerProjectDocuments(cancellationToken);
 
             var newSettings = new FreshBooksTagSourceSettings
             {

@@ -1,0 +1,20 @@
+using System;
+using System.Threading;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
+{
+    public partial class SourceDatabaseReader
+    {
+        public int? TryGetServerTimelineShareId(CancellationToken cancellationToken)
+        {
+            using (OperationScope.Start("TryGetServerTimelineShareId", null))
+            using (var connection = OpenConnection(cancellationToken))
+                return connection.ExecuteScalar<int?>("SELECT Value FROM Setting WHERE Name = 'ServerTimelineShareId'");
+        }
+
+        private static DateTimeOffset ToDateTimeOffset(DateTime localTime, DateTime utcTime)
+        {
+            return new DateTimeOffset(localTime, TimeSpan.FromMinutes(Math.Round((localTime - utcTime).TotalMinutes)));
+        }
+    }
+}

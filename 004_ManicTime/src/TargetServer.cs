@@ -1,0 +1,5 @@
+/// <summary>Protects the server passwords that the migration writes into the target settings.</summary>
+internal interface TargetServer
+{
+    string EncryptString(string value);
+}
