@@ -47,6 +47,7 @@ namespace Shared.Storage
         /// <summary>Runs the versions that the file has not had yet; returns the versions run.</summary>
         public static int Upgrade(string filePath)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
             using (var connection = new SqliteConnection(new SqliteConnectionStringFactory().Create(filePath, null, true)))
             {
                 connection.Open();
@@ -84,9 +85,7 @@ namespace Shared.Storage.DatabaseInitialization
 
         public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
         {
-            var filePath = appSettings.Snapshot.Get<string>("ManicTimeDbFilePath");
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
-            TargetDatabaseSchema.Upgrade(filePath);
+            TargetDatabaseSchema.Upgrade(appSettings.Snapshot.Get<string>("ManicTimeDbFilePath"));
             return Task.FromResult(StartupServiceStartResult.Success);
         }
 
