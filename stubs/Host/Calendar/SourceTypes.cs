@@ -128,8 +128,7 @@ namespace Finkit.ManicTime.Common
         /// <summary>A stable id of a text: the hex digits of its MD5 hash.</summary>
         public static string GetHashId(this string text)
         {
-            using (var md5 = System.Security.Cryptography.MD5.Create())
-                return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text))).Replace("-", "");
+            return Finkit.ManicTime.Shared.Helpers.MigratorHelpers.GetComputerUsageHash(text);
         }
     }
 

@@ -20,8 +20,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public SourceDatabaseReader(string databasePath, string databasePassword)
         {
-            this.connectionString = $"data source=\"{databasePath}\";persist security info=False" +
-                            (string.IsNullOrEmpty(databasePassword) ? string.Empty : $";Password=\"{databasePassword.Replace("\"", "\"\"")}\"");
+            this.connectionString = SdfConnectionStringBuilder.Build(databasePath, databasePassword);
         }
 
         public SourceDatabaseSettings GetDatabaseSettings(CancellationToken cancellationToken)
