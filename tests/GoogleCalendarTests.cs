@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using PluginHost;
@@ -114,6 +117,19 @@ public class GoogleCalendarTests : IClassFixture<GoogleServerFixture>, IDisposab
         var fetched = _host.SourceTypes.ActivityFetchers[TypeName].Enumerate(NewTimeline(), (int)Day.ToOADate(), (int)Day.AddDays(1).ToOADate(), null, false);
         Assert.Equal(new[] { "19 00:00-19 01:00 Late @Work", "untimed 19 Holiday @Home", "untimed 19 Trip @Home",
             "18 09:00-18 09:15 Standup @Work", "18 23:30-19 00:00 Late @Work", "untimed 18 Holiday @Home" }, fetched.Select(Show));
+    }
+
+    [Fact]
+    public void Wizard_lists_the_calendars_of_a_new_user()
+    {
+        var wizard = (AddGoogleCalendarTimelineViewModel)_host.SourceTypes.WizardViewModels[TypeName]();
+        Program.SignIn(_folder.Path, (string)typeof(AddGoogleCalendarTimelineViewModel).GetField("_userId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wizard), "token");
+        wizard.AuthorizeCommand.Execute(null);
+        Assert.True(SpinWait.SpinUntil(() => wizard.Error != null || wizard.CalendarList != null, 30000));
+        Assert.Null(wizard.Error);
+        Assert.Equal(new[] { ("work", "Work", unchecked((int)0xFFAC725E)), ("home", "Home", unchecked((int)0xFF16A765)) },
+            wizard.CalendarList.Select(c => (c.Name, c.Description, c.Color)));
+        Assert.True(wizard.ConnectionSuccessful);
     }
 
     [Fact]

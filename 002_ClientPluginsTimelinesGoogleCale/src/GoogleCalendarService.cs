@@ -4,7 +4,7 @@
  * call goes through GetCredentialsAsync, whose tokens persist in a file store. Each call then
  * builds a fresh CalendarService for its requests. The calendar colour palette is fetched into a
  * shared field and reused by every conversion, so it must be loaded before calendar colours are
- * resolved; GetCalendarEvents loads it when missing.
+ * resolved; GetCalendarEvents and GetCalendarList load it when missing.
  */
 using System;
 using System.Collections.Generic;
@@ -185,8 +185,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             if (list == null)
                 return null;
 
-            // Every calendar becomes an enabled row. The conversion reads the cached palette, so
-            // GetColors must have run on this instance first.
+            // Every calendar becomes an enabled row. The conversion reads the cached palette.
+            if (colors == null)
+                await GetColors(timelineKey);
+
             return list.Items.Select(ConvertListItemForWizard).ToArray();
         }
 
