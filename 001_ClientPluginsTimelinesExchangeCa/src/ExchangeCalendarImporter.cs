@@ -94,7 +94,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 				CalendarItemType eventItem = calendarItems[i];
 
 				// All-day events are shown only on the day they start.
-				if (eventItem.IsAllDayEvent && from.Date != eventItem.Start.ToLocalTime())
+				if (eventItem.IsAllDayEvent && from.Date != eventItem.Start.ToLocalTime().Date)
 					continue;
 
 				var activity = getNewActivity();

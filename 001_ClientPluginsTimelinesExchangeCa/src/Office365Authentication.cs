@@ -48,6 +48,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 if (e.ErrorCode == "temporarily_unavailable" || e.ErrorCode == "user_interaction_required")
                 {
                     await AuthenticateAsync().ConfigureAwait(false);
+                    return;
                 }
 
                 ExceptionLogger.LogException(e);

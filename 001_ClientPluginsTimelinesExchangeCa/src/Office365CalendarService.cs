@@ -30,7 +30,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             await ReestablishAuthentication(timeline).ConfigureAwait(false);
 
-            var requestString = $"https://graph.microsoft.com/v1.0/me/calendarview{@from:s}/sendRawDataToRedshift?event.CreatedAt=>{@from:s}&event.CreatedAt=<{to:s}";
+            var requestString = $"https://graph.microsoft.com/v1.0/me/calendarview?startDateTime={@from.ToUniversalTime():s}Z&endDateTime={to.ToUniversalTime():s}Z";
 
             using (var httpClient = new HttpClient())
             {

@@ -31,9 +31,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             calendarView.MaxEntriesReturned = -1;
             calendarView.MaxEntriesReturnedSpecified = true;
 
-            var calendarItems = service.GetCalendarItems(calendarView);
-
-            return calendarItems;
+            try
+            {
+                var calendarItems = service.GetCalendarItems(calendarView);
+                service.Close();
+                return calendarItems;
+            }
+            catch
+            {
+                service.Abort();
+                throw;
+            }
         }
     }
 }
