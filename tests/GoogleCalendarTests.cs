@@ -133,6 +133,20 @@ public class GoogleCalendarTests : IClassFixture<GoogleServerFixture>, IDisposab
     }
 
     [Fact]
+    public void Wizard_shows_errors_and_keeps_its_controls()
+    {
+        var editing = (AddGoogleCalendarTimelineViewModel)_host.SourceTypes.WizardViewModels[TypeName]();
+        editing.State.Timeline = NewTimeline("mallory");
+        editing.OnViewLoaded(false);
+        Assert.True(SpinWait.SpinUntil(() => editing.Error != null, 30000));
+        Assert.Contains("Invalid Credentials", editing.Error.Message);
+
+        var unauthorized = (AddGoogleCalendarTimelineViewModel)_host.SourceTypes.WizardViewModels[TypeName]();
+        Assert.False((bool)typeof(AddGoogleCalendarTimelineViewModel).GetMethod("ApplyTimeline", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(unauthorized, null));
+        Assert.True(unauthorized.ControlsEnabled);
+    }
+
+    [Fact]
     public void A_failing_service_call_reaches_the_error_callback()
     {
         var (activities, error) = DayView(NewTimeline("mallory"), Day, Day.AddDays(1));

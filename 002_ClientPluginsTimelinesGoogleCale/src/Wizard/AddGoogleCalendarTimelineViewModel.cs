@@ -117,7 +117,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			if (isNewTimeline == false)
 			{
 				Title = string.IsNullOrWhiteSpace(State.Timeline.Name) ? Resources.TimelineTitle_GoogleCalendar : State.Timeline.Name;
-				await LoadCalendarsAsync();
+				try
+				{
+					await LoadCalendarsAsync();
+				}
+				catch (Exception exception)
+				{
+					Error = exception;
+				}
 			}
 
 			AuthorizeCommand.IsEnabled = isNewTimeline;
@@ -150,6 +157,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				IsBusy = false;
 				_cancellationTokenSource = null;
 			}
+
+			if (_userCredential == null)
+				return;
 
 			try
 			{
@@ -208,7 +218,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			else
 			{
 				if (_userCredential == null)
+				{
+					EnableControls(true);
 					return false;
+				}
 
 				timeline = (GoogleCalendarTimeline) _timelineFactory.Create(TimelineId.GoogleCalendar, TimelineId.GoogleCalendarSchema);
 				timeline.UserId = _userId;
