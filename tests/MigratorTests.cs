@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.CommandLineParsing;
+using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Infrastructure;
 using Mono.Data.Sqlite;
 using Xunit;
 
@@ -161,17 +163,20 @@ public class MigratorTests
     }
 
     [Fact]
-    public void The_reader_skips_timelines_whose_last_folder_it_does_not_know_and_reads_missing_settings_as_null()
+    public void The_reader_joins_timelines_to_their_group_and_last_folder_and_reads_missing_settings_as_null()
     {
         using (var folder = new TestFolder())
         {
             var path = SourceDatabase(folder.File("ManicTime.sdf", ""),
-                "CREATE TABLE Folder (FolderId INTEGER PRIMARY KEY, TimelineId INTEGER, FolderKey TEXT, LastMutationId INTEGER);" +
-                "INSERT INTO Timeline (TimelineId, TimelineHash, LastMutationId, LastFolderId) VALUES (3, X'05', 1, 9);");
+                "INSERT INTO Folder (FolderId, TimelineId, FolderKey, LastMutationId, ImportedDuringMigration) VALUES (5, 4, 'Files', 6, 1);" +
+                "INSERT INTO Timeline (TimelineId, TimelineHash, LastMutationId, LastFolderId) VALUES (3, X'05', 1, 9);" +
+                "INSERT INTO Timeline (TimelineId, TimelineHash, LastMutationId, LastFolderId) VALUES (4, X'06', 1, 5);");
             var reader = new SourceDatabaseReader(path, null);
 
             var timelines = reader.GetTimelines(CancellationToken.None).ToArray();
-            Assert.Equal(new[] { 1, 2 }, timelines.Select(t => t.TimelineId));
+            Assert.Equal(new[] { 1, 2, 4 }, timelines.Select(t => t.TimelineId));
+            Assert.Equal(new[] { "Work", null, null }, timelines.Select(t => t.GroupKey));
+            Assert.Equal(("Files", 6L), (timelines[2].FolderKey, timelines[2].FolderMutationId));
             Assert.Equal(new DateTimeOffset(2026, 12, 17, 18, 0, 0, TimeSpan.FromHours(1)), timelines[0].LatestActivityUpdateTime);
             Assert.Equal("anna", reader.GetDatabaseSettings(CancellationToken.None).UserName);
 
@@ -184,5 +189,18 @@ public class MigratorTests
             Assert.Null(reader.GetDatabaseSettings(CancellationToken.None));
             Assert.Null(reader.GetLastStopwatchTag(CancellationToken.None));
         }
+    }
+
+    [Fact]
+    public void The_source_is_copied_while_open_elsewhere_and_empty_steps_report_progress()
+    {
+        using (var folder = new TestFolder())
+        {
+            var source = folder.File("ManicTime.sdf", "old database");
+            using (File.Open(source, FileMode.Open, FileAccess.Read, FileShare.Read))
+                FileHelper.CopyAsync(source, folder.File("copy.sdf"), true, null, CancellationToken.None).Wait();
+            Assert.Equal("old database", File.ReadAllText(folder.File("copy.sdf")));
+        }
+        new ProgressReport().GetReporter(0, 1)(0);
     }
 }

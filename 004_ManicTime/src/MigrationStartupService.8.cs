@@ -356,7 +356,7 @@ internal partial class MigrationStartupService : IStartupService
 
     internal bool ContainsId(int id)
     {
-      return !this.Ids.ContainsKey(id);
+      return this.Ids.ContainsKey(id);
     }
   }
 

@@ -8,7 +8,7 @@ internal static class TripleDesStringCipher
 	private const string KeyText = "TRIPLE_DES_KEY_PLACEHOLDER";
 	private const string IvText = "TRIPLE_DES_IV_PLACEHOLDER";
 
-	internal static string EncryptTripleDes(string value) {
+	internal static string DecryptTripleDes(string value) {
 		var provider = new TripleDESCryptoServiceProvider();
 		var key = KeyText.Select(c => (byte)c).ToArray();
 		var iv = IvText.Select(c => (byte)c).ToArray();
@@ -18,7 +18,7 @@ internal static class TripleDesStringCipher
 		return Encoding.UTF8.GetString(output);
 	}
 
-	internal static string DecryptTripleDes(string value) {
+	internal static string EncryptTripleDes(string value) {
 		var provider = new TripleDESCryptoServiceProvider();
 		var key = KeyText.Select(c => (byte)c).ToArray();
 		var iv = IvText.Select(c => (byte)c).ToArray();

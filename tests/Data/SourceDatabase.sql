@@ -17,3 +17,8 @@ INSERT INTO Timeline (TimelineId, TimelineHash, LastMutationId, TimelineName, Ti
 VALUES (1, X'0102', 7, 'Computer usage', 'Computer on and off', 1, 1, '2026-12-17T18:00:00+01:00', 0);
 INSERT INTO Timeline (TimelineId, TimelineHash, LastMutationId, TimelineName, TimelineDescription, IsDefault, IsDeleted)
 VALUES (2, X'0304', 3, 'Documents', '', 0, 0);
+
+CREATE TABLE Folder (FolderId INTEGER PRIMARY KEY, TimelineId INTEGER, FolderKey TEXT, CreatedTime TEXT, FolderPath TEXT, FolderSourceFileId INTEGER,
+  ExportFilePath TEXT, ModificationTime TEXT, ModificationTimeTicks INTEGER, ResumeTime TEXT, FolderScanTime TEXT, LastOpenStartTime TEXT,
+  LastOpenEndTime TEXT, LastModificationTime TEXT, TimelineHash BLOB, LastMutationId INTEGER, IsDeleted INTEGER, DeleteCallerName TEXT,
+  DeleteCallerIpAddress TEXT, TimelineDeleteTime TEXT, ImportedDuringMigration INTEGER);

@@ -10,7 +10,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure
         public static async Task CopyAsync(string sourceFileName, string destinationFileName, bool overwrite, Action<long> progress, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (var source = File.Open(sourceFileName, FileMode.Open))
+            using (var source = File.Open(sourceFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 using (var destination = File.Open(destinationFileName, overwrite ? FileMode.Create : FileMode.CreateNew))

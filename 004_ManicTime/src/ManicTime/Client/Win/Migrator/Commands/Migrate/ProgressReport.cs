@@ -14,7 +14,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 
             return currentValue =>
                    {
-                       progressTransferDouble.Share = Math.Max(Math.Min(currentValue, totalValue), 0) * totalPct / totalValue;
+                       progressTransferDouble.Share = totalValue == 0 ? totalPct : Math.Max(Math.Min(currentValue, totalValue), 0) * totalPct / totalValue;
                        RaiseProgressChanged(Convert.ToInt32(progressTransferValues.Sum(x => x.Share)));
                    };
         }

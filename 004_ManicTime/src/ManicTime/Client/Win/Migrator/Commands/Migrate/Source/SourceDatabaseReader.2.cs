@@ -41,11 +41,11 @@ WHERE Type IN ({0})";
         {
             const string query =
                 @"
-SELECT ID, GroupTypeID, GroupType.Name, DataID, Data.Name, Thumbnail, Start, [End], HasCustomStart, HasCustomEnd
+SELECT [Group].ID, GroupTypeID, GroupType.Name, DataID, Data.Name, Thumbnail, Start, [End], HasCustomStart, HasCustomEnd
 FROM [Group]
 INNER JOIN GroupType ON GroupType.ID = [Group].GroupTypeID
 INNER JOIN Data ON Data.ID = [Group].DataID
-WHERE GroupTypeID IN ({0})";
+WHERE [Group].ID IN ({0})";
 
             var groupIdValues = string.Join(",", groupIds);
             var commandText = string.Format(query, groupIdValues);
@@ -76,7 +76,7 @@ WHERE GroupTypeID IN ({0})";
         {
             const string query =
                 @"
-SELECT ID, GroupTypeID, GroupType.Name, DataID, Data.Name, Thumbnail, Start, [End], HasCustomStart, HasCustomEnd
+SELECT [Group].ID, GroupTypeID, GroupType.Name, DataID, Data.Name, Thumbnail, Start, [End], HasCustomStart, HasCustomEnd
 FROM [Group]
 INNER JOIN GroupType ON GroupType.ID = [Group].GroupTypeID
 INNER JOIN Data ON Data.ID = [Group].DataID

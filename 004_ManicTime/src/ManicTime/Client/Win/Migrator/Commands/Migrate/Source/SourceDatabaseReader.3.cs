@@ -41,7 +41,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source {
 							Convert.ToInt32(array[0]),
 							array[1].ToString(),
 							Convert.ToString(array[2]),
-							groupTagIds[Convert.ToInt32(array[0])]);
+							groupTagIds.ContainsKey(Convert.ToInt32(array[0])) ? groupTagIds[Convert.ToInt32(array[0])] : new int[0]);
 					}
 				}
 			}
@@ -79,9 +79,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source {
 							Convert.ToString(array[1], null),
 							Convert.ToString(array[2]),
 							Convert.ToString(array[3]),
-							ToDateTimeOffset(Convert.ToDateTime(array[5]), Convert.ToDateTime(array[4])),
-							ToDateTimeOffset(Convert.ToDateTime(array[7]), Convert.ToDateTime(array[6])),
-							Convert.ToString(array[8], null));
+							ToDateTimeOffset(array[8]),
+							ToDateTimeOffset(array[9]),
+							Convert.ToString(array[12], null));
 					}
 				} finally {
 					activity?.Dispose();

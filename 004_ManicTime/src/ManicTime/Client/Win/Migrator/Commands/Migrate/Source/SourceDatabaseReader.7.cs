@@ -16,7 +16,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             cancellationToken.ThrowIfCancellationRequested();
             using (var connection = OpenConnection(cancellationToken))
             {
-                foreach (var dataReader in connection.Query("select Data from ServerDocument"))
+                foreach (var dataReader in connection.Query("select Data, Owner from ServerDocument"))
                 {
                     var data = (string)dataReader[0];
                     var serverDocument = JsonConvert.DeserializeObject<SourceServerDocument>(data, Json.Settings);
@@ -38,8 +38,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         ExportUrl = (string)dataReader[0],
                         DataId = (int)dataReader[1],
                         TimelineId = (int)dataReader[2],
-                        OwnerAccessId = (int?)dataReader[3],
-                        DefaultAccessId = (int?)dataReader[4],
+                        OwnerAccessId = dataReader[3].ToNullableInt32(),
+                        DefaultAccessId = dataReader[4].ToNullableInt32(),
                     };
                 }
             }

@@ -55,7 +55,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                             state = -3;
                             connection = Owner.OpenConnection(cancelToken);
                             state = -4;
-                            string sql = "select ObjectString from FreshBooksDailyTimeEntryPerProject";
+                            string sql = "select ObjectString, Date, ProjectId from FreshBooksDailyTimeEntryPerProject";
                             rows = connection.Query(sql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
                             state = -5;
                             break;

@@ -12,9 +12,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 return connection.ExecuteScalar<int?>("SELECT Value FROM Setting WHERE Name = 'ServerTimelineShareId'");
         }
 
-        private static DateTimeOffset ToDateTimeOffset(DateTime localTime, DateTime utcTime)
+        private static DateTimeOffset ToDateTimeOffset(object value)
         {
-            return new DateTimeOffset(localTime, TimeSpan.FromMinutes(Math.Round((localTime - utcTime).TotalMinutes)));
+            return value is DateTime time ? new DateTimeOffset(time) : DateTimeOffset.Parse(Convert.ToString(value), System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }

@@ -236,7 +236,7 @@ WHERE F.TimelineId = @TimelineId";
 
         public IEnumerable<SourceFolder> GetFolders(int[] folderIds, CancellationToken cancellationToken)
         {
-            if (folderIds == null || folderIds.Length == 0)
+            if (folderIds != null && folderIds.Length == 0)
                 yield break;
 
             using (OperationScope.Start("GetFoldersByFolderIds", null))
@@ -268,7 +268,7 @@ SELECT
 , F.DeleteCallerIpAddress
 , F.TimelineDeleteTime
 FROM [Folder] F
-WHERE F.FolderId IN ({string.Join(",", folderIds)})";
+{(folderIds == null ? "" : $"WHERE F.FolderId IN ({string.Join(",", folderIds)})")}";
 
                     using (var command = connection.CreateCommandX(query))
                     using (var reader = command.ExecuteReader())
@@ -398,7 +398,7 @@ WHERE F.FolderKey IN ({string.Join(",", parameterNames)})";
 
         public IEnumerable<SourceGroup> GetGroups(int[] groupIds, CancellationToken cancellationToken)
         {
-            if (groupIds == null || groupIds.Length == 0)
+            if (groupIds != null && groupIds.Length == 0)
                 yield break;
 
             using (OperationScope.Start("GetGroupsByGroupIds", null))
@@ -428,7 +428,7 @@ SELECT
 , G.DeleteCallerIpAddress
 , G.DeleteTime
 FROM [Group] G
-WHERE G.GroupId IN ({string.Join(",", groupIds)})";
+{(groupIds == null ? "" : $"WHERE G.GroupId IN ({string.Join(",", groupIds)})")}";
 
                     using (var command = connection.CreateCommandX(query))
                     using (var reader = command.ExecuteReader())
