@@ -140,7 +140,7 @@ public class CustomTitleTests
         {
             folder.File("data/CustomTitle.txt", "explorer\t^(.*) - Explorer$\t\t\n");
             var now = DateTime.UtcNow.ToString("o");
-            folder.File("AutomaticDestinations/explorer.automaticDestination-ms",
+            folder.File("AutomaticDestinations/explorer.automaticDestinations-ms",
                 "2020-01-01T00:00:00Z\tC:\\Docs\\old.txt\n" + now + "\tC:\\Docs\\new.txt\n" + now + "\tC:\\Docs\\Sub\\deep.txt\n");
             var directory = Environment.CurrentDirectory;
             Environment.CurrentDirectory = folder.Path; // Mono has no Recent folder: jump lists are read from here.

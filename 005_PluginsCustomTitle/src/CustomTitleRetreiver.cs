@@ -229,7 +229,7 @@ namespace Plugins.CustomTitle
                 if (File.Exists(path))
                     text = File.ReadAllText(path, Encoding.UTF8);
                 return text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
-                    .Where(l => !l.Trim().StartsWith("#")).Where(l => l.Split('\t').Length > 3).Select(l =>
+                    .Where(l => !l.Trim().StartsWith("#")).Where(l => l.Split('\t').Length > 1).Select(l =>
                     {
                         var arr = l.Split('\t');
                         var patern = new RuleEntry();
