@@ -148,6 +148,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         item = CallMethod(restrictedItems, "GetNext", BindingFlags.InvokeMethod);
                     }
 
+                    Marshal.ReleaseComObject(restrictedItems);
                     Marshal.ReleaseComObject(items);
                     Marshal.ReleaseComObject(calendar);
                 }
