@@ -81,8 +81,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public static DateTimeOffset GetDateTimeOffset(this DbDataReader reader, int ordinal)
         {
-            var value = reader.GetValue(ordinal);
-            return value is DateTimeOffset offset ? offset : value is DateTime time ? new DateTimeOffset(time) : DateTimeOffset.Parse(Convert.ToString(value), System.Globalization.CultureInfo.InvariantCulture);
+            return reader.GetValue(ordinal).ToDateTimeOffset();
         }
 
         public static string GetStringSafe(this DbDataReader reader, int ordinal)
@@ -102,6 +101,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public static int? ToNullableInt32(this object value) => value == null || value is DBNull ? (int?)null : Convert.ToInt32(value);
 
         public static long? ToNullableInt64(this object value) => value == null || value is DBNull ? (long?)null : Convert.ToInt64(value);
+
+        public static DateTimeOffset ToDateTimeOffset(this object value) => value is DateTimeOffset offset ? offset : value is DateTime time ? new DateTimeOffset(time) : DateTimeOffset.Parse(Convert.ToString(value), System.Globalization.CultureInfo.InvariantCulture);
 
         public static bool ToBoolean(this object value) => value != null && !(value is DBNull) && Convert.ToBoolean(value);
     }

@@ -79,8 +79,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source {
 							Convert.ToString(array[1], null),
 							Convert.ToString(array[2]),
 							Convert.ToString(array[3]),
-							ToDateTimeOffset(array[8]),
-							ToDateTimeOffset(array[9]),
+							array[8].ToDateTimeOffset(),
+							array[9].ToDateTimeOffset(),
 							Convert.ToString(array[12], null));
 					}
 				} finally {

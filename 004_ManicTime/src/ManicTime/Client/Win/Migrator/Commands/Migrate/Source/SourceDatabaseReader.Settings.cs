@@ -1,4 +1,3 @@
-using System;
 using System.Threading;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
@@ -10,11 +9,6 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             using (OperationScope.Start("TryGetServerTimelineShareId", null))
             using (var connection = OpenConnection(cancellationToken))
                 return connection.ExecuteScalar<int?>("SELECT Value FROM Setting WHERE Name = 'ServerTimelineShareId'");
-        }
-
-        private static DateTimeOffset ToDateTimeOffset(object value)
-        {
-            return value is DateTime time ? new DateTimeOffset(time) : DateTimeOffset.Parse(Convert.ToString(value), System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
