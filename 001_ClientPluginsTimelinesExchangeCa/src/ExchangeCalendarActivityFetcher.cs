@@ -14,30 +14,27 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 	public class ExchangeCalendarActivityFetcher : IActivityFetcher
 	{
 		private readonly ITimelineEntityFactory timelineEntityFactory;
-		private readonly Office365Credentials getCredentials;
-		private readonly Office365CalendarService office365calendarService;
+		private readonly Office365Credentials credentials;
+		private readonly Office365CalendarService office365CalendarService;
 		private readonly IPasswordEncryptor passwordEncryptor;
 
 		public ExchangeCalendarActivityFetcher(
 			ITimelineEntityFactory timelineEntityFactory,
 			Office365Credentials credentials,
-			Office365CalendarService office365CalenderService,
-			IPasswordEncryptor iPasswordEncryptor)
+			Office365CalendarService office365CalendarService,
+			IPasswordEncryptor passwordEncryptor)
 		{
 			this.timelineEntityFactory = timelineEntityFactory;
-			this.getCredentials = credentials;
-			this.office365calendarService = office365CalenderService;
-			this.passwordEncryptor = iPasswordEncryptor;
+			this.credentials = credentials;
+			this.office365CalendarService = office365CalendarService;
+			this.passwordEncryptor = passwordEncryptor;
 		}
 
 		public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query,
 			bool matchAdditionalData)
 		{
-			int from = startDate;
-			int to = endDate;
-
-			var fromDate = from.ToDateTime();
-			var toDate = to.ToDateTime();
+			var fromDate = startDate.ToDateTime();
+			var toDate = endDate.ToDateTime();
 
 			var events = ExchangeCalendarImporter.GetEvents(
 				(ExchangeCalendarTimeline)timeline,
@@ -45,7 +42,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 				() => timelineEntityFactory.Create<Activity>(timeline),
 				fromDate,
 				toDate,
-				office365calendarService,
+				office365CalendarService,
 				passwordEncryptor.DecryptPassword);
 
 			foreach (var e in events)

@@ -14,20 +14,20 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 	public class ExchangeCalendarDayViewLoader : IDayViewLoader
 	{
 		private readonly ITimelineEntityFactory timelineEntityFactory;
-		private readonly Office365Credentials getCredentials;
-		private readonly Office365CalendarService office365calendarService;
+		private readonly Office365Credentials credentials;
+		private readonly Office365CalendarService office365CalendarService;
 		private readonly IPasswordEncryptor passwordEncryptor;
 		
 		public ExchangeCalendarDayViewLoader(
 			ITimelineEntityFactory timelineEntityFactory,
 			Office365Credentials credentials,
-			Office365CalendarService office365CalenderService,
-			IPasswordEncryptor iPasswordEncryptor)
+			Office365CalendarService office365CalendarService,
+			IPasswordEncryptor passwordEncryptor)
 		{
 			this.timelineEntityFactory = timelineEntityFactory;
-			this.getCredentials = credentials;
-			this.office365calendarService = office365CalenderService;
-			this.passwordEncryptor = iPasswordEncryptor;
+			this.credentials = credentials;
+			this.office365CalendarService = office365CalendarService;
+			this.passwordEncryptor = passwordEncryptor;
 		}
 
 		public void BeginLoad(
@@ -50,7 +50,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 							() => this.timelineEntityFactory.Create<Activity>(timeline.Key),
 							fromLocalTime,
 							toLocalTime,
-							this.office365calendarService,
+							this.office365CalendarService,
 							this.passwordEncryptor.DecryptPassword);
 
 						result[timeline.Key] = new DayViewLoadResult(events, new Folder[0], null);

@@ -16,7 +16,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			Func<Activity> getNewActivity,
 			DateTime from,
 			DateTime to,
-			Office365CalendarService office365CalenderService,
+			Office365CalendarService office365CalendarService,
 			Func<string, string> decryptPassword)
 		{
 			object encryptedPassword;
@@ -29,8 +29,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			}
 			else if (timeline.Email != null)
 			{
-				var getCalendarItems = office365CalenderService.GetCalendarItems(from, to, timeline).Result;
-				return GetActivities(getNewActivity, getNewGroup, getCalendarItems, from, to);
+				var calendarItems = office365CalendarService.GetCalendarItems(from, to, timeline).Result;
+				return GetActivities(getNewActivity, getNewGroup, calendarItems, from, to);
 			}
 			else
 				throw new InvalidOperationException("none login credentails are present");
@@ -102,7 +102,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
 				string description = eventItem.Subject +
 									 (!string.IsNullOrEmpty(eventItem.Location) ? " (" + eventItem.Location + ")" : "");
-				if (eventItem.RequiredAttendees != null && ((eventItem.RequiredAttendees).Length > 0))
+				if (eventItem.RequiredAttendees != null && eventItem.RequiredAttendees.Length > 0)
 					description += $" ({string.Join(", ", eventItem.RequiredAttendees)})";
 
 				activity.Description = description;

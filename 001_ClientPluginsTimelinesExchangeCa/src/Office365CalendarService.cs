@@ -14,13 +14,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     public class Office365CalendarService
     {
         private readonly Office365Authentication _authentication;
-        private readonly Office365Credentials _globCredentials;
+        private readonly Office365Credentials _globalCredentials;
         private readonly TimelinesMessageClient _timelinesMessageClient;
 
-        public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication,
+        public Office365CalendarService(Office365Credentials globalCredentials, Office365Authentication authentication,
             TimelinesMessageClient timelinesMessageClient)
         {
-            _globCredentials = globCredentials;
+            _globalCredentials = globalCredentials;
             _authentication = authentication;
             _timelinesMessageClient = timelinesMessageClient;
         }
@@ -30,13 +30,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             await ReestablishAuthentication(timeline).ConfigureAwait(false);
 
-            var requestString = $"https://graph.microsoft.com/v1.0/me/calendarview?startDateTime={@from.ToUniversalTime():s}Z&endDateTime={to.ToUniversalTime():s}Z";
+            var requestString = $"https://graph.microsoft.com/v1.0/me/calendarview?startDateTime={from.ToUniversalTime():s}Z&endDateTime={to.ToUniversalTime():s}Z";
 
             using (var httpClient = new HttpClient())
             {
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(ResourceStrings.LookupString(20094)));
                 httpClient.DefaultRequestHeaders.Add(ResourceStrings.LookupString(20073), ResourceStrings.LookupString(20055));
-                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _globCredentials.AccessToken);
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _globalCredentials.AccessToken);
                 var response = await httpClient.GetAsync(requestString).ConfigureAwait(false);
                 var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
@@ -49,10 +49,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private async Task ReestablishAuthentication(ExchangeCalendarTimeline timeline)
         {
             var refreshMargin = TimeSpan.FromMinutes(ResourceValues.GetDouble(0));
-            if (!(_globCredentials.ValidUntilUtc < DateTimeOffset.UtcNow.Add(refreshMargin)))
+            if (!(_globalCredentials.ValidUntilUtc < DateTimeOffset.UtcNow.Add(refreshMargin)))
                 return;
 
-            if (_globCredentials.SerializedTokenCache == null || _globCredentials.Authority == null)
+            if (_globalCredentials.SerializedTokenCache == null || _globalCredentials.Authority == null)
             {
                 await _authentication.AuthenticateAsync().ConfigureAwait(false);
             }
@@ -66,10 +66,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         private void SaveAccountForTimeline(ExchangeCalendarTimeline timeline)
         {
-            timeline.AccessToken = _globCredentials.AccessToken;
-            timeline.ValidUntilUtc = _globCredentials.ValidUntilUtc.ToString();
-            timeline.SerializedTokenCache = _globCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
-            timeline.Authority = _globCredentials.Authority;
+            timeline.AccessToken = _globalCredentials.AccessToken;
+            timeline.ValidUntilUtc = _globalCredentials.ValidUntilUtc.ToString();
+            timeline.SerializedTokenCache = _globalCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+            timeline.Authority = _globalCredentials.Authority;
             Timeline updatedTimeline = _timelinesMessageClient.UpdateTimelineAsync(timeline, CancellationToken.None).Result;
             timeline.Version = updatedTimeline.Version;
         }

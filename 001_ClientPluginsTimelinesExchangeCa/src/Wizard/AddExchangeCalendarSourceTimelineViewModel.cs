@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 using Finkit.ManicTime.Client.Main.Views;
 using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Common;
@@ -24,7 +23,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         private readonly ITimelineEntityFactory timelineEntityFactory;
         private readonly Office365Authentication authentication;
         private readonly Office365Credentials credentials;
-        private readonly Office365CalendarService office365CalenderService;
+        private readonly Office365CalendarService office365CalendarService;
         private readonly IPasswordEncryptor passwordEncryptor;
 
         private DelegateCommand testConnectionCommand;
@@ -118,15 +117,15 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         /// <param name="timelineEntityFactory">The timeline entity factory.</param>
         /// <param name="credentials">Office365Credentials</param>
         /// <param name="authentication">Office365Authentication</param>
-        /// <param name="office365CalenderService">Office365CalendarService</param>
-        public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalenderService, IPasswordEncryptor iPasswordEncryptor)
+        /// <param name="office365CalendarService">Office365CalendarService</param>
+        public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalendarService, IPasswordEncryptor passwordEncryptor)
         {
             this.timelineFactory = timelineFactory;
             this.timelineEntityFactory = timelineEntityFactory;
             this.credentials = credentials;
             this.authentication = authentication;
-            this.office365CalenderService = office365CalenderService;
-            this.passwordEncryptor = iPasswordEncryptor;
+            this.office365CalendarService = office365CalendarService;
+            this.passwordEncryptor = passwordEncryptor;
 
             UpdateInterval = ServerDefaults.TimelineUpdateInterval;
             HelpUri = WebTopics.HelpAddExchangeTimeline;
@@ -174,10 +173,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             try
             {
                 await authentication.AuthenticateAsync().ConfigureAwait(false);
-                await office365CalenderService.GetCalendarItems
+                await office365CalendarService.GetCalendarItems
                 (
-                    ((DateTimeOffset)Clock.Now).DateTime,
-                    ((DateTimeOffset)Clock.Now).DateTime,
+                    Clock.Now.DateTime,
+                    Clock.Now.DateTime,
                     null
                 );
                 IsAuthSuccess = true;
