@@ -16,7 +16,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
     {
         public const string SourceTypeName = "ManicTime/GoogleCalendar";
         public const string TimelineTypeName = "ManicTime/GoogleCalendar";
-        private const string name = "ManicTime.Plugin.GoogleCalendar.Name";
+        private const string NameTranslationKey = "ManicTime.Plugin.GoogleCalendar.Name";
         
         public GoogleCalendarLoaderPlugin(
             IServiceLocator serviceLocator,
@@ -30,7 +30,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var timelineType = new TimelineType(
                  pluginContext.PluginVersion,
                  SourceTypeName,
-                 () => translator.Translate(name),
+                 () => translator.Translate(NameTranslationKey),
                  isSingleton: true);
 
             var googleCalendarService = new GoogleCalendarService(pluginContext.DataDirectory);
@@ -62,12 +62,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             sourceTypeRegistry.RegisterSourceType(
                     new SourceType(
                         SourceTypeName,
-                        () => translator.Translate(name),
+                        () => translator.Translate(NameTranslationKey),
                         priority: 2
                         )
                     .WithHelpTopic(WebTopics.HelpAddGoogleTimeline)
                     .WithNewTimelinePromptLabel(".Google.Plugin.HelpTopic")
-                    .WithNewTimelineDialogTitle(() => translator.Translate(name)));
+                    .WithNewTimelineDialogTitle(() => translator.Translate(NameTranslationKey)));
 
             sourceTypeRegistry.RegisterDefaultActivityFetcher(
                 SourceTypeName, 

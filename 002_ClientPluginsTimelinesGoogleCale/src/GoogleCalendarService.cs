@@ -64,7 +64,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             UserCredential credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
 
-            var service = new  CalendarService(new BaseClientService.Initializer()
+            var service = new CalendarService(new BaseClientService.Initializer()
             {
                 HttpClientInitializer = credential,
                 ApplicationName = "Manictime Google Calendar plugin",
@@ -72,8 +72,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             });
 
             // Replaces the cached palette with the calendar part of the colour definitions only.
-            var colors = await service.Colors.Get().ExecuteAsync();
-            CalendarColors = colors.Calendar;
+            var palette = await service.Colors.Get().ExecuteAsync();
+            CalendarColors = palette.Calendar;
         }
 
         public async Task<UserCredential> GetCredentialsAsync(string timelineKey, CancellationToken cancellationToken)
@@ -90,8 +90,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 // Looks up a stored token under timelineKey. If none exists, the broker runs the
                 // interactive browser sign-in and saves the result, so later calls with the same
                 // key reuse it.
-                var credential = await GoogleWebAuthorizationBroker.AuthorizeAsync(secrets, scopes, timelineKey, cancellationToken, store);
-                return credential;
+                return await GoogleWebAuthorizationBroker.AuthorizeAsync(secrets, scopes, timelineKey, cancellationToken, store);
             }
             catch (ArgumentException)
             {
@@ -196,8 +195,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         {
             // For "#ff0000", FromHtml gives A 255, R 255, G 0, B 0, which becomes the same opaque
             // colour as an ARGB number.
-            var systemDrawingColor = System.Drawing.ColorTranslator.FromHtml(googleColor);
-            return systemDrawingColor.ToArgb();
+            return System.Drawing.ColorTranslator.FromHtml(googleColor).ToArgb();
         }
 
         private GoogleCalendarListItem ConvertListItemForWizard(CalendarListEntry googleListItem)

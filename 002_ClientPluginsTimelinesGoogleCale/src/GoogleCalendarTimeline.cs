@@ -1,6 +1,4 @@
 using System;
-using System.Windows;
-using System.Windows.Controls;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared;
 

@@ -179,13 +179,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			var timeline = (GoogleCalendarTimeline) State.Timeline;
 			if (timeline == null)
 			{
-				var calendars = await _googleCalendarService.GetCalendarList(_userId);
-				CalendarList = calendars;
+				CalendarList = await _googleCalendarService.GetCalendarList(_userId);
 			}
 			else
 			{
-				var calendars = await _googleCalendarService.GetCalendarList(timeline.UserId);
-				CalendarList = calendars;
+				CalendarList = await _googleCalendarService.GetCalendarList(timeline.UserId);
 				if (timeline.CalendarsToShow != null)
 				{
 					CalendarList.Each(c =>
@@ -201,8 +199,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 		private async Task<bool> TokenAsync(CancellationToken cancellationToken)
 		{
-			var result = await _googleCalendarService.GetCredentialsAsync(_userId, cancellationToken);
-			_userCredential = result;
+			_userCredential = await _googleCalendarService.GetCredentialsAsync(_userId, cancellationToken);
 			return _userCredential != null;
 		}
 
@@ -255,9 +252,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 		/// </summary>
 		public override async Task<bool> CanMoveToNextPage()
 		{
-			var isSuccessful = await Task.Factory.StartNew<bool>(ApplyTimelineOnDispatcher);
-
-			return isSuccessful;
+			return await Task.Factory.StartNew<bool>(ApplyTimelineOnDispatcher);
 		}
 
 		public override WizardModel<TimelineEditorWizardState> GetNextPage() => default;
