@@ -44,10 +44,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                 OutlookGroups outlookGroups = new OutlookGroups();
 
-                var namespace1 = CallMethod(outlookApp, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
+                var mapiNamespace = CallMethod(outlookApp, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
                 try
                 {
-                    var collection = (IEnumerable)CallMethod(namespace1, ResourceStrings.LookupString(19456), BindingFlags.GetProperty);
+                    var collection = (IEnumerable)CallMethod(mapiNamespace, ResourceStrings.LookupString(19456), BindingFlags.GetProperty);
                     foreach (var node in collection)
                     {
                         var singleGroup = getNewGroup();
@@ -68,7 +68,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 foreach (var outlookCalendar in outlookCalendars)
                 {
                     var calendar = outlookCalendar.OutlookCalendarId == null
-                        ? CallMethod(namespace1, "GetDefaultFolder", BindingFlags.InvokeMethod, 9)
+                        ? CallMethod(mapiNamespace, "GetDefaultFolder", BindingFlags.InvokeMethod, 9)
                         : CallMethod(session, "GetFolderFromID", BindingFlags.InvokeMethod,
                             outlookCalendar.OutlookCalendarId);
 
@@ -153,7 +153,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     Marshal.ReleaseComObject(calendar);
                 }
 
-                Marshal.ReleaseComObject(namespace1);
+                Marshal.ReleaseComObject(mapiNamespace);
                 Marshal.ReleaseComObject(session);
                 return activities.ToArray();
             }
@@ -174,7 +174,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 var session = CallMethod(outlookApp, ResourceStrings.LookupString(19482), BindingFlags.GetProperty);
                 var folders = CallMethod(session, "Folders", BindingFlags.GetProperty);
                 List<OutlookCalendarFolder> outlookCalendars = new List<OutlookCalendarFolder>();
-                GetEventsFromItems(outlookCalendars, "", folders, 0);
+                AddCalendarFolders(outlookCalendars, "", folders, 0);
                 Marshal.ReleaseComObject(session);
                 Marshal.ReleaseComObject(folders);
                 return outlookCalendars;
@@ -186,7 +186,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             }
         }
 
-        private static void GetEventsFromItems(List<OutlookCalendarFolder> outlookCalendars, string path, object folders, int depth)
+        private static void AddCalendarFolders(List<OutlookCalendarFolder> outlookCalendars, string path, object folders, int depth)
         {
             object child = CallMethod(folders, "GetFirst", BindingFlags.InvokeMethod);
             while (child != null)
@@ -206,12 +206,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         });
                     }
 
-                    object child1 = CallMethod(child, "Folders", BindingFlags.GetProperty);
+                    object childFolders = CallMethod(child, "Folders", BindingFlags.GetProperty);
                     if ((int)type == 1 || depth <= 1)
                     {
-                        GetEventsFromItems(outlookCalendars, string.IsNullOrEmpty(path) ? name.ToString() : path + " \\ " + name, child1, depth + 1);
+                        AddCalendarFolders(outlookCalendars, string.IsNullOrEmpty(path) ? name.ToString() : path + " \\ " + name, childFolders, depth + 1);
                     }
-                    Marshal.ReleaseComObject(child1);
+                    Marshal.ReleaseComObject(childFolders);
                 }
                 catch (Exception e)
                 {

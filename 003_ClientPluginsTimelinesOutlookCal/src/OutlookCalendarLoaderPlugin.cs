@@ -44,7 +44,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             timelineTypeRegistry.RegisterTimelineFactory<OutlookCalendarTimeline>(TimelineTypeName, () =>
             new OutlookCalendarTimeline(timelineType, TimelineTypeName, ResourceStrings.LookupString(20175), timeline => timeline.Owner.DisplayName.ToString()));
 
-            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(TimelineTypeName, () => new SingleGroupActivity((Func<Activity, string>)null));
+            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(TimelineTypeName, () => new SingleGroupActivity(null));
 
             sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, dayViewLoader);
             // Wizard model for adding source timeline in ManicTime.

@@ -1,5 +1,6 @@
 using Finkit.ManicTime.Plugins.Timelines;
 using System;
+using System.Collections.Generic;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {
@@ -9,9 +10,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         {
         }
 
-        public System.Collections.Generic.List<OutlookCalendar> OutlookCalendars
+        public List<OutlookCalendar> OutlookCalendars
         {
-            get { return GetPropertyValueOrDefault<System.Collections.Generic.List<OutlookCalendar>>(nameof(OutlookCalendars)) ?? (OutlookCalendars = new System.Collections.Generic.List<OutlookCalendar>()); }
+            get { return GetPropertyValueOrDefault<List<OutlookCalendar>>(nameof(OutlookCalendars)) ?? (OutlookCalendars = new List<OutlookCalendar>()); }
             set
             {
                 Properties[nameof(OutlookCalendars)] = value;
@@ -20,7 +21,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
         public bool UseCategories
         {
-            get { return GetPropertyValueOrDefault<bool?>(nameof(UseCategories)) ?? (bool)(UseCategories = true); }
+            get { return GetPropertyValueOrDefault<bool?>(nameof(UseCategories)) ?? (UseCategories = true); }
             set
             {
                 Properties[nameof(UseCategories)] = value;

@@ -118,7 +118,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             base.OnViewLoaded(isReloaded);
 
-            var calendars =
+            OutlookCalendars =
                 OutlookCalendarImporter.GetAllCalendarFolders()
                     .Select(
                         x =>
@@ -129,12 +129,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                             })
                     .ToList();
 
-            OutlookCalendars = calendars;
-
             if (OutlookCalendars.Count() == 1)
             {
-                var calendar = OutlookCalendars[0];
-                calendar.IsChecked = true;
+                OutlookCalendars[0].IsChecked = true;
             }
 
             if (State.Timeline != null)
@@ -158,12 +155,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             return Task.Run(() => Application.Current.Dispatcher.Invoke<bool>(NextPage));
         }
 
-        private int GetNumberFromString(string str)
+        private int GetCalendarColor(string outlookCalendarId)
         {
             if (State.Timeline != null)
             {
                 var calendar = ((OutlookCalendarTimeline)State.Timeline).OutlookCalendars
-                    .SingleOrDefault(x => x.OutlookCalendarId == str);
+                    .SingleOrDefault(x => x.OutlookCalendarId == outlookCalendarId);
                 if (calendar != null)
                 {
                     return calendar.Color;
@@ -176,16 +173,14 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             try
             {
-                var caldavCalendars = OutlookCalendars.Where(x => x.IsChecked).Select(x => new OutlookCalendar
+                var selectedCalendars = OutlookCalendars.Where(x => x.IsChecked).Select(x => new OutlookCalendar
                 {
                     Name = x.OutlookCalendarFolder.Name,
                     OutlookCalendarId = x.OutlookCalendarFolder.Id,
-                    Color = GetNumberFromString(x.OutlookCalendarFolder.Id),
+                    Color = GetCalendarColor(x.OutlookCalendarFolder.Id),
                 }).ToList();
 
-                int count = caldavCalendars.Count();
-
-                if (count == 0)
+                if (selectedCalendars.Count == 0)
                 {
                     return false;
                 }
@@ -203,12 +198,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
                 timeline.Title = string.IsNullOrEmpty(Title) ? OutlookCalendarViewModel.OutlookCalendarTimelineType : Title;
                 timeline.UpdateInterval = TimeSpan.FromMinutes(string.IsNullOrEmpty(UpdateInterval) ? 10 : int.Parse(UpdateInterval));
-                timeline.OutlookCalendars = caldavCalendars;
+                timeline.OutlookCalendars = selectedCalendars;
                 timeline.UseCategories = UseCategories;
                 timeline.ErrorMessage = "";
 
                 OutlookCalendarImporter.GetEvents(
-                    caldavCalendars,
+                    selectedCalendars,
                     UseCategories,
                     () => timelineEntityFactory.Create<Group>(timeline),
                     () => timelineEntityFactory.Create<Activity>(timeline),
