@@ -1,5 +1,5 @@
 /// <summary>Protects the server passwords that the migration writes into the target settings.</summary>
-internal interface TargetServer
+internal interface IStringProtector
 {
     string EncryptString(string value);
 }

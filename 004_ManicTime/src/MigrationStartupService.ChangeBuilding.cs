@@ -16,25 +16,25 @@ partial class MigrationStartupService : IStartupService
     private Change[] BuildChanges(string schemaId, ChangeLogSchema schema, SourceActivity[] activities, Dictionary<int, int> folderIdMap, Dictionary<int, int> groupIdMap, Dictionary<int, int> groupListIdMap, Dictionary<int, string> textById, Dictionary<string, int> groupIdsByKey, Dictionary<string, int> groupListIdsByKey, Dictionary<int, int> activityIdMap, RandomSequence random, int nextAvailableEntityId, CancellationToken cancellationToken)
     {
         var state = new GroupMigrationState();
-        state.ExcludedFolderIds = folderIdMap;
-        state.ExcludedGroupListIds = groupIdMap;
-        state.ExcludedGroupIds = groupListIdMap;
+        state.FolderIdMap = folderIdMap;
+        state.GroupIdMap = groupIdMap;
+        state.GroupListIdMap = groupListIdMap;
         cancellationToken.ThrowIfCancellationRequested();
 
         var groupListIds = activities
             .Where(x => x.GroupListId != null)
             .Select(x => (int)x.GroupListId)
             .Distinct()
-            .Where(state.IsGroupExcluded)
+            .Where(state.IsGroupListUnmapped)
             .ToArray();
         state.GroupListsById = new Dictionary<int, SourceGroupList>();
 
         if (groupListIds.Any())
         {
             CollectionExtensions.Each(sourceDatabaseReader.GetGroupLists(groupListIds, cancellationToken), state.AddGroupList);
-            var nonexistingGroups = groupListIds.Where(state.HasGroupList).ToArray();
-            if (nonexistingGroups.Any())
-                Finkit.ManicTime.Shared.Logging.Log.Error($"Activity with items \"{string.Join(", ", nonexistingGroups)}\" not found.");
+            var nonexistingGroupLists = groupListIds.Where(state.IsGroupListMissing).ToArray();
+            if (nonexistingGroupLists.Any())
+                Finkit.ManicTime.Shared.Logging.Log.Error($"Activity with items \"{string.Join(", ", nonexistingGroupLists)}\" not found.");
         }
         cancellationToken.ThrowIfCancellationRequested();
 
@@ -43,47 +43,47 @@ partial class MigrationStartupService : IStartupService
             .Select(x => (int)x.GroupId)
             .Concat(state.GroupListsById.Values.SelectMany(x => x.GroupIds))
             .Distinct()
-            .Where(state.IsGroupListExcluded)
+            .Where(state.IsGroupUnmapped)
             .ToArray();
         state.GroupsById = new Dictionary<int, SourceGroup>();
 
         if (groupIds.Any())
         {
             CollectionExtensions.Each(sourceDatabaseReader.GetGroups(groupIds, cancellationToken), state.AddGroup);
-            var nonexistingGroups = groupIds.Where(state.HasGroup).ToArray();
+            var nonexistingGroups = groupIds.Where(state.IsGroupMissing).ToArray();
             if (nonexistingGroups.Any())
                 Finkit.ManicTime.Shared.Logging.Log.Error($"GroupList with groups \"{string.Join(", ", nonexistingGroups)}\" not found.");
         }
         cancellationToken.ThrowIfCancellationRequested();
 
-        var folders = state.GroupsById.Values
+        var folderIds = state.GroupsById.Values
             .Where(x => x.FolderId != null)
             .Select(x => (int)x.FolderId)
             .Distinct()
-            .Where(state.IsFolderExcluded)
+            .Where(state.IsFolderUnmapped)
             .ToArray();
         state.FoldersById = new Dictionary<int, SourceFolder>();
 
-        if (folders.Any())
+        if (folderIds.Any())
         {
-            CollectionExtensions.Each(sourceDatabaseReader.GetFolders(folders, cancellationToken), state.AddFolder);
-            var nonexistingGroups = folders.Where(state.HasFolder).ToArray();
-            if (nonexistingGroups.Any())
-                Finkit.ManicTime.Shared.Logging.Log.Error($"Folders with id \"{string.Join(", ", nonexistingGroups)}\" not found.");
+            CollectionExtensions.Each(sourceDatabaseReader.GetFolders(folderIds, cancellationToken), state.AddFolder);
+            var nonexistingFolders = folderIds.Where(state.IsFolderMissing).ToArray();
+            if (nonexistingFolders.Any())
+                Finkit.ManicTime.Shared.Logging.Log.Error($"Folders with id \"{string.Join(", ", nonexistingFolders)}\" not found.");
         }
 
         var changes = new List<Change>();
         foreach (SourceActivity sourceActivity in activities)
         {
             if (sourceActivity.GroupId.HasValue
-                && !TryMigrateSourceGroup(schemaId, schema, sourceActivity.GroupId.Value, state.ExcludedFolderIds, state.ExcludedGroupListIds, textById, state.GroupsById, state.FoldersById, changes, groupIdsByKey, ref random, ref nextAvailableEntityId))
+                && !TryMigrateSourceGroup(schemaId, schema, sourceActivity.GroupId.Value, state.FolderIdMap, state.GroupIdMap, textById, state.GroupsById, state.FoldersById, changes, groupIdsByKey, ref random, ref nextAvailableEntityId))
                 continue;
 
             if (sourceActivity.GroupListId.HasValue
-                && !TryMigrateGroup(schemaId, schema, sourceActivity.GroupListId.Value, state.ExcludedFolderIds, state.ExcludedGroupListIds, state.ExcludedGroupIds, textById, state.GroupListsById, state.GroupsById, state.FoldersById, changes, groupIdsByKey, groupListIdsByKey, ref random, ref nextAvailableEntityId))
+                && !TryMigrateGroup(schemaId, schema, sourceActivity.GroupListId.Value, state.FolderIdMap, state.GroupIdMap, state.GroupListIdMap, textById, state.GroupListsById, state.GroupsById, state.FoldersById, changes, groupIdsByKey, groupListIdsByKey, ref random, ref nextAvailableEntityId))
                 continue;
 
-            var activityValues = CreateActivityValues(schemaId, sourceActivity, textById, state.ExcludedGroupListIds, state.ExcludedGroupIds, activityIdMap);
+            var activityValues = CreateActivityValues(schemaId, sourceActivity, textById, state.GroupIdMap, state.GroupListIdMap, activityIdMap);
             if (activityValues is null)
                 continue;
 

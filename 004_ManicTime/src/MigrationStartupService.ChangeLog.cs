@@ -28,31 +28,31 @@ internal partial class MigrationStartupService
             var progress = progressReport.GetReporter(activityCount, ResourceValues.GetInt(3) * activityCount / batchCount);
             var changeLog = await SqlChangeLog.Attach(targetCoreDatabase, transaction, timeline.ChangeLog, cancellationToken).ConfigureAwait(false);
 
-            var entityIdMap = new Dictionary<int, int>();
-            var tagIdMap = new Dictionary<int, int>();
-            var projectIdMap = new Dictionary<int, int>();
-            var nameMap = new Dictionary<int, string>();
-            var keyIdMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-            var reverseKeyMap = new Dictionary<string, int>();
+            var folderIdMap = new Dictionary<int, int>();
+            var groupIdMap = new Dictionary<int, int>();
+            var groupListIdMap = new Dictionary<int, int>();
+            var textById = new Dictionary<int, string>();
+            var groupIdsByKey = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            var groupListIdsByKey = new Dictionary<string, int>();
             var usedTagIds = new HashSet<int>();
             var entityKeys = new List<EntityKeyItem>();
             var lastSuggestionRuleId = 0;
 
             Action<Change> changeCallback = change => RegisterChange(change, usedTagIds, entityKeys);
 
-            var migratedCategories = ReadChangeLogs(sourceTimeline.Database, timeline.Schema, entityIdMap, tagIdMap, nameMap, keyIdMap, cancellationToken);
+            var requiredEntityChanges = ReadChangeLogs(sourceTimeline.Database, timeline.Schema, folderIdMap, groupIdMap, textById, groupIdsByKey, cancellationToken);
 
-            var firstSequence = migratedCategories.FirstOrDefault()?.Sequence;
-            var lastSequence = migratedCategories.LastOrDefault()?.Sequence;
-            var maxSequence = migratedCategories.Any() ? migratedCategories.Max(s => s.Id) : 0;
-            migratedCategories.Each(changeCallback);
+            var firstSequence = requiredEntityChanges.FirstOrDefault()?.Sequence;
+            var lastSequence = requiredEntityChanges.LastOrDefault()?.Sequence;
+            var maxSequence = requiredEntityChanges.Any() ? requiredEntityChanges.Max(s => s.Id) : 0;
+            requiredEntityChanges.Each(changeCallback);
 
-            var migratedLabels = ReadFolderChanges(sourceTimeline.Database, sourceTimeline.TimelineId, entityIdMap, lastSequence, maxSequence, cancellationToken);
+            var folderChanges = ReadFolderChanges(sourceTimeline.Database, sourceTimeline.TimelineId, folderIdMap, lastSequence, maxSequence, cancellationToken);
 
-            firstSequence = firstSequence ?? migratedLabels.FirstOrDefault()?.Sequence;
-            lastSequence = migratedLabels.LastOrDefault()?.Sequence ?? lastSequence;
-            maxSequence = migratedLabels.Any() ? migratedLabels.Max(s => s.Id) : maxSequence;
-            migratedLabels.Each(changeCallback);
+            firstSequence = firstSequence ?? folderChanges.FirstOrDefault()?.Sequence;
+            lastSequence = folderChanges.LastOrDefault()?.Sequence ?? lastSequence;
+            maxSequence = folderChanges.Any() ? folderChanges.Max(s => s.Id) : maxSequence;
+            folderChanges.Each(changeCallback);
 
             Func<Task> writeChanges = () => WriteChanges(transaction, changeLog, progress, cancellationToken);
 
@@ -66,7 +66,7 @@ internal partial class MigrationStartupService
                     activitiesScope = null;
                     using (ManicTime.Client.Win.Migrator.OperationScope.Start("Migrate batch", null))
                     {
-                        var migratedChanges = BuildChanges(sourceTimeline.Database, timeline.Schema, batch, entityIdMap, tagIdMap, projectIdMap, nameMap, keyIdMap, reverseKeyMap, activityIdMap, lastSequence, maxSequence, cancellationToken);
+                        var migratedChanges = BuildChanges(sourceTimeline.Database, timeline.Schema, batch, folderIdMap, groupIdMap, groupListIdMap, textById, groupIdsByKey, groupListIdsByKey, activityIdMap, lastSequence, maxSequence, cancellationToken);
 
                         firstSequence = firstSequence ?? RandomSequence.Create(migratedChanges.First());
                         lastSequence = RandomSequence.Create(migratedChanges.Last());

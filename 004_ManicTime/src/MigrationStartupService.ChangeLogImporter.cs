@@ -21,7 +21,7 @@ internal partial class MigrationStartupService : IStartupService {
         }
 
         internal Triple<int, Change[], byte[]> SerializeChangeSet(Pair<int, Change[]> changeSet) {
-            return new Triple<int, Change[], byte[]>(changeSet.First, changeSet.Second, SerializeChanges(changeSet.Second.Select<Change, ChangeDto>(ChangeDto.CreateFrom).ToArray()));
+            return new Triple<int, Change[], byte[]>(changeSet.First, changeSet.Second, SerializeChanges(changeSet.Second.Select(ChangeDto.CreateFrom).ToArray()));
         }
 
         internal int SaveChangeSet(Triple<int, Change[], byte[]> changeSet) {

@@ -59,16 +59,16 @@ internal partial class MigrationStartupService : IStartupService
 
     internal sealed class GroupMigrationState
     {
-        public Dictionary<int, int> ExcludedGroupIds;
+        public Dictionary<int, int> GroupListIdMap;
         public Dictionary<int, SourceGroupList> GroupListsById;
-        public Dictionary<int, int> ExcludedGroupListIds;
+        public Dictionary<int, int> GroupIdMap;
         public Dictionary<int, SourceGroup> GroupsById;
-        public Dictionary<int, int> ExcludedFolderIds;
+        public Dictionary<int, int> FolderIdMap;
         public Dictionary<int, SourceFolder> FoldersById;
 
-        internal bool IsGroupExcluded(int id)
+        internal bool IsGroupListUnmapped(int id)
         {
-            return !ExcludedGroupIds.ContainsKey(id);
+            return !GroupListIdMap.ContainsKey(id);
         }
 
         internal void AddGroupList(SourceGroupList groupList)
@@ -76,14 +76,14 @@ internal partial class MigrationStartupService : IStartupService
             GroupListsById.Add(groupList.GroupListId, groupList);
         }
 
-        internal bool HasGroupList(int id)
+        internal bool IsGroupListMissing(int id)
         {
             return !GroupListsById.ContainsKey(id);
         }
 
-        internal bool IsGroupListExcluded(int id)
+        internal bool IsGroupUnmapped(int id)
         {
-            return !ExcludedGroupListIds.ContainsKey(id);
+            return !GroupIdMap.ContainsKey(id);
         }
 
         internal void AddGroup(SourceGroup group)
@@ -91,14 +91,14 @@ internal partial class MigrationStartupService : IStartupService
             GroupsById.Add(group.GroupId, group);
         }
 
-        internal bool HasGroup(int id)
+        internal bool IsGroupMissing(int id)
         {
             return !GroupsById.ContainsKey(id);
         }
 
-        internal bool IsFolderExcluded(int id)
+        internal bool IsFolderUnmapped(int id)
         {
-            return !ExcludedFolderIds.ContainsKey(id);
+            return !FolderIdMap.ContainsKey(id);
         }
 
         internal void AddFolder(SourceFolder folder)
@@ -106,7 +106,7 @@ internal partial class MigrationStartupService : IStartupService
             FoldersById.Add(folder.FolderId, folder);
         }
 
-        internal bool HasFolder(int id)
+        internal bool IsFolderMissing(int id)
         {
             return !FoldersById.ContainsKey(id);
         }

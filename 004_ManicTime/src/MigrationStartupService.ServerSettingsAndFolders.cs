@@ -36,7 +36,7 @@ partial class MigrationStartupService : IStartupService
         using (ConsoleEntry.WriteStep("Updating timeline share references", null))
         {
             var timelineShare = ServerSettingsMigration.MigrateServerSettings(sourceDatabaseReader,
-                                                                    tagMapping,
+                                                                    stringProtector,
                                                                     migrationInfo,
                                                                     ct);
             var timelineShareId = timelineShare.Item1;
@@ -56,10 +56,10 @@ partial class MigrationStartupService : IStartupService
 
     private Change[] ReadChangeLogs(string changeLogId,
                                     ChangeLogSchema changeLogSchema,
-                                    Dictionary<int, int> providerIdMapToTarget,
-                                    Dictionary<int, int> configurationIdMapToTarget,
-                                    Dictionary<int, string> sourceConfigurationMapToName,
-                                    Dictionary<string, int> sourceDataProviderIdMap,
+                                    Dictionary<int, int> folderIdMap,
+                                    Dictionary<int, int> groupIdMap,
+                                    Dictionary<int, string> textById,
+                                    Dictionary<string, int> groupIdsByKey,
                                     CancellationToken ct)
     {
         using (ConsoleEntry.WriteStep("Generating change set for timeline", null))
@@ -89,7 +89,7 @@ partial class MigrationStartupService : IStartupService
                 {
                     TryMigrateFolder(changeLogId,
                                      folder.FolderId,
-                                     providerIdMapToTarget,
+                                     folderIdMap,
                                      sourceFolders,
                                      changes,
                                      ref randomSequence,
@@ -125,7 +125,7 @@ partial class MigrationStartupService : IStartupService
                                                           .Where(e => wantedGroups.Contains(ComputerUsageKeys.GetDisplayKeyFromKeyHash(e.GroupKey)))
                                                           .Select(e => (int)e.FolderId)
                                                           .Distinct();
-                var sourceFoldersInGroups = sourceFolderIdsInGroups.Where(e => !providerIdMapToTarget.ContainsKey(e)).ToArray();
+                var sourceFoldersInGroups = sourceFolderIdsInGroups.Where(e => !folderIdMap.ContainsKey(e)).ToArray();
 
                 var sourceFolders = new Dictionary<int, ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceFolder>();
                 if (sourceFoldersInGroups.Any())
@@ -138,13 +138,13 @@ partial class MigrationStartupService : IStartupService
                     TryMigrateSourceGroup(changeLogId,
                                           changeLogSchema,
                                           group.GroupId,
-                                          providerIdMapToTarget,
-                                          configurationIdMapToTarget,
-                                          sourceConfigurationMapToName,
+                                          folderIdMap,
+                                          groupIdMap,
+                                          textById,
                                           sourceGroups,
                                           sourceFolders,
                                           changes,
-                                          sourceDataProviderIdMap,
+                                          groupIdsByKey,
                                           ref randomSequence,
                                           ref startingPosition);
                 }
@@ -158,7 +158,7 @@ partial class MigrationStartupService : IStartupService
 
     private Change[] ReadFolderChanges(string changeLogId,
                                        int dataSourceId,
-                                       Dictionary<int, int> providerIdMapToTarget,
+                                       Dictionary<int, int> folderIdMap,
                                        RandomSequence randomSequence,
                                        int startingPosition,
                                        CancellationToken ct)
@@ -168,7 +168,7 @@ partial class MigrationStartupService : IStartupService
             var sourceFolders = sourceDatabaseReader.GetFolders(dataSourceId, ct).ToArray();
             var allowedFolderIds = sourceFolders.Select(e => e.FolderId)
                                                 .Distinct()
-                                                .Where(e => !providerIdMapToTarget.ContainsKey(e))
+                                                .Where(e => !folderIdMap.ContainsKey(e))
                                                 .ToArray();
             if (!allowedFolderIds.Any())
                 return new Change[0];
@@ -178,7 +178,7 @@ partial class MigrationStartupService : IStartupService
             {
                 TryMigrateFolder(changeLogId,
                                  folder.FolderId,
-                                 providerIdMapToTarget,
+                                 folderIdMap,
                                  sourceFolders.Where(e => allowedFolderIds.Contains(e.FolderId))
                                               .ToDictionary(e => e.FolderId),
                                  changes,

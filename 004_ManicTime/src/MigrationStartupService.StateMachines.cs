@@ -19,20 +19,20 @@ internal partial class MigrationStartupService : IStartupService
     {
       void IAsyncStateMachine.MoveNext()
       {
-        int num = this.State;
+        int state = this.State;
         MigrationStartupService owner = this.Owner;
         try
         {
-          if (num != 0)
-            this.Disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24684), (IDictionary<string, object>) null);
+          if (state != 0)
+            this.Disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24684), null);
           try
           {
             ConfiguredTaskAwaitable.ConfiguredTaskAwaiter awaiter;
-            if (num == 0)
+            if (state == 0)
             {
               awaiter = this.Awaiter;
               this.Awaiter = default(ConfiguredTaskAwaitable.ConfiguredTaskAwaiter);
-              num = -1;
+              state = -1;
               this.State = -1;
               awaiter.GetResult();
             }
@@ -45,7 +45,7 @@ internal partial class MigrationStartupService : IStartupService
                 awaiter = owner.recentSearchesDatabase.SaveAsync(recentSearches, this.Cancellation).ConfigureAwait(false).GetAwaiter();
                 if (!awaiter.IsCompleted)
                 {
-                  num = 0;
+                  state = 0;
                   this.State = 0;
                   this.Awaiter = awaiter;
                   this.Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
@@ -57,10 +57,10 @@ internal partial class MigrationStartupService : IStartupService
           }
           finally
           {
-            if (num < 0 && this.Disposable != null)
+            if (state < 0 && this.Disposable != null)
               this.Disposable.Dispose();
           }
-          this.Disposable = (IDisposable) null;
+          this.Disposable = null;
         }
         catch (Exception ex)
         {
@@ -91,20 +91,20 @@ internal partial class MigrationStartupService : IStartupService
 
       void IAsyncStateMachine.MoveNext()
       {
-        int num = this.State;
+        int state = this.State;
         MigrationStartupService owner = this.Owner;
         try
         {
-          if (num != 0)
-            this.disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24636), (IDictionary<string, object>) null);
+          if (state != 0)
+            this.disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24636), null);
           try
           {
             ConfiguredTaskAwaitable<QuickBooksSettings>.ConfiguredTaskAwaiter awaiter;
-            if (num == 0)
+            if (state == 0)
             {
               awaiter = this.awaiter;
               this.awaiter = default(ConfiguredTaskAwaitable<QuickBooksSettings>.ConfiguredTaskAwaiter);
-              num = -1;
+              state = -1;
               this.State = -1;
               awaiter.GetResult();
             }
@@ -117,7 +117,7 @@ internal partial class MigrationStartupService : IStartupService
                 awaiter = owner.quickBooksSettingsDatabase.SaveAsync(qbSettings, this.Cancellation).ConfigureAwait(false).GetAwaiter();
                 if (!awaiter.IsCompleted)
                 {
-                  num = 0;
+                  state = 0;
                   this.State = 0;
                   this.awaiter = awaiter;
                   this.Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
@@ -129,10 +129,10 @@ internal partial class MigrationStartupService : IStartupService
           }
           finally
           {
-            if (num < 0 && this.disposable != null)
+            if (state < 0 && this.disposable != null)
               this.disposable.Dispose();
           }
-          this.disposable = (IDisposable) null;
+          this.disposable = null;
         }
         catch (Exception ex)
         {
@@ -152,7 +152,7 @@ internal partial class MigrationStartupService : IStartupService
     }
 
     [StructLayout(LayoutKind.Auto)]
-    private struct DynamicSettingsApplier : IAsyncStateMachine
+    private struct MigrateDynamicSettingsStateMachine : IAsyncStateMachine
     {
       public int State;
       public AsyncTaskMethodBuilder Builder;
@@ -164,16 +164,16 @@ internal partial class MigrationStartupService : IStartupService
 
       void IAsyncStateMachine.MoveNext()
       {
-        int num = this.State;
+        int state = this.State;
         MigrationStartupService owner = this.Owner;
         try
         {
-          if (num != 0)
-            this.disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24820), (IDictionary<string, object>) null);
+          if (state != 0)
+            this.disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24820), null);
           try
           {
             ConfiguredTaskAwaitable<DynamicSettings>.ConfiguredTaskAwaiter awaiter;
-            if (num != 0)
+            if (state != 0)
             {
               Finkit.ManicTime.Shared.Logging.ApplicationLog.WriteInfo(">>> Migration from existing version founded.");
               DynamicSettings settings = new DynamicSettings();
@@ -184,7 +184,7 @@ internal partial class MigrationStartupService : IStartupService
               awaiter = owner.settingsDatabase.SaveAsync(settings, this.Cancellation).ConfigureAwait(false).GetAwaiter();
               if (!awaiter.IsCompleted)
               {
-                num = 0;
+                state = 0;
                 this.State = 0;
                 this.awaiter = awaiter;
                 this.Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
@@ -195,17 +195,17 @@ internal partial class MigrationStartupService : IStartupService
             {
               awaiter = this.awaiter;
               this.awaiter = default(ConfiguredTaskAwaitable<DynamicSettings>.ConfiguredTaskAwaiter);
-              num = -1;
+              state = -1;
               this.State = -1;
             }
             awaiter.GetResult();
           }
           finally
           {
-            if (num < 0 && this.disposable != null)
+            if (state < 0 && this.disposable != null)
               this.disposable.Dispose();
           }
-          this.disposable = (IDisposable) null;
+          this.disposable = null;
         }
         catch (Exception ex)
         {
@@ -225,7 +225,7 @@ internal partial class MigrationStartupService : IStartupService
     }
 
     [StructLayout(LayoutKind.Auto)]
-    private struct MigrateStateMachine : IAsyncStateMachine
+    private struct MigrateTagSourcesStateMachine : IAsyncStateMachine
     {
       public int State;
       public AsyncTaskMethodBuilder Builder;
@@ -243,16 +243,16 @@ internal partial class MigrationStartupService : IStartupService
 
       void IAsyncStateMachine.MoveNext()
       {
-        int num = this.State;
+        int state = this.State;
         MigrationStartupService owner = this.Owner;
         try
         {
-          if ((uint) num > 1U)
-            this.disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24731), (IDictionary<string, object>) null);
+          if ((uint) state > 1U)
+            this.disposable = ManicTime.Client.Win.Migrator.OperationScope.Start(ResourceStrings.LookupString(24731), null);
           try
           {
-            bool resumeSource = num == 0;
-            bool resumeCombination = num == 1;
+            bool resumeSource = state == 0;
+            bool resumeCombination = state == 1;
             if (!resumeSource && !resumeCombination)
             {
               Finkit.ManicTime.Shared.Logging.ApplicationLog.WriteInfo("Migrating tag source.");
@@ -270,7 +270,7 @@ internal partial class MigrationStartupService : IStartupService
                   resumeSource = false;
                   awaiter = this.sourceAwaiter;
                   this.sourceAwaiter = default(ConfiguredTaskAwaitable<TagSourceInstanceDocument>.ConfiguredTaskAwaiter);
-                  num = -1;
+                  state = -1;
                   this.State = -1;
                 }
                 else
@@ -281,7 +281,7 @@ internal partial class MigrationStartupService : IStartupService
                   awaiter = owner.tagSourceInstanceDatabase.SaveAsync(sourceInstanceDocument, this.Cancellation).ConfigureAwait(false).GetAwaiter();
                   if (!awaiter.IsCompleted)
                   {
-                    num = 0;
+                    state = 0;
                     this.State = 0;
                     this.sourceAwaiter = awaiter;
                     this.Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
@@ -292,7 +292,7 @@ internal partial class MigrationStartupService : IStartupService
                 this.idMap[this.tagId] = migratedDocument.TagSourceInstanceId;
                 ++this.index;
               }
-              this.tagSources = (Tuple<int, TagSourceInstanceDocument>[]) null;
+              this.tagSources = null;
               this.combinations = TagSourceHelper.CreateTagSourceInstanceCacheDocuments(owner.sourceDatabaseReader, this.idMap, this.Cancellation);
               this.index = 0;
             }
@@ -304,7 +304,7 @@ internal partial class MigrationStartupService : IStartupService
                 resumeCombination = false;
                 awaiter = this.combinationAwaiter;
                 this.combinationAwaiter = default(ConfiguredTaskAwaitable<TagCombinationListDto>.ConfiguredTaskAwaiter);
-                num = -1;
+                state = -1;
                 this.State = -1;
               }
               else
@@ -313,7 +313,7 @@ internal partial class MigrationStartupService : IStartupService
                 awaiter = owner.tagCombinationListDatabase.SaveTagCombinationListAsync(combinationListDto, this.Cancellation).ConfigureAwait(false).GetAwaiter();
                 if (!awaiter.IsCompleted)
                 {
-                  num = 1;
+                  state = 1;
                   this.State = 1;
                   this.combinationAwaiter = awaiter;
                   this.Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
@@ -323,15 +323,15 @@ internal partial class MigrationStartupService : IStartupService
               awaiter.GetResult();
               ++this.index;
             }
-            this.combinations = (TagCombinationListDto[]) null;
-            this.idMap = (Dictionary<int, int>) null;
+            this.combinations = null;
+            this.idMap = null;
           }
           finally
           {
-            if (num < 0 && this.disposable != null)
+            if (state < 0 && this.disposable != null)
               this.disposable.Dispose();
           }
-          this.disposable = (IDisposable) null;
+          this.disposable = null;
         }
         catch (Exception ex)
         {
@@ -367,16 +367,16 @@ internal partial class MigrationStartupService : IStartupService
 
     internal bool AllFoldersMatch(string name)
     {
-      MigrationStartupService.FolderNameMatcher matcher = new MigrationStartupService.FolderNameMatcher();
+      var matcher = new FolderNameMatcher();
       matcher.name = name;
-      return this.Folders.Values.All<SourceFolder>(new Func<SourceFolder, bool>(matcher.MatchesFolderName));
+      return this.Folders.Values.All(matcher.MatchesFolderName);
     }
 
     internal SourceFolder FindFolder(string key)
     {
-      MigrationStartupService.FolderKeyMatcher matcher = new MigrationStartupService.FolderKeyMatcher();
+      var matcher = new FolderKeyMatcher();
       matcher.key = key;
-      return this.Folders.Values.First<SourceFolder>(new Func<SourceFolder, bool>(matcher.MatchesFolderKey));
+      return this.Folders.Values.First(matcher.MatchesFolderKey);
     }
   }
 
@@ -407,9 +407,9 @@ internal partial class MigrationStartupService : IStartupService
 
     internal bool AllGroupsMatch(string name)
     {
-      MigrationStartupService.GroupNameFilter filter = new MigrationStartupService.GroupNameFilter();
+      var filter = new GroupNameFilter();
       filter.ExpectedName = name;
-      return this.Groups.Values.All<SourceGroup>(new Func<SourceGroup, bool>(filter.MatchesExpectedName));
+      return this.Groups.Values.All(filter.MatchesExpectedName);
     }
   }
 }

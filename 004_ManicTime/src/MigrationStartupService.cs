@@ -18,17 +18,17 @@ internal partial class MigrationStartupService
     private readonly Shared.Storage.AppSettings.SettingsDatabase settingsDatabase;
     private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.TagSourceInstanceDatabase tagSourceInstanceDatabase;
     private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.TagCombinationListDatabase tagCombinationListDatabase;
-    private readonly TargetServer tagMapping;
+    private readonly IStringProtector stringProtector;
     private readonly ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceDatabaseReader sourceDatabaseReader;
     private const double ProgressThreshold = 95.0;
 
     public MigrationStartupService(
         ManicTime.Client.Win.Migrator.Commands.Migrate.MigrateConfiguration config,
         Shared.Storage.Sqlite.SqliteSqlDatabaseProvider databaseProvider,
-        ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.TargetCoreDatabase devicesDatabase,
+        ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core.TargetCoreDatabase targetCoreDatabase,
         Finkit.ManicTime.Shared.DeviceInformation.IDeviceInfoReader deviceInfoReader,
-        Shared.Storage.Timelines.ITimelineService timelineDatabase,
-        Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.IChangeLogEntityKeyIndexDatabase changeLogCache,
+        Shared.Storage.Timelines.ITimelineService timelineService,
+        Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.IChangeLogEntityKeyIndexDatabase changeLogEntityKeyIndexDatabase,
         Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings,
         ManicTime.Client.Win.Migrator.Commands.Migrate.ProgressReport progressReport,
         ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics.StatisticsDatabase statisticsDatabase,
@@ -39,13 +39,13 @@ internal partial class MigrationStartupService
         Shared.Storage.AppSettings.SettingsDatabase settingsDatabase,
         ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.TagSourceInstanceDatabase tagSourceInstanceDatabase,
         ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.TagCombinationListDatabase tagCombinationListDatabase,
-        TargetServer progressTracker
+        IStringProtector stringProtector
         )
     {
-        this.targetCoreDatabase = devicesDatabase;
+        this.targetCoreDatabase = targetCoreDatabase;
         this.deviceInfoReader = deviceInfoReader;
         this.globalAppSettings = globalAppSettings;
-        this.changeLogEntityKeyIndexDatabase = changeLogCache;
+        this.changeLogEntityKeyIndexDatabase = changeLogEntityKeyIndexDatabase;
         this.sqlDatabase = databaseProvider.GetSqlDatabase(
             new Shared.Storage.Sqlite.SqliteDatabaseSettings(
                 Finkit.ManicTime.Shared.AppSettings.GlobalAppSettingsSnapshotExtensions.Get<string>(
@@ -56,7 +56,7 @@ internal partial class MigrationStartupService
                 null
                 )
             );
-        this.timelineService = timelineDatabase;
+        this.timelineService = timelineService;
         this.progressReport = progressReport;
         this.statisticsDatabase = statisticsDatabase;
         this.timesheetDatabase = timesheetDatabase;
@@ -68,7 +68,7 @@ internal partial class MigrationStartupService
         this.quickBooksSettingsDatabase = quickBooksSettingsDatabase;
         this.tagCombinationListDatabase = tagCombinationListDatabase;
 
-        this.tagMapping = progressTracker;
+        this.stringProtector = stringProtector;
 
         this.sourceDatabaseReader = new ManicTime.Client.Win.Migrator.Commands.Migrate.Source.SourceDatabaseReader(
             config.SourceDatabasePath,
@@ -148,7 +148,7 @@ internal partial class MigrationStartupService
     }
 
     private System.Threading.Tasks.Task
-    FlushAsync(
+    MigrateActiveTagAsync(
         System.Threading.CancellationToken cancellationToken
         )
     {
@@ -188,12 +188,12 @@ internal partial class MigrationStartupService
     }
 
     private System.Threading.Tasks.Task
-    MigrateTagsAsync(
+    MigrateDynamicSettingsAsync(
         ManicTime.Client.Win.Migrator.Commands.Migrate.MigrationInfo migrationInfo,
         System.Threading.CancellationToken cancellationToken
         )
     {
-        var stateMachine = default(DynamicSettingsApplier);
+        var stateMachine = default(MigrateDynamicSettingsStateMachine);
         stateMachine.Owner = this;
         stateMachine.Migration = migrationInfo;
         stateMachine.Cancellation = cancellationToken;

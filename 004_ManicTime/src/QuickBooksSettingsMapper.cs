@@ -15,21 +15,21 @@ internal class QuickBooksSettingsMapper
         if (sourceQuickBooksSettings == null)
             return null;
 
-        var qkSettings = new QuickBooksSettings();
-        qkSettings.Enabled = sourceQuickBooksSettings.Enabled;
-        qkSettings.Hostname = sourceQuickBooksSettings.Hostname;
-        qkSettings.SenderEmail = sourceQuickBooksSettings.SenderEmail;
-        qkSettings.AdvanceSelected = sourceQuickBooksSettings.AdvanceSelected;
-        qkSettings.BillableHourlyRate = sourceQuickBooksSettings.BillableHourlyRate;
-        qkSettings.MarkUnbilled = sourceQuickBooksSettings.MarkUnbilled;
-        qkSettings.AggregateByDays = sourceQuickBooksSettings.AggregateByDays;
-        qkSettings.ExportAttachments = sourceQuickBooksSettings.ExportAttachments;
-        qkSettings.IntegrationType = sourceQuickBooksSettings.IntegrationType;
-        qkSettings.LastQuickBooksAccessToken = sourceQuickBooksSettings.LastQuickBooksAccessToken;
-        qkSettings.LastQuickBooksRefreshToken = sourceQuickBooksSettings.LastQuickBooksRefreshToken;
-        qkSettings.LastQuickBooksExportEndTime = sourceQuickBooksSettings.LastQuickBooksExportEndTime;
-        qkSettings.TwoFactorAuthenticationInitialized = sourceQuickBooksSettings.TwoFactorAuthenticationInitialized;
+        var quickBooksSettings = new QuickBooksSettings();
+        quickBooksSettings.Enabled = sourceQuickBooksSettings.Enabled;
+        quickBooksSettings.Hostname = sourceQuickBooksSettings.Hostname;
+        quickBooksSettings.SenderEmail = sourceQuickBooksSettings.SenderEmail;
+        quickBooksSettings.AdvanceSelected = sourceQuickBooksSettings.AdvanceSelected;
+        quickBooksSettings.BillableHourlyRate = sourceQuickBooksSettings.BillableHourlyRate;
+        quickBooksSettings.MarkUnbilled = sourceQuickBooksSettings.MarkUnbilled;
+        quickBooksSettings.AggregateByDays = sourceQuickBooksSettings.AggregateByDays;
+        quickBooksSettings.ExportAttachments = sourceQuickBooksSettings.ExportAttachments;
+        quickBooksSettings.IntegrationType = sourceQuickBooksSettings.IntegrationType;
+        quickBooksSettings.LastQuickBooksAccessToken = sourceQuickBooksSettings.LastQuickBooksAccessToken;
+        quickBooksSettings.LastQuickBooksRefreshToken = sourceQuickBooksSettings.LastQuickBooksRefreshToken;
+        quickBooksSettings.LastQuickBooksExportEndTime = sourceQuickBooksSettings.LastQuickBooksExportEndTime;
+        quickBooksSettings.TwoFactorAuthenticationInitialized = sourceQuickBooksSettings.TwoFactorAuthenticationInitialized;
 
-        return qkSettings;
+        return quickBooksSettings;
     }
 }

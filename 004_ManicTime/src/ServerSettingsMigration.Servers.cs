@@ -10,14 +10,14 @@ internal static partial class ServerSettingsMigration
 		SourceServerDocument serverDocument,
 		SourceTimeline[] serverTimelines,
 		bool isActive,
-		TargetServer targetServer)
+		IStringProtector stringProtector)
 	{
 		return new SettingsServerDto
 		{
 			Id = server.ServerId.ToString(),
 			Url = server.Url,
 			Username = server.Username,
-			Password = string.IsNullOrEmpty(server.Password) ? null : targetServer.EncryptString(server.Password),
+			Password = string.IsNullOrEmpty(server.Password) ? null : stringProtector.EncryptString(server.Password),
 			IsSyncPaused = serverDocument != null && serverDocument.IsPaused,
 			ApproveTagsType = SettingsServerDto.ApproveServerTagsTypeMap.FirstOrDefault(x => x.Value == server.ApproveServerTagsType).Key,
 			Timelines = serverTimelines.Select(timeline => new SettingsServerTimelineDto { SchemaName = timeline.TypeName, Home = timeline.SourceAddress }).ToArray()

@@ -16,7 +16,7 @@ internal static partial class ServerSettingsMigration
 
 	public static Tuple<int? /*ActiveServerId*/, SettingsServerDto[]> MigrateServerSettings(
 		SourceDatabaseReader sourceDatabaseReader,
-		TargetServer targetServer,
+		IStringProtector stringProtector,
 		MigrationInfo migrationInfo,
 		CancellationToken cancellationToken)
 	{
@@ -64,7 +64,7 @@ internal static partial class ServerSettingsMigration
 				serverDocument,
 				serverTimelines,
 				server == activeServer,
-				targetServer);
+				stringProtector);
 
 			migrationInfo.SourceServerIdToTargetServerIdMap.Add(server.ServerId, dto.Id);
 

@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 
-internal class StringProtector : TargetServer
+internal class StringProtector : IStringProtector
 {
 	private readonly byte[] entropy;
 	private readonly string entropyText = "ENTROPY_PLACEHOLDER";

@@ -28,7 +28,7 @@ namespace ManicTime.Client.Win.Migrator
     {
         protected override void Load(ContainerBuilder builder)
         {
-            var cb = builder.RegisterType<ApplicationController>();
+            builder.RegisterType<ApplicationController>();
             builder.Register<IGlobalAppSettingsSnapshot>(c => c.Resolve<GlobalAppSettings>().Snapshot);
             builder.Register(c => new SqlDocumentDatabase(c.Resolve<SqliteDocumentDatabaseProvider>(), c.Resolve<SqliteSequence>())).AsSelf().As<DocumentDatabase>();
             builder.RegisterType<SettingsDatabase>();
@@ -37,7 +37,7 @@ namespace ManicTime.Client.Win.Migrator
             builder.RegisterType<QuickBooksSettingsDatabase>();
             builder.RegisterType<TargetCoreDatabase>();
             builder.RegisterType<LastActiveTagDatabase>();
-            builder.RegisterType<StringProtector>().As<TargetServer>();
+            builder.RegisterType<StringProtector>().As<IStringProtector>();
             builder.RegisterType<TagCombinationListDatabase>();
             builder.RegisterType<ProgressReport>();
             builder.RegisterType<RecentSearchesDatabase>();

@@ -9,12 +9,11 @@ namespace ManicTime.Client.Win.Migrator
 {
     internal partial class Program
     {
-        private static readonly Stopwatch timeSinceProgrmStart = Stopwatch.StartNew();
+        private static readonly Stopwatch timeSinceProgramStart = Stopwatch.StartNew();
         private static bool serverModeMigrationStarted = false;
         private static int Main(string[] args)
         {
-            AppDomain currentDomain = AppDomain.CurrentDomain;
-            currentDomain.AssemblyResolve += OnAssemblyResolve;
+            AppDomain.CurrentDomain.AssemblyResolve += OnAssemblyResolve;
 
             CancellationTokenSource cts = new CancellationTokenSource();
 
@@ -28,7 +27,7 @@ namespace ManicTime.Client.Win.Migrator
 
             if (serverModeMigrationStarted)
             {
-                ApplicationConfigurator.ConfigureLogger(() => timeSinceProgrmStart.Elapsed);
+                ApplicationConfigurator.ConfigureLogger(() => timeSinceProgramStart.Elapsed);
                 ApplicationConfigurator.LogAppInformation(string.Format("Migration exit code: {0}", exitCode));
                 ApplicationConfigurator.FlushLog();
             }
@@ -45,11 +44,9 @@ namespace ManicTime.Client.Win.Migrator
             }
             catch (Exception e)
             {
-                var src = "The OnAssemblyResolve method is failed";
-                var name = args.Name;
-                var a = args.RequestingAssembly;
-                var rsa = a == null ? null : a.FullName;
-                ApplicationConfigurator.LogError(new MigratorAssemblyResolveException(src, name, rsa, e).ToFormattedString());
+                var requestingAssembly = args.RequestingAssembly;
+                var requestingAssemblyName = requestingAssembly == null ? null : requestingAssembly.FullName;
+                ApplicationConfigurator.LogError(new MigratorAssemblyResolveException("The OnAssemblyResolve method is failed", args.Name, requestingAssemblyName, e).ToFormattedString());
 
                 return null;
             }

@@ -4,8 +4,8 @@ namespace ManicTime.Client.Win.Migrator.Commands
 {
 	public static class CommandArgumentHelper
 	{
-		public static bool TryParse(string arg, string value, string key, Func<string, bool> set) {
-			return TryParse(arg, value, key, set, _ => { });
+		public static bool TryParse(string arg, string value, string key, Func<string, bool> isValid) {
+			return TryParse(arg, value, key, isValid, _ => { });
 		}
 
 		public static bool TryParse(string arg, string value, string key, Func<string, bool> isValid, Action<string> set) {

@@ -29,7 +29,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure
         }
 
         /// <summary>A server document without an owner takes the owner that its row names.</summary>
-        public static void SetFirstIfDefaultOswner(SourceServerDocument serverDocument, string owner)
+        public static void SetFirstIfDefaultOwner(SourceServerDocument serverDocument, string owner)
         {
             if (string.IsNullOrEmpty(serverDocument.Owner))
                 serverDocument.Owner = owner;

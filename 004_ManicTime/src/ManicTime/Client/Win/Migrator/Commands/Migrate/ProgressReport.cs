@@ -9,13 +9,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
         public Action<long> GetReporter(long totalValue,
                                         double totalPct)
         {
-            var progressTransferDouble = new ProgressSegment();
-            progressTransferValues.Add(progressTransferDouble);
+            var progressSegment = new ProgressSegment();
+            progressSegments.Add(progressSegment);
 
             return currentValue =>
                    {
-                       progressTransferDouble.Share = totalValue == 0 ? totalPct : Math.Max(Math.Min(currentValue, totalValue), 0) * totalPct / totalValue;
-                       RaiseProgressChanged(Convert.ToInt32(progressTransferValues.Sum(x => x.Share)));
+                       progressSegment.Share = totalValue == 0 ? totalPct : Math.Max(Math.Min(currentValue, totalValue), 0) * totalPct / totalValue;
+                       RaiseProgressChanged(Convert.ToInt32(progressSegments.Sum(x => x.Share)));
                    };
         }
 
@@ -37,7 +37,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
             Console.WriteLine(percent.ToInvariantString());
         }
 
-        private readonly List<ProgressSegment> progressTransferValues = new List<ProgressSegment>();
+        private readonly List<ProgressSegment> progressSegments = new List<ProgressSegment>();
 
         internal class ProgressSegment
         {

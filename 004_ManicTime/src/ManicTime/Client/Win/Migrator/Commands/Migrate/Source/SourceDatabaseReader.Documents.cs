@@ -23,10 +23,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
-                    var sqlGetVersion = @"SELECT Value
+                    var sql = @"SELECT Value
                                         FROM SavedInformations
                                         WHERE Id='LastPomodoroTag'";
-                    serialized = connection.ExecuteScalar<string>(sqlGetVersion);
+                    serialized = connection.ExecuteScalar<string>(sql);
                 }
                 return serialized == null ? null :
                     JsonConvert.DeserializeObject<SourceLastPomodoroTag>(serialized, Json.Settings);
@@ -41,10 +41,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
-                    var sqlGetVersion = @"SELECT Value
+                    var sql = @"SELECT Value
                                         FROM ApplicationSettings
                                         WHERE [Key] = 'RecentSearches'";
-                    serialized = connection.ExecuteScalar<string>(sqlGetVersion);
+                    serialized = connection.ExecuteScalar<string>(sql);
                 }
                 return serialized == null ? null :
                     JsonConvert.DeserializeObject<SourceRecentSearches>(serialized, Json.Settings);
@@ -59,10 +59,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 using (var connection = OpenConnection(cancellationToken))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
-                    var sqlGetVersion = @"SELECT Value
+                    var sql = @"SELECT Value
                                         FROM ApplicationSettings
                                         WHERE [Key] = 'QuickBooksExportSettings'";
-                    serialized = connection.ExecuteScalar<string>(sqlGetVersion);
+                    serialized = connection.ExecuteScalar<string>(sql);
                 }
                 return serialized == null ? null :
                     JsonConvert.DeserializeObject<SourceQuickBooksExportSettings>(serialized, Json.Settings);

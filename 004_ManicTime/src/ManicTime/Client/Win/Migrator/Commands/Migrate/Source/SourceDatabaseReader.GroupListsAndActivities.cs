@@ -19,10 +19,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source {
 				using (var sqlCeConnection = OpenConnection(cancellationToken)) {
 					Dictionary<int, int[]> groupTagIds = sqlCeConnection
 						.Query(query)
-						.Select(array => new global::Shared.Storage.Timelines.Triple<int, int, int>(
-							Convert.ToInt32(array[0]),
-							Convert.ToInt32(array[1]),
-							Convert.ToInt32(array[2])))
+						.Select(row => new global::Shared.Storage.Timelines.Triple<int, int, int>(
+							Convert.ToInt32(row[0]),
+							Convert.ToInt32(row[1]),
+							Convert.ToInt32(row[2])))
 						.GroupBy(triplet => triplet.First)
 						.ToDictionary(group => group.Key, group => group
 							.Select(triplet => triplet.Second)
@@ -34,14 +34,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source {
 
 					cancellationToken.ThrowIfCancellationRequested();
 
-					foreach (var array in sqlCeConnection.Query(groupsQuery)) {
+					foreach (var row in sqlCeConnection.Query(groupsQuery)) {
 						cancellationToken.ThrowIfCancellationRequested();
 
 						yield return new SourceGroupList(
-							Convert.ToInt32(array[0]),
-							array[1].ToString(),
-							Convert.ToString(array[2]),
-							groupTagIds.ContainsKey(Convert.ToInt32(array[0])) ? groupTagIds[Convert.ToInt32(array[0])] : new int[0]);
+							Convert.ToInt32(row[0]),
+							row[1].ToString(),
+							Convert.ToString(row[2]),
+							groupTagIds.ContainsKey(Convert.ToInt32(row[0])) ? groupTagIds[Convert.ToInt32(row[0])] : new int[0]);
 					}
 				}
 			}
@@ -64,27 +64,27 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source {
 				$"WHERE ti.sid = {instanceId} AND ti.nullableEndTagInstanceSid IS NULL AND ti.discarded = 0";
 
 			using (var sqlCeConnection = OpenConnection(cancellationToken)) {
-				var activity = OperationScope.Start("SourceDatabaseReader.GetDbActivities()", null);
+				var scope = OperationScope.Start("SourceDatabaseReader.GetDbActivities()", null);
 				try {
 					cancellationToken.ThrowIfCancellationRequested();
 
-					foreach (var array in sqlCeConnection.Query(query)) {
-						activity?.Dispose();
-						activity = null;
+					foreach (var row in sqlCeConnection.Query(query)) {
+						scope?.Dispose();
+						scope = null;
 
 						cancellationToken.ThrowIfCancellationRequested();
 
 						yield return new SourceActivity(
-							Convert.ToInt32(array[0]),
-							Convert.ToString(array[1], null),
-							Convert.ToString(array[2]),
-							Convert.ToString(array[3]),
-							array[8].ToDateTimeOffset(),
-							array[9].ToDateTimeOffset(),
-							Convert.ToString(array[12], null));
+							Convert.ToInt32(row[0]),
+							Convert.ToString(row[1], null),
+							Convert.ToString(row[2]),
+							Convert.ToString(row[3]),
+							row[8].ToDateTimeOffset(),
+							row[9].ToDateTimeOffset(),
+							Convert.ToString(row[12], null));
 					}
 				} finally {
-					activity?.Dispose();
+					scope?.Dispose();
 				}
 			}
 		}

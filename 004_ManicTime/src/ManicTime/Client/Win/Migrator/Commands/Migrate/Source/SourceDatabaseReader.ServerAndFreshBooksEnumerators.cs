@@ -16,11 +16,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             cancellationToken.ThrowIfCancellationRequested();
             using (var connection = OpenConnection(cancellationToken))
             {
-                foreach (var dataReader in connection.Query("select Data, Owner from ServerDocument"))
+                foreach (var row in connection.Query("select Data, Owner from ServerDocument"))
                 {
-                    var data = (string)dataReader[0];
+                    var data = (string)row[0];
                     var serverDocument = JsonConvert.DeserializeObject<SourceServerDocument>(data, Json.Settings);
-                    ApplicationConfigurator.SetFirstIfDefaultOswner(serverDocument, (string)dataReader[1]);
+                    ApplicationConfigurator.SetFirstIfDefaultOwner(serverDocument, (string)row[1]);
                     yield return serverDocument;
                 }
             }
@@ -31,15 +31,15 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             cancellationToken.ThrowIfCancellationRequested();
             using (var connection = OpenConnection(cancellationToken))
             {
-                foreach (var dataReader in connection.Query("select ExportUrl, DataId, TimelineId, OwnerAccessId, DefaultAccessId from TimelineShare"))
+                foreach (var row in connection.Query("select ExportUrl, DataId, TimelineId, OwnerAccessId, DefaultAccessId from TimelineShare"))
                 {
                     yield return new SourceTimelineShare
                     {
-                        ExportUrl = (string)dataReader[0],
-                        DataId = (int)dataReader[1],
-                        TimelineId = (int)dataReader[2],
-                        OwnerAccessId = dataReader[3].ToNullableInt32(),
-                        DefaultAccessId = dataReader[4].ToNullableInt32(),
+                        ExportUrl = (string)row[0],
+                        DataId = (int)row[1],
+                        TimelineId = (int)row[2],
+                        OwnerAccessId = row[3].ToNullableInt32(),
+                        DefaultAccessId = row[4].ToNullableInt32(),
                     };
                 }
             }
@@ -50,15 +50,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             cancellationToken.ThrowIfCancellationRequested();
             using (var connection = OpenConnection(cancellationToken))
             {
-                foreach (var dataReader in connection.Query(
+                foreach (var row in connection.Query(
                     "select Timestamp, Data from PluginsQueryData where ApiUrl = @ApiUrl",
                     new KeyValuePair<string, object>("@ApiUrl", FreshBooksPlugin.PluginName)))
                 {
-                    var freshBooksDataBlob = JsonConvert.DeserializeObject<SourceFreshBooksDailyTimeEntryPerProjectDocument>(
-                       (string)dataReader[1],
+                    yield return JsonConvert.DeserializeObject<SourceFreshBooksDailyTimeEntryPerProjectDocument>(
+                       (string)row[1],
                        Json.Settings);
-
-                    yield return freshBooksDataBlob;
                 }
             }
         }

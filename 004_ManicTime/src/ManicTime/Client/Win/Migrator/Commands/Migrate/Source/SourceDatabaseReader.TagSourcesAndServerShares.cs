@@ -20,11 +20,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             using (var cnn = OpenConnection(ct))
                 foreach (var row in cnn.Query("SELECT * FROM TagSourceInstanceDisplayOptionsDocument"))
                 {
-                    var sourceStopwatchTagDocument =
+                    var document =
                         JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(
                             Convert.ToString(row[0], null), Json.Settings);
-                    sourceStopwatchTagDocument.SourceInstanceId = Convert.ToInt32(row[1]);
-                    yield return sourceStopwatchTagDocument;
+                    document.SourceInstanceId = Convert.ToInt32(row[1]);
+                    yield return document;
                 }
         }
 
@@ -35,11 +35,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             using (var cnn = OpenConnection(ct))
                 foreach (var row in cnn.Query("SELECT * FROM TagSourceInstanceCacheDocument"))
                 {
-                    var sourceTimelineInstancesCacheDocument =
+                    var cacheDocument =
                         JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>(
                             Convert.ToString(row[0]), Json.Settings);
-                    sourceTimelineInstancesCacheDocument.SourceInstanceId = Convert.ToInt32(row[1]);
-                    yield return sourceTimelineInstancesCacheDocument;
+                    cacheDocument.SourceInstanceId = Convert.ToInt32(row[1]);
+                    yield return cacheDocument;
                 }
         }
 

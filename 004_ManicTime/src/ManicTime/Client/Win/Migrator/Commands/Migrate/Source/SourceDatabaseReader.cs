@@ -202,7 +202,7 @@ WHERE F.TimelineId = @TimelineId";
                         {
                             while (reader.Read())
                             {
-                                var vSourceFolder = new SourceFolder
+                                var sourceFolder = new SourceFolder
                                 {
                                     FolderId = reader.GetInt32(reader.GetOrdinal("FolderId")),
                                     TimelineId = reader.GetInt32(reader.GetOrdinal("TimelineId")),
@@ -226,7 +226,7 @@ WHERE F.TimelineId = @TimelineId";
                                     TimelineDeleteTime = reader.IsDBNull(reader.GetOrdinal("TimelineDeleteTime")) ? (DateTimeOffset?)null : reader.GetDateTimeOffset(reader.GetOrdinal("TimelineDeleteTime"))
                                 };
 
-                                yield return vSourceFolder;
+                                yield return sourceFolder;
                             }
                         }
                     }

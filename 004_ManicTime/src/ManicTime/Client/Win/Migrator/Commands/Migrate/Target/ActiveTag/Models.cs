@@ -23,36 +23,26 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag
             documentDatabase.Configure(DocumentConfiguration.Create<LastTimerDurations>());
 
             documentDatabase.Configure(DocumentConfiguration.Create<LastActiveTagController>());
-
-            return;
         }
 
         public async Task UpdateLastActiveTagControllerAsync(LastActiveTagController lastActiveTagController, CancellationToken cancellationToken)
         {
             await documentDatabase.CreateAsync(lastActiveTagController, cancellationToken).ConfigureAwait(false);
-
-            return;
         }
 
         public async Task UpdateLastStopwatchTagAsync(LastStopwatchTag lastStopwatchTag, CancellationToken cancellationToken)
         {
             await documentDatabase.CreateAsync(lastStopwatchTag, cancellationToken).ConfigureAwait(false);
-
-            return;
         }
 
         public async Task UpdateLastPomodoroTagAsync(LastPomodoroTag lastPomodoroTag, CancellationToken cancellationToken)
         {
             await documentDatabase.CreateAsync(lastPomodoroTag, cancellationToken).ConfigureAwait(false);
-
-            return;
         }
 
         public async Task UpdateLastTimerDurationsAsync(LastTimerDurations lastTimerDurations, CancellationToken cancellationToken)
         {
             await documentDatabase.CreateAsync(lastTimerDurations, cancellationToken).ConfigureAwait(false);
-
-            return;
         }
     }
 
@@ -83,8 +73,6 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag
         {
             this.WorkTag = workTag;
             this.BreakTag = breakTag;
-
-            return;
         }
     }
 
@@ -105,8 +93,6 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag
         public LastTimerDurations(List<LastDurationKeyValuePair> durationList)
         {
             this.DurationList = durationList;
-
-            return;
         }
     }
 

@@ -65,7 +65,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
             }
             using (new SqlConnectionScope())
             {
-                var sqlTimeline = new ViewTimeline
+                var viewTimeline = new ViewTimeline
                 {
                     Etag = sourceTimeline.TimelineId,
                     Name = shareId,
@@ -78,7 +78,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
                     CustomData = sourceTimeline.CustomDataDict,
                     MigrationInfo = customData
                 };
-                return documentDatabase.CreateAsync(transaction, sqlTimeline, cancellationToken);
+                return documentDatabase.CreateAsync(transaction, viewTimeline, cancellationToken);
             }
         }
 
@@ -95,11 +95,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
             }
         }
 
-        public Task CreateChangeRowAsync(IDatabaseTransaction transaction, string changeLogkey, int lastSequence, int contentId, CancellationToken cancellationToken)
+        public Task CreateChangeRowAsync(IDatabaseTransaction transaction, string changeLogKey, int lastSequence, int contentId, CancellationToken cancellationToken)
         {
             using (new SqlConnectionScope())
             {
-                var table = $"ChangeTable{changeLogkey.GetTimelineDatabaseKey()}";
+                var table = $"ChangeTable{changeLogKey.GetTimelineDatabaseKey()}";
                 var query =
                     $"INSERT INTO [dbo].[{table}] ([Sequence], [ContentID]) VALUES(@Sequence, @ContentID)";
 

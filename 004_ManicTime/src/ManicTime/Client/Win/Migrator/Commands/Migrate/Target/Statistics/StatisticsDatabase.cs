@@ -29,14 +29,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics
         {
             if (statisticsGroup.StatisticsGroupId == 0)
             {
-                var result = await this.documentDatabase.CreateAsync(statisticsGroup, cancellationToken).ConfigureAwait(false);
-                return result;
+                return await this.documentDatabase.CreateAsync(statisticsGroup, cancellationToken).ConfigureAwait(false);
             }
 
-            {
-                var result = await this.documentDatabase.UpdateAsync(statisticsGroup, cancellationToken).ConfigureAwait(false);
-                return result;
-            } 
+            return await this.documentDatabase.UpdateAsync(statisticsGroup, cancellationToken).ConfigureAwait(false);
         }
     }
 }
