@@ -20,24 +20,24 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 textData = textData.Substring(textData.IndexOf("?>", StringComparison.Ordinal) + 2);
             }
 
-            var xElement = string.IsNullOrEmpty(textData) ? null : XElement.Parse(textData);
-            if (xElement == null)
+            var root = string.IsNullOrEmpty(textData) ? null : XElement.Parse(textData);
+            if (root == null)
             {
                 yield break;
             }
 
-            foreach (var xelement in xElement.Elements())
+            foreach (var element in root.Elements())
             {
-                if (xelement.HasElements || xelement.Name.LocalName == "RelatedActivityId")
+                if (element.HasElements || element.Name.LocalName == "RelatedActivityId")
                 {
                     continue;
                 }
 
                 object value;
-                if (xelement.Name.LocalName == "ActivityId")
+                if (element.Name.LocalName == "ActivityId")
                 {
                     int oldId;
-                    if (!int.TryParse(xelement.Value, out oldId))
+                    if (!int.TryParse(element.Value, out oldId))
                     {
                         continue;
                     }
@@ -51,10 +51,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 }
                 else
                 {
-                    value = xelement.Value;
+                    value = element.Value;
                 }
 
-                yield return new KeyValuePair<string, object>(xelement.Name.LocalName, value);
+                yield return new KeyValuePair<string, object>(element.Name.LocalName, value);
             }
         }
     }
