@@ -43,9 +43,9 @@ namespace Plugins.CustomTitle
         {
             _Changed = (sender, _) => { };
             _filePath = path;
-            _fileName = System.IO.Path.GetFileName(path);
-            _parentDirectory = System.IO.Directory.GetParent(path).FullName;
-            _grandparentDirectory = System.IO.Directory.GetParent(_parentDirectory).FullName;
+            _fileName = Path.GetFileName(path);
+            _parentDirectory = Directory.GetParent(path).FullName;
+            _grandparentDirectory = Directory.GetParent(_parentDirectory).FullName;
         }
 
         public void Start()
@@ -55,7 +55,7 @@ namespace Plugins.CustomTitle
                 try
                 {
                     Stop();
-                    _watcherForFile = new System.IO.FileSystemWatcher(_grandparentDirectory, _fileName);
+                    _watcherForFile = new FileSystemWatcher(_grandparentDirectory, _fileName);
                     _watcherForFile.Deleted += OnFileSystemChanged;
                     _watcherForFile.Changed += OnFileSystemChanged;
                     _watcherForFile.Created += OnFileSystemChanged;
@@ -63,7 +63,7 @@ namespace Plugins.CustomTitle
                     _watcherForFile.IncludeSubdirectories = true;
                     _watcherForFile.EnableRaisingEvents = true;
 
-                    _watcherForDirectory = new System.IO.FileSystemWatcher(_grandparentDirectory);
+                    _watcherForDirectory = new FileSystemWatcher(_grandparentDirectory);
                     _watcherForDirectory.Renamed += OnFileSystemChanged;
                     _watcherForDirectory.IncludeSubdirectories = true;
                     _watcherForDirectory.EnableRaisingEvents = true;
@@ -105,7 +105,7 @@ namespace Plugins.CustomTitle
                 if (_watcherForFile == null)
                     return;
 
-                if (string.Equals(e.FullPath, _filePath,System.StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(e.FullPath, _filePath, StringComparison.OrdinalIgnoreCase))
                 {
                     OnChanged();
                 }
@@ -114,11 +114,11 @@ namespace Plugins.CustomTitle
 
         private void OnFileSystemChanged(object sender, RenamedEventArgs e)
         {
-            if ((string.Equals(e.OldFullPath, _parentDirectory, System.StringComparison.OrdinalIgnoreCase) &&
-                 System.IO.File.Exists(System.IO.Path.Combine(e.FullPath, _fileName))) ||
-                (string.Equals(e.FullPath, _parentDirectory, System.StringComparison.OrdinalIgnoreCase) &&
-                 System.IO.File.Exists(System.IO.Path.Combine(e.FullPath, _fileName))) ||
-                string.Equals(e.OldFullPath, _filePath, System.StringComparison.OrdinalIgnoreCase))
+            if ((string.Equals(e.OldFullPath, _parentDirectory, StringComparison.OrdinalIgnoreCase) &&
+                 File.Exists(Path.Combine(e.FullPath, _fileName))) ||
+                (string.Equals(e.FullPath, _parentDirectory, StringComparison.OrdinalIgnoreCase) &&
+                 File.Exists(Path.Combine(e.FullPath, _fileName))) ||
+                string.Equals(e.OldFullPath, _filePath, StringComparison.OrdinalIgnoreCase))
             {
                 OnChanged();
             }

@@ -19,7 +19,7 @@ namespace Plugins.CustomTitle
         private CustomTitleFileWatcher fileWatcher;
         private string _LocalRulesFilePath;
         private string _CommonRulesFilePath;
-        private CustomTitleRetreiver.RuleEntry[] _Paterns;
+        private RuleEntry[] _Patterns;
         private readonly object syncRoot = new object();
 
         private string LocalRulesFilePath
@@ -45,13 +45,13 @@ namespace Plugins.CustomTitle
             }
         }
 
-        private CustomTitleRetreiver.RuleEntry[] Paterns
+        private RuleEntry[] Patterns
         {
             get
             {
-                if (this._Paterns == null)
-                    this._Paterns = CustomTitleRetreiver.LoadPaterns(this.CommonRulesFilePath).Union<CustomTitleRetreiver.RuleEntry>((IEnumerable<CustomTitleRetreiver.RuleEntry>) CustomTitleRetreiver.LoadPaterns(this.LocalRulesFilePath)).ToArray<CustomTitleRetreiver.RuleEntry>();
-                return this._Paterns;
+                if (this._Patterns == null)
+                    this._Patterns = LoadPatterns(this.CommonRulesFilePath).Union(LoadPatterns(this.LocalRulesFilePath)).ToArray();
+                return this._Patterns;
             }
         }
         public string FilePath => this.LocalRulesFilePath;
@@ -78,52 +78,52 @@ namespace Plugins.CustomTitle
         {
             lock (this.syncRoot)
             {
-                if (this.Paterns == null)
-                    return (DocumentInfo) null;
-                DocumentInfo document1 = this.cache.GetOrClearFromCache(application);
-                if (document1 != null)
-                    return document1;
-                foreach (CustomTitleRetreiver.RuleEntry patern1 in ((IEnumerable<CustomTitleRetreiver.RuleEntry>) this.Paterns).Where(p => string.Equals(application.ProcessName, p.Pattern, StringComparison.OrdinalIgnoreCase)))
+                if (this.Patterns == null)
+                    return null;
+                DocumentInfo cachedDocument = this.cache.GetOrClearFromCache(application);
+                if (cachedDocument != null)
+                    return cachedDocument;
+                foreach (RuleEntry rule in this.Patterns.Where(p => string.Equals(application.ProcessName, p.Pattern, StringComparison.OrdinalIgnoreCase)))
                 {
                     string documentPath = "";
                     string fileName = "";
-                    if (patern1.Category != null)
+                    if (rule.Category != null)
                     {
                         string name;
-                        if (!this.TryGetNamePatern(application.WindowTitle, patern1.Replacement, patern1.Category, out name))
+                        if (!this.TryGetNamePattern(application.WindowTitle, rule.Replacement, rule.Category, out name))
                             continue;
                         documentPath = name;
                     }
                     else
                     {
-                        Match match1 = Regex.Match(application.WindowTitle, patern1.Replacement);
-                        if (match1.Success && match1.Groups.Count >= 2)
+                        Match pathMatch = Regex.Match(application.WindowTitle, rule.Replacement);
+                        if (pathMatch.Success && pathMatch.Groups.Count >= 2)
                         {
-                            for (int i = 1; i < match1.Groups.Count; i++)
+                            for (int i = 1; i < pathMatch.Groups.Count; i++)
                             {
-                                documentPath = match1.Groups[i].Value.Trim();
+                                documentPath = pathMatch.Groups[i].Value.Trim();
                                 if (!string.IsNullOrEmpty(documentPath))
                                     break;
                             }
                         }
                     }
-                    if (patern1.Label != null)
+                    if (rule.Label != null)
                     {
-                        if (patern1.Note != null)
+                        if (rule.Note != null)
                         {
                             string result;
-                            if (!this.TryGetNamePatern(application.WindowTitle, patern1.Label, patern1.Note, out result))
+                            if (!this.TryGetNamePattern(application.WindowTitle, rule.Label, rule.Note, out result))
                                 continue;
                             fileName = result;
                         }
                         else
                         {
-                            Match match2 = Regex.Match(application.WindowTitle, patern1.Label);
-                            if (match2.Success && match2.Groups.Count >= 2)
+                            Match labelMatch = Regex.Match(application.WindowTitle, rule.Label);
+                            if (labelMatch.Success && labelMatch.Groups.Count >= 2)
                             {
-                                for (int i = 1; i < match2.Groups.Count; i++)
+                                for (int i = 1; i < labelMatch.Groups.Count; i++)
                                 {
-                                    fileName = match2.Groups[i].Value.Trim();
+                                    fileName = labelMatch.Groups[i].Value.Trim();
                                     if (!string.IsNullOrEmpty(fileName))
                                         break;
                                 }
@@ -143,10 +143,7 @@ namespace Plugins.CustomTitle
 
                             var docInfo = new DocumentInfo();
                             docInfo.SetExecutablePath(documentPath);
-                            string p = path;
-                            if (path == null)
-                                p = fileName;
-                            docInfo.SetName(p);
+                            docInfo.SetName(path ?? fileName);
                             docInfo.SetDocumentType(Finkit.ManicTime.Shared.DocumentTracking.DocumentTypes.File);
                             if (isFile)
                                 if (path != null || this.cache.CheckJumpListFileRetryExceeded())
@@ -165,18 +162,18 @@ namespace Plugins.CustomTitle
                         }
                     }
                 }
-                return (DocumentInfo) null;
+                return null;
             }
         }
 
-        private bool TryGetNamePatern(string name, string pattern, string changer, out string result)
+        private bool TryGetNamePattern(string name, string pattern, string changer, out string result)
         {
             int matchCount = 0;
-            result = Regex.Replace(name, pattern, (MatchEvaluator)(e =>
+            result = Regex.Replace(name, pattern, e =>
             {
                 ++matchCount;
                 return e.Result(changer);
-            }));
+            });
             return matchCount > 0;
         }
 
@@ -194,7 +191,7 @@ namespace Plugins.CustomTitle
             {
                 this.StopWatching();
                 this.fileWatcher = new CustomTitleFileWatcher(this.CommonRulesFilePath);
-                this.fileWatcher.Changed += new EventHandler(this.FileSystemWatcher_Changed);
+                this.fileWatcher.Changed += this.FileSystemWatcher_Changed;
                 this.fileWatcher.Start();
             }
             catch (Exception ex)
@@ -207,7 +204,7 @@ namespace Plugins.CustomTitle
         {
             if (this.fileWatcher != null)
             {
-                this.fileWatcher.Changed -= new EventHandler(this.FileSystemWatcher_Changed);
+                this.fileWatcher.Changed -= this.FileSystemWatcher_Changed;
                 this.fileWatcher.Stop();
                 this.fileWatcher = null;
             }
@@ -217,11 +214,11 @@ namespace Plugins.CustomTitle
         {
             lock (this.syncRoot)
             {
-                this._Paterns = (CustomTitleRetreiver.RuleEntry[]) null;
+                this._Patterns = null;
             }
         }
 
-        private static CustomTitleRetreiver.RuleEntry[] LoadPaterns(string path)
+        private static RuleEntry[] LoadPatterns(string path)
         {
             try
             {
@@ -231,44 +228,43 @@ namespace Plugins.CustomTitle
                 return text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
                     .Where(l => !l.Trim().StartsWith("#")).Where(l => l.Split('\t').Length > 1).Select(l =>
                     {
-                        var arr = l.Split('\t');
-                        var patern = new RuleEntry();
-                        patern.Pattern = arr[0].Trim();
-                        patern.Replacement = arr[1].Trim();
-                        patern.Category = GetNonEmptyArgument(arr, 2);
-                        patern.Label = GetNonEmptyArgument(arr, 3);
-                        patern.Note = GetNonEmptyArgument(arr, 4);
-                        return patern;
+                        var columns = l.Split('\t');
+                        var rule = new RuleEntry();
+                        rule.Pattern = columns[0].Trim();
+                        rule.Replacement = columns[1].Trim();
+                        rule.Category = GetNonEmptyArgument(columns, 2);
+                        rule.Label = GetNonEmptyArgument(columns, 3);
+                        rule.Note = GetNonEmptyArgument(columns, 4);
+                        return rule;
                     }).ToArray();
             }
             catch(Exception ex)
             {
                 ex.LogError();
-                return new CustomTitleRetreiver.RuleEntry[0];
+                return new RuleEntry[0];
             }
         }
 
-        internal static string GetNonEmptyArgument(string[] arr, int i)
+        internal static string GetNonEmptyArgument(string[] columns, int i)
         {
-            int index = i;
-            if (index >= arr.Length)
-                return (string)null;
-            string input = arr[i];
-            string a;
+            if (i >= columns.Length)
+                return null;
+            string input = columns[i];
+            string argument;
             if (input == null)
             {
-                a = (string)null;
+                argument = null;
             }
             else
             {
-                a = input.TrimEnd(new char[1] { '\r' });
+                argument = input.TrimEnd('\r');
             }
-            if (a != null)
+            if (argument != null)
             {
-                if (a.Length != 0)
-                    return a;
+                if (argument.Length != 0)
+                    return argument;
             }
-            return (string)null;
+            return null;
         }
 
         internal class RuleEntry

@@ -26,7 +26,7 @@ namespace Plugins.CustomTitle
     /// Kept as a field so the settings handler can toggle it later; the same instance is handed to
     /// the retriever.
     /// </summary>
-    private readonly JumpListRecentFileRetriever _jumpListRetreiver = new JumpListRecentFileRetriever();
+    private readonly JumpListRecentFileRetriever _jumpListRetriever = new JumpListRecentFileRetriever();
 
     public PluginRegistrator(
       GlobalAppSettings appSettings,
@@ -38,7 +38,7 @@ namespace Plugins.CustomTitle
       _customTitleRetreiver = new CustomTitleRetreiver(
         pluginContext.DataDirectory,
         pluginContext.DataDirectory,
-        _jumpListRetreiver);
+        _jumpListRetriever);
 
       serviceRegistry.RegisterInstance<IDocumentRetreiver>(_customTitleRetreiver);
 
@@ -62,7 +62,7 @@ namespace Plugins.CustomTitle
       var useJumpListRecentFile = settings.Get<bool?>(AppSettingsKeyMap.Global.UseJumpListRecentFile);
 
       // A missing setting (null) leaves the recent-file lookup disabled.
-      _jumpListRetreiver.SetIsEnabled(useJumpListRecentFile.GetValueOrDefault());
+      _jumpListRetriever.SetIsEnabled(useJumpListRecentFile.GetValueOrDefault());
     }
 
     private void MoveCustomTitleFile(string oldFile, string newFile)
@@ -76,7 +76,7 @@ namespace Plugins.CustomTitle
 
         // An old file that still holds only the default resource text has nothing worth keeping,
         // so it is deleted rather than moved.
-        if (string.Equals(File.ReadAllText(oldFile), Resource.LocalizedString))
+        if (string.Equals(File.ReadAllText(oldFile), Resource.DefaultRulesFileText))
         {
           File.Delete(oldFile);
 
@@ -87,7 +87,7 @@ namespace Plugins.CustomTitle
         // the default text; otherwise the new file wins and the old file stays where it is.
         if (PathValidator.FileExists(newFile))
         {
-          if (string.Equals(File.ReadAllText(newFile), Resource.LocalizedString))
+          if (string.Equals(File.ReadAllText(newFile), Resource.DefaultRulesFileText))
           {
             File.Delete(newFile);
 
@@ -120,7 +120,7 @@ namespace Plugins.CustomTitle
 
         EnsureDirectoryExists(file);
 
-        File.WriteAllText(file, Resource.LocalizedString);
+        File.WriteAllText(file, Resource.DefaultRulesFileText);
 
         Trace.TraceInformation("Created custom title file {0}", file);
       }

@@ -21,16 +21,16 @@ namespace Plugins.CustomTitle
 
     public DocumentInfo GetOrClearFromCache(ApplicationInfo applicationInfo)
     {
-      var c = _cacheItem;
+      var cacheItem = _cacheItem;
 
-      if (c == null)
+      if (cacheItem == null)
       {
         return null;
       }
 
       if (_cacheItem.MatchesApplication(applicationInfo))
       {
-        return c.DocumentInfo;
+        return cacheItem.DocumentInfo;
       }
 
       _cacheItem = null;

@@ -49,7 +49,7 @@ namespace Plugins.CustomTitle {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
-        internal static string LocalizedString {
+        internal static string DefaultRulesFileText {
             get {
                 return ResourceManagerCache.GetString("PluginName", resourceCulture);
             }
