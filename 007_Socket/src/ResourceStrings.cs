@@ -51,7 +51,7 @@ internal sealed class ResourceStrings
 
 		private StringTable()
 		{
-			MemoryStream stream = y.dz(typeof(StringTable).GetTypeInfo().Assembly.GetManifestResourceStream(Decoder(0)));
+			MemoryStream stream = Decompressor.Decompress(typeof(StringTable).GetTypeInfo().Assembly.GetManifestResourceStream(Decoder(0)));
 			_strings = new Dictionary<int, string>();
 			BinaryReader reader = new BinaryReader(stream);
 			long length = stream.Length;

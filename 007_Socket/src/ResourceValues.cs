@@ -26,7 +26,7 @@ internal class ResourceValues
 
 	public static Array DeserializeArray(byte[] bytes)
 	{
-		using (MemoryStream memoryStream = y.dz(new MemoryStream(bytes)))
+		using (MemoryStream memoryStream = Decompressor.Decompress(new MemoryStream(bytes)))
 		{
 			return ResourceTable.ReadArray(memoryStream);
 		}
@@ -92,7 +92,7 @@ internal class ResourceValues
 
 		private ResourceTable()
 		{
-			MemoryStream stream = y.dz(typeof(ResourceTable).GetTypeInfo().Assembly.GetManifestResourceStream(NameProvider()));
+			MemoryStream stream = Decompressor.Decompress(typeof(ResourceTable).GetTypeInfo().Assembly.GetManifestResourceStream(NameProvider()));
 			this.LoadValues(stream);
 		}
 
