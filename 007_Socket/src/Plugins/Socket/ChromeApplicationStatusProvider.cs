@@ -9,7 +9,7 @@ namespace Plugins.Socket
 		  ActiveProcess process,
 		  IntPtr windowHandle)
 		{
-			return new ApplicationStatus?((ApplicationStatus)(DocumentSocketServer.IsPrivate(process.ProcessName) ? ResourceValues.GetInt(1) : ResourceValues.GetInt(2)));
+			return (ApplicationStatus)(DocumentSocketServer.IsPrivate(process.ProcessName) ? ResourceValues.GetInt(1) : ResourceValues.GetInt(2));
 		}
 	}
 }

@@ -24,14 +24,14 @@ namespace Plugins.Socket
 		{
 			_initialPort = ResourceValues.GetInt(0);
 			DocumentCache = new Dictionary<string, BrowserMessageContainer>();
-			var keepAliveTimer = new System.Timers.Timer()
+			var keepAliveTimer = new Timer()
 			{
 				AutoReset = ResourceValues.GetInt(1) != 0,
 				Interval = ResourceValues.GetDouble(1)
 			};
-			keepAliveTimer.Elapsed += new ElapsedEventHandler(this.OnTimedEvent);
+			keepAliveTimer.Elapsed += this.OnTimedEvent;
 			keepAliveTimer.Start();
-			CreateSockerServer();
+			CreateSocketServer();
 		}
 
 		public static DocumentInfo GetDocument(string processName)
@@ -70,7 +70,6 @@ namespace Plugins.Socket
 				isPrivate = browserMessageContainer.BrowserMessage.IsPrivate;
 				if (isPrivate.HasValue)
 				{
-					isPrivate = browserMessageContainer.BrowserMessage.IsPrivate;
 					return isPrivate.Value;
 				}
 			}
@@ -80,10 +79,10 @@ namespace Plugins.Socket
 
 		private void OnTimedEvent(Object source, ElapsedEventArgs e)
 		{
-			CreateSockerServer();
+			CreateSocketServer();
 		}
 
-		private void CreateSockerServer()
+		private void CreateSocketServer()
 		{
 			if (_wss != null)
 			{
@@ -95,8 +94,8 @@ namespace Plugins.Socket
 				try
 				{
 					_wss = new WebSocketServer(ResourceStrings.LookupString(17509) + (_initialPort + i));
-					_wss.Log.Level = (WebSocketSharp.LogLevel)ResourceValues.GetInt(3);
-					_wss.Log.Output = (WebSocketSharp.LogData data, string template) => ApplicationLog.WriteError(new Exception(data.ToString()));
+					_wss.Log.Level = (LogLevel)ResourceValues.GetInt(3);
+					_wss.Log.Output = (LogData data, string template) => ApplicationLog.WriteError(new Exception(data.ToString()));
 					_wss.AddWebSocketService<DocumentExtension>(ResourceStrings.LookupString(17493));
 					_wss.Start();
 					ApplicationLog.WriteInfo(ResourceStrings.LookupString(17473) + (_initialPort + i));
