@@ -18,7 +18,7 @@ using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
 
-// The steps of the migration that the other pieces call.
+// The steps of the migration that the other parts of the class call.
 internal partial class MigrationStartupService
 {
     private readonly ConcurrentQueue<Change> pendingChanges = new ConcurrentQueue<Change>();

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 // The members that the readers of the different source table layouts set on the source DTOs,
-// beside the members of their first definitions.
+// beside the members that their own files declare.
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
     public enum TimelineType
