@@ -6,10 +6,8 @@ using Finkit.ManicTime.Shared.ObjectBuilding;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using Finkit.ManicTime.Shared.Ioc;
-using System;
 using Finkit.ManicTime.Common;
 using ClientPlugins.Timelines.OutlookCalendar.Wizard;
-using Activity = Finkit.ManicTime.Plugins.Activities.Activity;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {
